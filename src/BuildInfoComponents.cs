@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Holds no state.
+/// </summary>
+public class BuildInfoComponents
+{
+    public BuildInfoComponents()
+    {
+    }
+}

@@ -1,0 +1,137 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using UnityEngine;
+
+public class ContainerSpec : AbstractObjectSpec
+{
+	public bool useContainersForColliders;
+
+	public SerializableVector3 min;
+
+	public SerializableVector3 max;
+
+	public bool dontScaleZ;
+
+	public bool dontScaleX;
+
+	public bool moveOriginZ;
+
+	public bool moveOriginX;
+
+	public bool addBobToHeld;
+
+	public ExtraContainer[] extra;
+
+	[JsonIgnore]
+	public Bounds bounds;
+
+	public override void Load(ObjectSpec spec)
+	{
+		ProcessSpec();
+	}
+
+	public override void CreateData(ObjectData o)
+	{
+		if (o.container == null)
+		{
+			o.container = new ContainerData();
+		}
+	}
+
+	private void ProcessSpec()
+	{
+		bounds = default(Bounds);
+		bounds.min = min;
+		bounds.max = max;
+		if (extra != null)
+		{
+			for (int i = 0; i < extra.Length; i++)
+			{
+				extra[i].bounds = default(Bounds);
+				extra[i].bounds.min = extra[i].min;
+				extra[i].bounds.max = extra[i].max;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Shrinks the interior by changeX and changeZ. Flags keep an axis fixed or move the origin
+	/// instead of the far edge. Bounds stay stale until ProcessSpec runs.
+	/// </summary>
+	internal void SetMax(int changeX, int changeZ)
+	{
+		max = new Vector3(dontScaleX ? ((float)max.x) : ((float)(max.x - changeX)), max.y, dontScaleZ ? ((float)max.z) : ((float)(max.z - changeZ)));
+		min = new Vector3(moveOriginX ? ((float)(min.x - changeX)) : ((float)min.x), min.y, moveOriginZ ? ((float)(min.z - changeZ)) : ((float)min.z));
+		if (extra != null)
+		{
+			ExtraContainer[] array = extra;
+			foreach (ExtraContainer extraContainer in array)
+			{
+				extraContainer.SetMax(changeX, changeZ);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Yields the main bounds first, then each extra area in order.
+	/// </summary>
+	internal IEnumerable<Bounds> CycleBounds()
+	{
+		yield return bounds;
+		if (extra != null)
+		{
+			ExtraContainer[] array = extra;
+			for (int i = 0; i < array.Length; i++)
+			{
+				yield return array[i].bounds;
+			}
+		}
+	}
+
+	public class ExtraContainer
+	{
+		public SerializableVector3 min;
+
+		public SerializableVector3 max;
+
+		public bool dontScaleZ;
+
+		public bool dontScaleX;
+
+		public bool moveOriginZ;
+
+		public bool moveOriginX;
+
+		[JsonIgnore]
+		public Bounds bounds;
+
+		public ExtraContainer()
+		{
+		}
+
+		/// <summary>
+		/// Copies only rotated bounds; the min, max and flags of e are not carried over.
+		/// </summary>
+		public ExtraContainer(ExtraContainer e, Quaternion q)
+		{
+			bounds = default(Bounds);
+			Vector3 vector = q * (Vector3)e.min;
+			Vector3 vector2 = q * (Vector3)e.max;
+			bounds.min = Utility.MinVector3(vector, vector2);
+			bounds.max = Utility.MaxVector3(vector, vector2);
+		}
+
+		internal void SetMax(int changeX, int changeZ)
+		{
+			max = new Vector3(dontScaleX ? ((float)max.x) : ((float)(max.x - changeX)), max.y, dontScaleZ ? ((float)max.z) : ((float)(max.z - changeZ)));
+			min = new Vector3(moveOriginX ? ((float)(min.x - changeX)) : ((float)min.x), min.y, moveOriginZ ? ((float)(min.z - changeZ)) : ((float)min.z));
+		}
+
+		public void ProcessSpec()
+		{
+			bounds = default(Bounds);
+			bounds.min = min;
+			bounds.max = max;
+		}
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace ZalsaRix.Fbx {
+    public class NodeAttribute {
+
+        public NodeAttribute() { }
+    }
+}
