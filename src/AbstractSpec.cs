@@ -397,7 +397,7 @@ public class RubbishData : ObjectDataChild
 
 	void UpdateTask()
 	{
-		o.model.tasking.RegisterTask(new Tasking.Task(o, Events.Sweep, "cleaning", Events.Sweep, "26_broom", priority: 0, durationModifier: 0.5f)); //Important to make the priority low so people don't get stuck cleaning the tiniest bit of litter and losing the ability to clean the bigger lumps
+		o.model.tasking.RegisterTask(new Tasking.Task(o, Events.Sweep, "cleaning", Events.Sweep, "26_broom"));
 	}
 
 	void Sweep(ObjectData taskfinder)

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using System;
-using JetBrains.Annotations;
 using Newtonsoft.Json;
 
 /// <summary>
@@ -33,15 +32,15 @@ public class AnimalData : ObjectDataChild {
     o.RegisterDo(this, Events.AddedToGameWorld, AddedToGameWorld);
     o.RegisterDo(this, Events.PostAssignToGameScene, PostAssignToGameScene);
     o.RegisterDo(this, Events.NewDay, NewDay);
-    o.RegisterDo(this, Events.Feed, Feed);
+    o.RegisterDo<ObjectData>(this, Events.Feed, Feed);
     o.RegisterDo(this, Events.PreDaySummary, PreDaySummary);
     o.RegisterDo(this, Events.PreDaySummary2, PreDaySummary2);
-    o.RegisterDo(this, Events.EditVisualObject, EditVisualObject);
+    o.RegisterDo<VisualObject>(this, Events.EditVisualObject, EditVisualObject);
     o.RegisterGet(this, Events.GetAnimalStats, GetAnimalStats);
     o.RegisterGet(this, Events.IsAllRequirementsMet, IsAllRequirementsMet);
     o.RegisterGet(this, Events.GetStickers, GetStickers);
     o.RegisterGet(this, Events.AffectsSystemChemistry, AffectsSystemChemistry);
-    o.RegisterDo(this, Events.EatObject, EatObject);
+    o.RegisterDo<ObjectData>(this, Events.EatObject, EatObject);
     o.RegisterDo(this, Events.EatComplete, EatComplete);
     o.RegisterDo(this, Events.EatCancel, EatCancel);
     o.RegisterDo(this, Events.RemovedFromGameWorld, RemovedFromGameWorld);

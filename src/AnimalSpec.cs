@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using JetBrains.Annotations;
 
 /// <summary>
 /// Species-level animal definition: stages, shared stats and derived sound, shadow and unlock

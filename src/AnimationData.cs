@@ -80,7 +80,7 @@ public class AnimationData
         return this;
     }
 
-    internal AnimationData ManualBlend(string toAnimation, float blend, float blendAnimationSpeed)
+    internal AnimationData ManualBlend(string toAnimation, float blend, float blendAnimationSpeed = 1f)
     {
         blendId = toAnimation;
         this.blend = blend;

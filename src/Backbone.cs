@@ -139,7 +139,7 @@ public class Backbone : SingletonPrefab<Backbone>
         // reads nativeRes.
         DetectNativeResolution();
 
-        string initialResString = GlobalSave.instance.GetGenericSetting("resolution", null);
+        string initialResString = GlobalSave.instance.GetGenericSetting("resolution", default(string));
         // On first run there is no stored setting, so the current desktop resolution is persisted
         // and used.
         if (initialResString == null)
@@ -417,7 +417,7 @@ public class Backbone : SingletonPrefab<Backbone>
     {
     }
 
-    public void ChangeResolutionAndScreenMode(string resString, string screenMode, bool instant)
+    public void ChangeResolutionAndScreenMode(string resString, string screenMode, bool instant = false)
     {
         ChangeResolutionAndScreenMode(Utility.GetResolutionFromId(resString), screenMode, instant);
     }
@@ -852,7 +852,7 @@ public class Backbone : SingletonPrefab<Backbone>
     }
 
     #region Control state transitioning
-    internal void ExitGameAndReturnToMenu(string returnToCampaign)
+    internal void ExitGameAndReturnToMenu(string returnToCampaign = null)
     {
         soundManager.FadeMusic();
         transitionScreen.DoTransition(() =>
@@ -995,7 +995,7 @@ public class Backbone : SingletonPrefab<Backbone>
     /// <summary>
     /// The menu switch is deferred a frame so the autosave coroutine starts first.
     /// </summary>
-    public void AutosaveThenGotoMenu(bool gotoMenu)
+    public void AutosaveThenGotoMenu(bool gotoMenu = true)
     {
         StartCoroutine(SaveAutosave());
         if (gotoMenu)

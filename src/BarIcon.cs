@@ -22,7 +22,7 @@ public class BarIcon : BackgroundImage, IPointerEnterHandler, IPointerExitHandle
     {
         base.Style();
         // White leaves the sprite's own colours untinted.
-        image.color = Color.white;
+        image.color = UnityEngine.Color.white;
     }
 
     public BarIcon SetValue(int value, bool showFace, ObjectData cachedObject)

@@ -262,7 +262,7 @@ public class ChemistryData : ObjectDataChild
 			{
 				// When broken, the value is shown as coloured text and sized off, with the current
 				// output percentage underneath.
-				list.Add(new StickerData(type, value.ToString().ColoriseText(AnimalStats.negColor), SS.Get(type + "Sticker") + "\n" + SS.Get("brokenDown", Mathf.RoundToInt(GetBrokenFactor() * 100f).ToString()).ColoriseText(AnimalStats.negColor), order, sizeByNumber: false));
+				list.Add(new StickerData(type, value.ToString().ColoriseText(AnimalStats.negColor), SS.Get(type + "Sticker") + "\n" + SS.Get("brokenDown", Mathf.RoundToInt(GetBrokenFactor() * 100f).ToString()).ColoriseText(AnimalStats.negColor), order));
 			}
 			else
 			{

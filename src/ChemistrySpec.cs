@@ -97,7 +97,7 @@ public class ChemistrySpec : AbstractObjectSpec
 		if (skillNumber > 0)
 		{
 			string text = "skill_" + skillNumber;
-			return new StickerData(text, null, SS.Get(text + "Sticker", SS.Get("fixingSkill")), 15, sizeByNumber: false);
+			return new StickerData(text, null, SS.Get(text + "Sticker", SS.Get("fixingSkill")), 15);
 		}
 		return null;
 	}

@@ -85,10 +85,12 @@ public class ConfirmationDialog : BackgroundImage
     }
 
     /// <summary>
-    /// Zero keeps the current size. It only affects buttons added after this call.
+    /// Zero keeps the current size; addWidth widens the current width. It only affects buttons
+    /// added after this call.
     /// </summary>
-    public ConfirmationDialog ButtonSizeFromHere(float w, float h)
+    public ConfirmationDialog ButtonSizeFromHere(float w = 0, float h = 0, float addWidth = 0)
     {
+        buttonWidth += addWidth;
         if (w != 0)
         {
             buttonWidth = w;
@@ -103,7 +105,7 @@ public class ConfirmationDialog : BackgroundImage
     /// <summary>
     /// Only the last button marked isEnterCallback is run on Enter. The callback may be null.
     /// </summary>
-    public ConfirmationDialog FlatTextButton(string text, Action callback, bool isEnterCallback = false)
+    public ConfirmationDialog FlatTextButton(string text, Action callback = null, bool isEnterCallback = false)
     {
         if (isEnterCallback)
         {

@@ -79,7 +79,7 @@ public class ContainedData : ObjectDataChild
 			myBounds = o.hosting.hostObject.container.GetRandomBounds();
 			for (int i = 0; i < spec.shoalSize; i++)
 			{
-				offset[i] = o.Get(Events.ContainedGetStarting, myBounds, o.Get<Coord>(Events.GetPositionCoord).ToVector());
+				offset[i] = o.Get<Bounds, Vector3, Vector3>(Events.ContainedGetStarting, myBounds, o.Get<Coord>(Events.GetPositionCoord).ToVector());
 				angle[i] = o.model.RandomRange(0, 360);
 				o.Do(Events.ViewPositionUpdatedByIndex, o.hosting.hostObject.Get<Vector3>(Events.GetPosition) + offset[i], i);
 				o.Do(Events.ViewAngleUpdatedByIndex, angle[i], i);
@@ -119,7 +119,7 @@ public class ContainedData : ObjectDataChild
 			myBounds = bounds;
 			for (int i = 0; i < spec.shoalSize; i++)
 			{
-				offset[i] = o.Get(Events.ContainedGetStarting, myBounds, o.Get<Coord>(Events.GetPositionCoord).ToVector());
+				offset[i] = o.Get<Bounds, Vector3, Vector3>(Events.ContainedGetStarting, myBounds, o.Get<Coord>(Events.GetPositionCoord).ToVector());
 				angle[i] = o.model.RandomRange(0, 360);
 				o.Do(Events.ViewPositionUpdatedByIndex, o.hosting.hostObject.Get<Vector3>(Events.GetPosition) + offset[i], i);
 				o.Do(Events.ViewAngleUpdatedByIndex, angle[i], i);

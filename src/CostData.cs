@@ -176,7 +176,7 @@ public class CostData {
 	/// The host can scale the cached price, e.g. base 40 with a host multiplier of 1.5 gives 60;
 	/// with no handler the multiplier is 1.
 	/// </summary>
-	public int GetCost(ObjectSpec spec, ObjectData hostObject) {
+	public int GetCost(ObjectSpec spec, ObjectData hostObject = null) {
 		return Mathf.RoundToInt(costBySpec[spec] * spec.GetWithDefault(EventsSpec.GetCostMultiplierByHost, hostObject, 1f));
 	}
 

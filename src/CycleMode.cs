@@ -7,4 +7,5 @@ public enum CycleMode
     none,
     randomNoRepeat,
     cycle,
+    linear,
 }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Assets.Scripts.UI;
 
 /// <summary>
 /// Context dropdown that opens at the mouse and closes on the next click.

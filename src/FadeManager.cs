@@ -63,12 +63,12 @@ public class FadeManager : MonoBehaviour
   /// <summary>
   /// The single object is wrapped in a set so that Update can remove it if it gets deactivated.
   /// </summary>
-  public void FadeOut(VisualObject toFade, float duration, Action callback) => this.fadeSets.Add(new FadeManager.FadeSet(this, (ICollection<VisualObject>) new HashSet<VisualObject>()
+  public void FadeOut(VisualObject toFade, float duration, Action callback = null) => this.fadeSets.Add(new FadeManager.FadeSet(this, (ICollection<VisualObject>) new HashSet<VisualObject>()
   {
     toFade
   }, 1f, 0.0f, duration, callback, false));
 
-  public void FadeIn(VisualObject toFade, float duration, Action callback) => this.fadeSets.Add(new FadeManager.FadeSet(this, (ICollection<VisualObject>) new HashSet<VisualObject>()
+  public void FadeIn(VisualObject toFade, float duration, Action callback = null) => this.fadeSets.Add(new FadeManager.FadeSet(this, (ICollection<VisualObject>) new HashSet<VisualObject>()
   {
     toFade
   }, 0.0f, 1f, duration, callback, false));

@@ -1,4 +1,3 @@
-using Nightingale.Extensions;
 using System.Collections.Generic;
 using UnityEngine;
 

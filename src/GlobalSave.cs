@@ -555,77 +555,33 @@ public class GlobalSave {
 
     void GenerateDefaultKeyCombinations() {
         defaultKeyById = new Dictionary<Control.Key, Dictionary<bool, KeyCombination>>() {
-            {Control.Key.FORWARD, new Dictionary<bool, KeyCombination> { { false, new KeyCombination(KeyCode.W) } } },
-            {Control.Key.BACK, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.S) } } },
+            {Control.Key.UP, new Dictionary<bool, KeyCombination> { { false, new KeyCombination(KeyCode.W) } } },
+            {Control.Key.DOWN, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.S) } } },
             {Control.Key.LEFT, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.A) } } },
             {Control.Key.RIGHT, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.D) } } },
-            {Control.Key.TILT_UP, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.PageUp) } } },
-            {Control.Key.TILT_DOWN, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.PageDown) } } },
-            {Control.Key.CYCLE_ORGANISMS_RIGHT, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.E) } } },
-            {Control.Key.CYCLE_ORGANISMS_LEFT, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Q) } } },
 
-            {Control.Key.SET_CAMERA_1, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Keypad1, "control") } } },
-            {Control.Key.SET_CAMERA_2, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Keypad2, "control") } } },
-            {Control.Key.SET_CAMERA_3, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Keypad3, "control") } } },
-            {Control.Key.SET_CAMERA_4, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Keypad4, "control") } } },
-            {Control.Key.SET_CAMERA_5, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Keypad5, "control") } } },
-            {Control.Key.SET_CAMERA_6, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Keypad6, "control") } } },
-            {Control.Key.SET_CAMERA_7, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Keypad7, "control") } } },
-            {Control.Key.SET_CAMERA_8, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Keypad8, "control") } } },
-            {Control.Key.SET_CAMERA_9, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Keypad9, "control") } } },
-            {Control.Key.SET_CAMERA_0, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Keypad0, "control") } } },
-            {Control.Key.GO_TO_CAMERA_1, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Keypad1) } } },
-            {Control.Key.GO_TO_CAMERA_2, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Keypad2) } } },
-            {Control.Key.GO_TO_CAMERA_3, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Keypad3) } } },
-            {Control.Key.GO_TO_CAMERA_4, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Keypad4) } } },
-            {Control.Key.GO_TO_CAMERA_5, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Keypad5) } } },
-            {Control.Key.GO_TO_CAMERA_6, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Keypad6) } } },
-            {Control.Key.GO_TO_CAMERA_7, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Keypad7) } } },
-            {Control.Key.GO_TO_CAMERA_8, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Keypad8) } } },
-            {Control.Key.GO_TO_CAMERA_9, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Keypad9) } } },
-            {Control.Key.GO_TO_CAMERA_0, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Keypad0) } } },
-            {Control.Key.PAUSE_PLAY, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Space) } } },
-            {Control.Key.TAKE_SCREENSHOT, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.F12) } } },
-            {Control.Key.TIME_FORWARD, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Equals) } } },
-            {Control.Key.TIME_BACKWARD, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Minus) } } },
-            {Control.Key.PREVIOUS_SELECTIONABLE, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.LeftBracket) } } },
-            {Control.Key.NEXT_SELECTIONABLE, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.RightBracket) } } },
-            {Control.Key.GO_TO_HEADQUARTERS, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.H) }, { true, new KeyCombination(KeyCode.Home) } } },
-            {Control.Key.TOGGLE_INTERFACE, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.F11) } } },
-            {Control.Key.VIEW_MODE_1, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.F1) } } },
-            {Control.Key.VIEW_MODE_2, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.F2) } } },
-            {Control.Key.VIEW_MODE_3, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.F3) } } },
-            {Control.Key.VIEW_MODE_4, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.F4) } } },
-            {Control.Key.CONTROL_MODIFIER, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.LeftControl) } } },
-            {Control.Key.SHIFT_MODIFIER, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.LeftShift) } } },
-            {Control.Key.CANCEL, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.X) } } },
-            {Control.Key.TACTICS_MOVE, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Backspace, "shift") } } },
-            {Control.Key.TACTICS_DEFEND, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.PageDown, "shift") } } },
-            {Control.Key.TACTICS_CHASE, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.End, "shift") } } },
+            {Control.Key.PAUSE, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Space) } } },
+            {Control.Key.PRINT_SCREEN, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.F12) } } },
+            {Control.Key.SPEED_UP, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Equals) } } },
+            {Control.Key.SPEED_DOWN, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Minus) } } },
+            {Control.Key.CENTER_CAMERA, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.H) }, { true, new KeyCombination(KeyCode.Home) } } },
+            {Control.Key.TOGGLE_UI, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.F11) } } },
             {Control.Key.ZOOM_IN, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.M) } } },
             {Control.Key.ZOOM_OUT, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.R) } } },
-            {Control.Key.VIEW_LABELS, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.F) } } },
-            {Control.Key.CYCLE_ORGANISMS_FREQUENCY, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.T) } } },
-            {Control.Key.SPEED_UP_TIME, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.P) } } },
-            {Control.Key.SLOW_DOWN_TIME, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.L)} } },
-            {Control.Key.PLAY_ACTION, new Dictionary<bool, KeyCombination>{ { false, new KeyCombination(KeyCode.Return)} } },
         };
     }
 
     /// <summary>
-    /// Swaps the movement defaults between ZQSD and WASD by language. Q and A trade roles on the
-    /// two layouts, so the organism-cycle key changes too. Only defaults change; saved bindings
-    /// still take priority in GetKeyCombination.
+    /// Swaps the movement defaults between ZQSD and WASD by language. Only defaults change; saved
+    /// bindings still take priority in GetKeyCombination.
     /// </summary>
     public void SetupFrenchDefaults() {
         if (language == "fr") {
-            defaultKeyById[Control.Key.FORWARD] = new Dictionary<bool, KeyCombination> { { false, new KeyCombination(KeyCode.Z) } };
+            defaultKeyById[Control.Key.UP] = new Dictionary<bool, KeyCombination> { { false, new KeyCombination(KeyCode.Z) } };
             defaultKeyById[Control.Key.LEFT] = new Dictionary<bool, KeyCombination> { { false, new KeyCombination(KeyCode.Q) } };
-            defaultKeyById[Control.Key.CYCLE_ORGANISMS_LEFT] = new Dictionary<bool, KeyCombination> { { false, new KeyCombination(KeyCode.A) } };
         } else {
-            defaultKeyById[Control.Key.FORWARD] = new Dictionary<bool, KeyCombination> { { false, new KeyCombination(KeyCode.W) } };
+            defaultKeyById[Control.Key.UP] = new Dictionary<bool, KeyCombination> { { false, new KeyCombination(KeyCode.W) } };
             defaultKeyById[Control.Key.LEFT] = new Dictionary<bool, KeyCombination> { { false, new KeyCombination(KeyCode.A) } };
-            defaultKeyById[Control.Key.CYCLE_ORGANISMS_LEFT] = new Dictionary<bool, KeyCombination> { { false, new KeyCombination(KeyCode.Q) } };
         }
 
         if (SingletonPrefab<Backbone>.instance.control != null) {
@@ -638,7 +594,7 @@ public class GlobalSave {
     /// whose key is null returns null, so the key stays unbound rather than reverting to its
     /// default. Secondary slots without a default also return null.
     /// </summary>
-    public KeyCombination GetKeyCombination(Control.Key k, bool secondary) {
+    public KeyCombination GetKeyCombination(Control.Key k, bool secondary = false) {
         SavedKeyBinding skb;
 
         keyBindingsById.TryGetValue(GetIdFromControlKey(k, secondary), out skb);
@@ -653,7 +609,7 @@ public class GlobalSave {
     /// A null keyCombination is stored as an explicit unbinding, not as a removal of the saved
     /// binding.
     /// </summary>
-    public void SaveKeyCombination(Control.Key key, KeyCombination keyCombination, bool secondary) {
+    public void SaveKeyCombination(Control.Key key, KeyCombination keyCombination, bool secondary = false) {
         SavedKeyBinding skb;
 
         keyBindingsById.TryGetValue(GetIdFromControlKey(key, secondary), out skb);
@@ -692,7 +648,7 @@ public class GlobalSave {
 
     static string GetIdFromControlKey(Control.Key k, bool secondary) {
         // Primary and secondary bindings of the same key must get distinct ids. For example,
-        // FORWARD and FORWARD_SEC.
+        // UP and UP_SEC.
         if (secondary) return k + "_SEC";
         return k.ToString();
     }

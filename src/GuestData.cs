@@ -242,7 +242,7 @@ public class GuestData : ObjectDataChild
 	/// After a failed pathfind, retries come only every 153 calls (152 countdown ticks, then a new
 	/// attempt).
 	/// </summary>
-	public void HeadToExit(Moodlet m) {
+	public void HeadToExit(Moodlet m = Moodlet.None) {
 		if(pathfindThrottle == 0) {
 			ObjectData entrance = o.model.GetObjectByTag("entrance");
 			if(o.free.move.PathfindTo(new MoveData.Pathfind(entrance.entrance.GetRandomLeaveCoordAngle(), entrance, Events.ObjectLeavingAquarium, 0, PathFinding.Parameters.AvoidStaffAreas, 0)))

@@ -197,7 +197,7 @@ public class HostingData : ObjectDataChild
 		return hostedObjectByOffset != null && hostedObjectByOffset.ContainsKey(offset.Rotate(-o.Get<int>(Events.GetAngle)));
 	}
 
-	public bool CanBeHostedOn(ObjectData o, Coord c) {
+	public bool CanBeHostedOn(ObjectData o, Coord c = null) {
 		return spec.CanBeHostedOn(o, c);
 	}
 

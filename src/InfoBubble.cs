@@ -135,7 +135,7 @@ public class InfoBubble : Panel, IBubble, IPointerEnterHandler, IPointerExitHand
 			if (GetIconAnchor != null)
 				iconAnchor = GetIconAnchor(cachedObject);
 
-			Color iconColor = Color.white;
+			Color iconColor = UnityEngine.Color.white;
 			if (GetIconColor != null) // Getting Icon Color
 				iconColor = GetIconColor(cachedObject);
 

@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Assets.Scripts.UI;
-using DiplomacyMod;
-using GeoTools.UI;
-using ModAPI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -72,7 +72,7 @@ public class MapData : ObjectDataChild {
         return GetAccessibleCoords('c', !o.GetWithDefault<bool>(Events.GetIgnoreHeight, false));
     }
 
-    internal HashSet<CoordAngle> GetAccessibleCoords(char code, bool checkHeight) {
+    internal HashSet<CoordAngle> GetAccessibleCoords(char code, bool checkHeight = true) {
         // Unlike the other queries the angle is passed unsnapped; the spec takes it modulo 360, so
         // a non-multiple of 90 finds no entries.
         return spec.GetAccessibleCoords(o.model, code, o.Get<int>(Events.GetAngle), o.Get<Coord>(Events.GetPositionCoord), checkHeight, o.Get<int>(Events.GetAccessHeight), o);
@@ -338,7 +338,7 @@ public class MapSpec : AbstractObjectSpec {
         return maxN - minN + 1;
     }
 
-    public HashSet<Coord> GetCoords(int angle, char code, Coord offset = null) {
+    public HashSet<Coord> GetCoords(int angle, char code = 'x', Coord offset = null) {
         return GetCoords(angle, new[] { code }, offset);
     }
 
@@ -409,7 +409,7 @@ public class MapSpec : AbstractObjectSpec {
         return res;
     }
 
-    internal HashSet<CoordAngle> GetAccessibleCoords(Model m, char code, int angle, Coord offset, bool checkHeight, int accessHeight, ObjectData thisObject = null) {
+    internal HashSet<CoordAngle> GetAccessibleCoords(Model m, char code, int angle, Coord offset, bool checkHeight, int accessHeight = 0, ObjectData thisObject = null) {
         HashSet<CoordAngle> res = GetCoordsWithAngle(angle, code, offset);
         // Doubled so it matches the scale of the model's height levels.
         accessHeight *= 2;

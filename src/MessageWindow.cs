@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 using TMPro;
 

@@ -250,7 +250,7 @@ public class Model
     /// A missing file yields a fresh model instead of an error. Maps from game data run the
     /// one-time OnCreate code. Player saves run upgrade code instead.
     /// </summary>
-    public static Model Load(string name, bool fromGameData, bool fullpath)
+    public static Model Load(string name, bool fromGameData, bool fullpath = false)
     {
         Model model = null;
         string path = null;

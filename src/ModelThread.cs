@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
+using Debug = UnityEngine.Debug;
 using UnityEngine;
 
 public static class ModelThread {

@@ -36,7 +36,7 @@ public class ModelWrapper: UIObject, ILayoutSelfController{
   public override void Style(){
   }
 
-  public ModelWrapper SetMaskable(bool maskable){
+  public ModelWrapper SetMaskable(bool maskable = true){
     this.maskable = maskable;
     return this;
   }

@@ -53,7 +53,7 @@ public class MoveData : ObjectDataChild {
 		o.OnUpdate += Update;
 		o.model.AddUpdateObject (o);
 		o.RegisterDo (this, Events.SectorMapUpdated, SectorMapUpdated);
-		o.RegisterDo (this, Events.PlaceAtCoordWithAngle, PlaceAtCoordWithAngle);
+		o.RegisterDo<Coord, int> (this, Events.PlaceAtCoordWithAngle, PlaceAtCoordWithAngle);
 		o.RegisterDo (this, Events.RemovedFromGameWorld, RemovedFromGameWorld);
 
 		spec = o.GetSpec().free.move;
@@ -201,7 +201,7 @@ public class MoveData : ObjectDataChild {
 
 		public Pathfind () { }
 
-		public Pathfind (CoordAngle destinationCoord, ObjectData destinationObject, string eventId, int timer, PathFinding.Parameters parameters, int addToFaceAngle = 0) {
+		public Pathfind (CoordAngle destinationCoord, ObjectData destinationObject, string eventId, int timer = 0, PathFinding.Parameters parameters = PathFinding.Parameters.None, int addToFaceAngle = 0) {
 			this.destinationCoord = destinationCoord.coord;
 			this.destinationObject = destinationObject;
 			this.destinationUID = destinationObject.uid;
@@ -216,7 +216,7 @@ public class MoveData : ObjectDataChild {
 			this.addToFaceAngle = addToFaceAngle;
 		}
 
-		public Pathfind (ICollection<CoordAngle> accessCoords, ObjectData destinationObject, string eventId, int timer, PathFinding.Parameters parameters, int addToFaceAngle = 0) {
+		public Pathfind (ICollection<CoordAngle> accessCoords, ObjectData destinationObject, string eventId, int timer = 0, PathFinding.Parameters parameters = PathFinding.Parameters.None, int addToFaceAngle = 0) {
 			this.accessCoords = accessCoords;
 			this.destinationObject = destinationObject;
 			this.destinationUID = destinationObject.uid;

@@ -14,12 +14,12 @@ public class NeedsCleaningData : ObjectDataChild {
 
 	public override void RegisterCallbacks () {
 		o.RegisterDo (this, Events.Load, Load);
-		o.RegisterDo (this, Events.AttractionViewedBy, AttractionViewedBy);
+		o.RegisterDo<ObjectData> (this, Events.AttractionViewedBy, AttractionViewedBy);
 		o.RegisterDo (this, Events.AddedToGameWorld, AddedToGameWorld);
 		o.RegisterDo (this, Events.RemovedFromGameWorld, RemovedFromGameWorld);
-		o.RegisterDo (this, Events.Clean, Clean);
-		o.RegisterDo (this, Events.TaskFinished, TaskFinished);
-		o.RegisterDo (this, Events.EditVisualObject, EditVisualObject);
+		o.RegisterDo<ObjectData> (this, Events.Clean, Clean);
+		o.RegisterDo<string, ObjectData> (this, Events.TaskFinished, TaskFinished);
+		o.RegisterDo<VisualObject> (this, Events.EditVisualObject, EditVisualObject);
 
 		spec = o.GetSpec().needsCleaning;
 	}

@@ -64,7 +64,7 @@ public class ObjectGrid : GridLayoutWrapperPanel
         return this;
     }
 
-    internal ObjectGrid Maskable(bool v)
+    internal ObjectGrid Maskable(bool v = true)
     {
         maskable = v;
         return this;

@@ -97,7 +97,7 @@ public class ObjectInfoButton : BasicButton
 	/// Rebinds this card to a spec. Build-menu cards show a money cost and an in-world count; other
 	/// cards show the unlock cost in that unlockable's point type.
 	/// </summary>
-	public ObjectInfoButton Spec(ObjectSpec spec, bool currentlyBeingResearched, bool interactable, bool buildMenu)
+	public ObjectInfoButton Spec(ObjectSpec spec, bool currentlyBeingResearched = false, bool interactable = true, bool buildMenu = false)
     {
 		this.spec = spec;
 

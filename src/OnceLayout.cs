@@ -17,7 +17,7 @@ public class OnceLayout: UIObject{
   public override void Style(){
   }
 
-  public OnceLayout AddUIObject(UIObject uiObject, float height, bool dontFillX = false){
+  public OnceLayout AddUIObject(UIObject uiObject, float height = 0, bool dontFillX = false){
     height = UIKit.ScaleYDimension(height);
     uiObject.rectTransform.SetParent(this.transform);
     // A height of 0 keeps the child's current rect height.

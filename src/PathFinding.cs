@@ -277,7 +277,7 @@ public class PathFinding
     }
 
 
-    public CoordPath GetPathBetween(Coord start, Coord destination, Parameters parameters)
+    public CoordPath GetPathBetween(Coord start, Coord destination, Parameters parameters = Parameters.None)
     {
         // need to check if we can go to the destination at all, otherwise we may get a path that borders the destination which we can't actually go to.
         if (!IsWalkable(destination))

@@ -1,4 +1,3 @@
-using Lost;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Unity.Collections;
 using Newtonsoft.Json;
 using TMPro;
 using UnityEngine.UI;

@@ -142,7 +142,7 @@ public class ScenarioData
   /// A null action list is a no-op, so sections and triggers may leave doOnStart, doOnComplete or
   /// doOnTrigger unset.
   /// </summary>
-  public void Do(ScenarioAction[] doList, ScenarioSection section)
+  public void Do(ScenarioAction[] doList, ScenarioSection section = null)
   {
     if (doList == null) { return; }
     foreach (var action in doList)

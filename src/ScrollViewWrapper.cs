@@ -49,7 +49,7 @@ public override void Style(){
 /// <summary>
 /// The scrollbar auto-hides when content fits, which scrollBarVisible reflects.
 /// </summary>
-public ScrollViewWrapper AddScrollBar(float width){
+public ScrollViewWrapper AddScrollBar(float width = 18){
 	GameObject go =  Backbone.instance.resourceManager.CreatePrefabGameObject("Scrollbar Vertical");
 	RectTransform rt = go.GetRectTransform();
 	rt.SetParent(this.rectTransform);

@@ -75,18 +75,18 @@ public class StaffData : ObjectDataChild
         o.RegisterDo(this, Events.Load, Load);
         o.RegisterDo<VisualObject>(this, Events.EditVisualObject, EditVisualObject);
         o.RegisterGet(this, Events.GetItem, GetItem);
-        o.RegisterDo(this, Events.SetItem, SetItem);
+        o.RegisterDo<string, int, int>(this, Events.SetItem, SetItem);
         o.RegisterDo(this, Events.ItemNotAvailable, ItemNotAvailable);
         o.RegisterGet(this, Events.GetItemCount, GetItemCount);
         o.RegisterGet(this, Events.GetItemCountMax, GetItemCountMax);
-        o.RegisterDo(this, Events.SetItemCount, SetItemCount);
+        o.RegisterDo<int>(this, Events.SetItemCount, SetItemCount);
         o.RegisterDo(this, Events.HomeTime, HomeTime);
         o.RegisterGet(this, Events.GetTaskPriorities, GetTaskPriorities);
-        o.RegisterGet(this, Events.GetTaskPriority, GetTaskPriority);
-        o.RegisterDo(this, Events.StartTask, StartTask);
-        o.RegisterDo(this, Events.StartTaskSeparateDifficulties, StartTaskSeparateDifficulties);
+        o.RegisterGet<string, int>(this, Events.GetTaskPriority, GetTaskPriority);
+        o.RegisterDo<string, int, int, string>(this, Events.StartTask, StartTask);
+        o.RegisterDo<string, AutoPrimitiveDictionary<int, int>, string>(this, Events.StartTaskSeparateDifficulties, StartTaskSeparateDifficulties);
         o.RegisterGet(this, Events.GetTaskProgress, GetTaskProgress);
-        o.RegisterGet(this, Events.IsAllowedToUseItem, IsAllowedToUseItem);
+        o.RegisterGet<string, bool>(this, Events.IsAllowedToUseItem, IsAllowedToUseItem);
         o.RegisterGet<int, bool>(this, Events.IsAllowedToDoSkillNumber, IsAllowedToDoSkillNumber);
     }
 

@@ -155,7 +155,7 @@ public class StaffTooltip : Layout
 		}
 	}
 
-	public void HideTooltip(ObjectData staff)
+	public void HideTooltip(ObjectData staff = null)
 	{
 		// Passing null hides unconditionally. Otherwise it only hides for the staff being shown,
 		// so a leftover hide request for an earlier staff member cannot close a newer tooltip.

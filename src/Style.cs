@@ -370,9 +370,9 @@ public class Style
         return this;
     }
 
-    public Style SetButtonColorBlock(uint normalColor, uint highlightedColor, uint pressedColor)
+    public Style SetButtonColorBlock(uint? normalColor, uint? highlightedColor, uint? pressedColor)
     {
-        return SetButtonColorBlock(ColorFromHex(normalColor), ColorFromHex(highlightedColor), ColorFromHex(pressedColor));
+        return SetButtonColorBlock(ColorFromHex(normalColor.Value), ColorFromHex(highlightedColor.Value), ColorFromHex(pressedColor.Value));
     }
 
     public Style SetButtonColorBlock(Color normalColor, Color highlightedColor, Color pressedColor)
@@ -397,9 +397,9 @@ public class Style
         return this;
     }
 
-    public Style SetFontColorBlock(uint normalColor, uint highlightedColor, uint pressedColor)
+    public Style SetFontColorBlock(uint? normalColor, uint? highlightedColor, uint? pressedColor)
     {
-        return SetFontColorBlock(ColorFromHex(normalColor), ColorFromHex(highlightedColor), ColorFromHex(pressedColor));
+        return SetFontColorBlock(ColorFromHex(normalColor.Value), ColorFromHex(highlightedColor.Value), ColorFromHex(pressedColor.Value));
     }
 
     public Style SetFontColorBlock(Color normalColor, Color highlightedColor, Color pressedColor)
@@ -422,9 +422,9 @@ public class Style
         return this;
     }
 
-    public Style SetIconColorBlock(uint normalColor, uint highlightedColor, uint pressedColor)
+    public Style SetIconColorBlock(uint? normalColor, uint? highlightedColor, uint? pressedColor)
     {
-        return SetIconColorBlock(ColorFromHex(normalColor), ColorFromHex(highlightedColor), ColorFromHex(pressedColor));
+        return SetIconColorBlock(ColorFromHex(normalColor.Value), ColorFromHex(highlightedColor.Value), ColorFromHex(pressedColor.Value));
     }
 
     public Style SetIconColorBlock(Color normalColor, Color highlightedColor, Color pressedColor)
@@ -501,9 +501,9 @@ public class Style
         }
     }
 
-    public Style SetToggleOnColor(uint toggleOnColor)
+    public Style SetToggleOnColor(uint? toggleOnColor)
     {
-        SetToggleOnColor(ColorFromHex(toggleOnColor));
+        SetToggleOnColor(ColorFromHex(toggleOnColor.Value));
         return this;
     }
 
@@ -523,9 +523,9 @@ public class Style
         }
     }
 
-    public Style SetCounterToggleOnColor(uint counterToggleOnColor)
+    public Style SetCounterToggleOnColor(uint? counterToggleOnColor)
     {
-        SetCounterToggleOnColor(ColorFromHex(counterToggleOnColor));
+        SetCounterToggleOnColor(ColorFromHex(counterToggleOnColor.Value));
         return this;
     }
 

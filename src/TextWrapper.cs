@@ -67,7 +67,7 @@ public virtual TextWrapper Text(string s){
 /// <summary>
 /// TextMeshPro margins are ordered left, top, right, bottom, unlike this method's parameters.
 /// </summary>
-public TextWrapper Margin(float left, float right, float top, float bottom){
+public TextWrapper Margin(float left = 0, float right = 0, float top = 0, float bottom = 0){
 	if(dontScale){
 		text.margin = new Vector4(left, top, right, bottom);
 	} else {

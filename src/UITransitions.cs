@@ -75,7 +75,7 @@ public static class UITransitions
     /// Always activates the object and starts from alpha 0, so it fades in even if it was already
     /// visible.
     /// </summary>
-    public static void FadeIn(GameObject go, float duration, Action callback, float delay = 0, bool blocksRaycasts = true)
+    public static void FadeIn(GameObject go, float duration, Action callback = null, float delay = 0, bool blocksRaycasts = true)
     {
         CanvasGroup cg = go.GetComponent<CanvasGroup>();
         if (cg == null)
@@ -101,7 +101,7 @@ public static class UITransitions
     /// Tweens to toColor and back to the colour captured at call time, taking twice duration in
     /// total.
     /// </summary>
-    public static void Flash(Image image, Color toColor, float duration, Action callback)
+    public static void Flash(Image image, Color toColor, float duration, Action callback = null)
     {
         Color oldColor = image.color;
         GoTweenChain tween = new GoTweenChain();
@@ -118,7 +118,7 @@ public static class UITransitions
     /// Ping-pongs alpha down by 0.5 and back endlessly; only StopTweens ends it and the colour is
     /// not restored.
     /// </summary>
-    internal static void FlashForever(TextWrapper textWrapper, float durationEachWay)
+    internal static void FlashForever(TextWrapper textWrapper, float durationEachWay = 0.5f)
     {
         Color oldColor = textWrapper.text.color;
         Color color = textWrapper.text.color.AddAlpha(-0.5f);

@@ -9,8 +9,8 @@ public class UglyEquipmentData : ObjectDataChild {
 	public UglyEquipmentData () {}
 	
 	public override void RegisterCallbacks () {
-		o.RegisterGet(this, Events.IsAttractedByMe, IsAttractedByMe);
-		o.RegisterDo(this, Events.AttractionViewedBy, AttractionViewedBy);
+		o.RegisterGet<ObjectData, bool>(this, Events.IsAttractedByMe, IsAttractedByMe);
+		o.RegisterDo<ObjectData>(this, Events.AttractionViewedBy, AttractionViewedBy);
     }
 
 	bool IsAttractedByMe (ObjectData guestObject) {

@@ -26,8 +26,8 @@ public class VendingMachineData : ObjectDataChild {
 	public override void RegisterCallbacks () {
 		o.RegisterDo(this, Events.Init, Init); 
 		o.RegisterDo(this, Events.Create, Create);
-		o.RegisterGet(this, Events.IsAttractedByMe, IsAttractedByMe);
-		o.RegisterDo(this, Events.AttractionViewedBy, AttractionViewedBy);
+		o.RegisterGet<ObjectData, bool>(this, Events.IsAttractedByMe, IsAttractedByMe);
+		o.RegisterDo<ObjectData>(this, Events.AttractionViewedBy, AttractionViewedBy);
 		
 		o.RegisterDo(this, Events.NewDay, NewDay);
 

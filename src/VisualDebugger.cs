@@ -20,6 +20,10 @@ public class VisualDebugger
 
 	int sectorCounter = 0;
 
+	public GameObject parent = new GameObject("VisualDebugger");
+
+	public List<MonoBehaviour> toDestroy = new List<MonoBehaviour>();
+
 	internal void Update()
 	{
 	}

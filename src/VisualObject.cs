@@ -380,7 +380,7 @@ public class VisualObject : MonoBehaviour
         }
     }
 
-    internal void DuplicateMeshes(string[] meshNames, float[][] positions, int upTo, bool countFirst)
+    internal void DuplicateMeshes(string[] meshNames, float[][] positions, int upTo, bool countFirst = false)
     {
         if (spec.fbx == null)
         {

@@ -35,10 +35,10 @@ public class WalkInsideData : ObjectDataChild {
 		o.OnUpdate += Update;
 		o.model.AddUpdateObject(o);
 
-		o.RegisterGet(this, Events.IsAttractedByMe, IsAttractedByMe);
-		o.RegisterDo(this, Events.AttractionViewedBy, AttractionViewedBy);
+		o.RegisterGet<ObjectData, bool>(this, Events.IsAttractedByMe, IsAttractedByMe);
+		o.RegisterDo<ObjectData>(this, Events.AttractionViewedBy, AttractionViewedBy);
 
-		o.RegisterDo(this, Events.BeingCleaned, BeingCleaned);
+		o.RegisterDo<bool>(this, Events.BeingCleaned, BeingCleaned);
 
 		spec = o.GetSpec().walkInside;
 	}

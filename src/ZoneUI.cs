@@ -5,7 +5,6 @@ using TMPro;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using I2.Loc;
 
 // parent UI element for the zone tool. 
 public class ZoneUI : UIObject

@@ -15,6 +15,7 @@ namespace ZalsaRix.Fbx {
             Ignore,
             LocalRotation,
             LocalTranslation,
+            UNKNOWN,
         }
 
         public enum Axis {

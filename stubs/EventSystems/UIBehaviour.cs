@@ -1,0 +1,14 @@
+// Stand-in for UnityEngine.EventSystems.UIBehaviour (Unity UI package): the base of UI components.
+namespace UnityEngine.EventSystems
+{
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void OnEnable() { }
+        protected virtual void OnDisable() { }
+
+        public virtual bool IsActive()
+        {
+            return isActiveAndEnabled;
+        }
+    }
+}
