@@ -275,6 +275,36 @@ public partial class ThoughtAnalysis : UIObject
         currentLogRows.Clear();
     }
 
+    /// <summary>
+    /// Model thread. A first row counts the guests inside; then one row per spec of the chosen
+    /// list (animals or decorations) standing in the aquarium, most seen first: how many stand,
+    /// their prestige value and the share of those guests who have seen the spec.
+    /// </summary>
+    List<ThoughtRow.Data> GetSummarisedInsights()
+    {
+        var model = ModelThread.model;
+        var guests = model.GetObjectsByTag("guest").Where(g => g.guest != null && g.guest.seen != null).ToList();
+        var counts = new AutoPrimitiveDictionary<ObjectSpec, int>();
+        foreach (var o in model.objects)
+        {
+            if (o.inGameWorld && (currentToggle == Tag.Animals ? o.animal != null : o.aquascaping != null))
+            {
+                counts[o.GetSpec()]++;
+            }
+        }
+
+        var rows = new List<ThoughtRow.Data> { new ThoughtRow.Data(SS.Get("guestsInAquarium", guests.Count.ToString().ColoriseText(guestColor)), -1) };
+        foreach (var spec in counts.Keys)
+        {
+            int p = guests.Count == 0 ? 0 : Mathf.RoundToInt(100f * guests.Count(g => g.guest.seen.unique.ContainsKey(spec.id)) / guests.Count);
+            var stats = spec.Get<AnimalStats>(Events.GetAnimalStats);
+            int value = stats != null && stats.prestige != null ? stats.prestige.value : 0;
+            rows.Add(new ThoughtRow.Data(SS.Get("thoughtInsight", counts[spec], SS.Get(spec.GetModifiedId()), value.ToStringWithSign().ColoriseText(Col(value)), ColorP(p)), GetSpecOrder(spec) + 100 - p));
+        }
+        rows.Sort();
+        return rows;
+    }
+
     static Color Col(int value)
     {
         if (value < 0)
