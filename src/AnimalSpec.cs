@@ -47,8 +47,8 @@ public class AnimalSpec : AbstractObjectSpec {
       stageNumber++;
       // Every stage but the last needs a growth time; the last must have none, since a zero growth
       // time marks the animal as fully grown.
-      if (stages.Count > stageNumber && stage.growthTime == 0) { Debug.LogError("Error: stage {0} of {1} does not have growthTime".Insert(stageNumber, spec.id)); }
-      if (stages.Count == stageNumber && stage.growthTime != 0) { Debug.LogError("Error: stage {0} (last stage) of {1} has a growthTime (it should not)".Insert(stageNumber, spec.id)); }
+      if (stages.Count > stageNumber && stage.growthTime == 0) { Debug.LogError("Error: stage {0} of {1} does not have growthTime".Insert((object)stageNumber, spec.id)); }
+      if (stages.Count == stageNumber && stage.growthTime != 0) { Debug.LogError("Error: stage {0} (last stage) of {1} has a growthTime (it should not)".Insert((object)stageNumber, spec.id)); }
     }
     if (spec.unlockable != null) {
       foreach(Stage stage in stages) {

@@ -234,7 +234,6 @@ public class AvailableStaffManager
             staff.priorities[skill] = 1;
         }
 
-        o.name = model.playerData.GetNewName("staff");
         staff.ManualCreatePostProcess();
         if (p.staffDescriptionFitter != null)
         {

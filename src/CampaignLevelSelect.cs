@@ -209,7 +209,7 @@ public class CampaignLevelSelect : BackgroundImage
 		if(Parameters.values.showDebugInfo)
 			js = Model.GetMapsJobSet(mapPaths,(m) => true, true);
 		else
-			js = Model.GetMapsJobSet(mapPaths,(m)=>!m.Contains("-") || GlobalSave.instance.ReachedCampaignLevel(m.TrimBeforeFinalSlash()), true);
+			js = Model.GetMapsJobSet(mapPaths,(m)=>!m.TrimBeforeFinalSlash().Contains("-") || GlobalSave.instance.ReachedCampaignLevel(m.TrimBeforeFinalSlash()), true);
 
 		// Maps are read on the thread pool; the results are used only after WaitUntilFinished.
 		js.DoJobsOnThreadPool ();
@@ -228,6 +228,7 @@ public class CampaignLevelSelect : BackgroundImage
 		foreach(Model model in levels)
 		{
 			LevelItem levelItem = levelItemPool.GetInstance<LevelItem>();
+			levelItems.Add(levelItem);
 			levelItem.SetModel (model);
 			levelItem.rectTransform.SetParent(grid.rectTransform);
 			// The thumbnail is the save path with ".sav" replaced by ".png".

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// A check box: a UI Toggle over a background, with a tick icon shown while checked. A click flips
-/// it; SetChecked sets it from code and calls the SetOnValueChanged actions only when asked to.
+/// it; SetChecked sets it from code and calls the SetOnValueChanged actions unless told to stay silent.
 /// </summary>
 public class CheckBox : UIObject
 {
@@ -39,9 +39,9 @@ public class CheckBox : UIObject
         return this;
     }
 
-    public void SetChecked(bool value, bool notify)
+    public void SetChecked(bool value, bool silent)
     {
-        if (notify) {
+        if (!silent) {
             toggle.isOn = value;
         } else {
             toggle.SetIsOnWithoutNotify(value);

@@ -33,7 +33,7 @@ public class EmergencyWarning : BasicButton
         background.preserveAspect = true;
         OnClick(this.JumpToNextWarning);
         OnHoverOver(this.ShowTooltip);
-        OnHoverOver(this.HideTooltip);
+        OnHoverOut(this.HideTooltip);
         this.tooltip = SS.Get("emergencyWarning");
     }
 

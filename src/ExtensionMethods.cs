@@ -34,11 +34,12 @@ public static class ExtensionMethods
     }
 
     /// <summary>
-    /// Localises every id.
+    /// Localises every id; an entry marked with a leading '*' (a name or a spec id, e.g. for a
+    /// message's model or info button) is kept as it is, without the mark.
     /// </summary>
     public static List<string> SSAll(this IEnumerable<string> ids)
     {
-        return ids.Select(id => SS.Get(id)).ToList();
+        return ids.Select(id => id.StartsWith("*") ? id.Substring(1) : SS.Get(id)).ToList();
     }
 
     public static string ColoriseText(this string text, Color color)
@@ -232,7 +233,7 @@ public static class ExtensionMethods
     /// <summary>
     /// min &lt;= value &lt;= max, or min &lt; value &lt; max when not inclusive.
     /// </summary>
-    public static bool IsBetween(this int value, int min, int max, bool inclusive = true)
+    public static bool IsBetween(this int value, int min, int max, bool inclusive = false)
     {
         return inclusive ? value >= min && value <= max : value > min && value < max;
     }

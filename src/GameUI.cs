@@ -24,6 +24,7 @@ public class GameUI : UIObject
     public NotificationBox notificationBox;
     public HandWindow hand;
     public NewMessage newMessage;
+    public EmergencyWarning emergencyWarning;
     public ConfirmationDialog dialog;
     public Dictionary<PointType, ResearchWindow> researchWindowByPointType;
 
@@ -44,6 +45,7 @@ public class GameUI : UIObject
             .Add(out topRightBar).Z(-500).Finish()
             .Add(out objectiveToggles).Z(-500).Finish()
             .Add(out gameBar).Z(-500).Finish()
+            .Add(out emergencyWarning).Z(-500).Finish()
             .Add(out ecologyWindow).PointType(PointType.Ecology).Z(-600).Finish()
             .Add(out scienceWindow).PointType(PointType.Science).Z(-615).Finish()
             .Add(out levelUpWindow).Z(-630).Finish()
@@ -68,6 +70,7 @@ public class GameUI : UIObject
         tooltip.gameObject.SetActive(false);
         staffTooltip.gameObject.SetActive(false);
         hand.gameObject.SetActive(false);
+        emergencyWarning.gameObject.SetActive(false);
         gameBar.ecologyBar.SetWindow(SingletonPrefab<Backbone>.instance.gameUI.ecologyWindow);
         gameBar.scienceBar.SetWindow(SingletonPrefab<Backbone>.instance.gameUI.scienceWindow);
         researchWindowByPointType = new Dictionary<PointType, ResearchWindow>
@@ -81,12 +84,18 @@ public class GameUI : UIObject
     {
     }
 
+    void Update()
+    {
+        UpdateValues();
+    }
+
     public void UpdateValues()
     {
         windowManager.UpdateValues();
         hand.UpdateValues();
         PipeConnectorTool.instance.UpdateLines();
         prestigeWindow.UpdateValues();
+        emergencyWarning.UpdateValues();
     }
 
     /// <summary>
@@ -95,6 +104,10 @@ public class GameUI : UIObject
     /// </summary>
     internal void AssignToGameUI(ObjectData o)
     {
+        if (o.animal != null)
+        {
+            RenderThread.Do(() => emergencyWarning.MonitorAnimal(o));
+        }
         if (o.HasSpec("pump"))
         {
             highlightManager.doOnHighlight[o] = DrawPipesTank;
@@ -196,6 +209,10 @@ public class GameUI : UIObject
 
     internal void UnassignFromGameUI(ObjectData o)
     {
+        if (o.animal != null)
+        {
+            RenderThread.Do(() => emergencyWarning.UnmonitorAnimal(o));
+        }
         if (o.HasSpec("pump") || o.HasSpec("tank"))
         {
             // Removal is deferred to the render thread, which is where the highlight dictionary is

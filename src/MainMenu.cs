@@ -112,6 +112,11 @@ public class MainMenu : UIObject
     private FlatTextImageToggleButton selectMod;
 
     /// <summary>
+    /// Edit mod window button, shown with Parameters.showEditor
+    /// </summary>
+    private FlatTextImageToggleButton editMod;
+
+    /// <summary>
     /// Campaign button
     /// </summary>
     private FlatTextImageToggleButton campaign;
@@ -308,8 +313,12 @@ public class MainMenu : UIObject
                 .Image("interface", 0.5f).Text(SS.Get("interfaceOptions")).OnValueChanged((b) => { optionsTab.OnTabChanged(optionsTab.interfaceOptions, b); }).Height(ButtonHeight)
             .Finish()
             .Add(out selectMod)
-                .SetToggleGroup(optionsTab.optionsToggleGroup)
+                .SetToggleGroup(modManagerTab.buttonGroup)
                 .Image("mod_icon", 0.5f).Text(SS.Get("selectMod")).OnValueChanged((b) => { modManagerTab.OnTabChanged(modManagerTab.selectMod, b); }).Height(ButtonHeight)
+            .Finish()
+            .Add(out editMod)
+                .SetToggleGroup(modManagerTab.buttonGroup)
+                .Image("mod_icon", 0.5f).Text(SS.Get("editMod")).OnValueChanged((b) => { modManagerTab.OnTabChanged(modManagerTab.editMod, b); }).Height(ButtonHeight)
             .Finish()
 
             .Add(out campaign)
@@ -362,6 +371,10 @@ public class MainMenu : UIObject
         HideMenuItems(optionsButtons);
 
         modManagerButtons.Add(selectMod);
+        if (SingletonPrefab<Backbone>.instance.store.parameters.showEditor)
+            modManagerButtons.Add(editMod);
+        else
+            editMod.gameObject.SetActive(false);
         HideMenuItems(modManagerButtons);
 
         newGameButtons.Add(campaign);

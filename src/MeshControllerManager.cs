@@ -4,7 +4,8 @@ using UnityEngine;
 /// <summary>
 /// Ticks the mesh animations of the visual objects that have any, once per frame from
 /// Backbone.Update. Objects off screen are skipped; objects the camera is zoomed out past (see
-/// CameraControl.IsZoomedOutLOD) are ticked every LODFrames frames with the time of those frames.
+/// CameraControl.IsZoomedOutLOD, with sizes scaled by the general detail level) are ticked every
+/// LODFrames frames with the time of those frames.
 /// </summary>
 public class MeshControllerManager
 {
@@ -42,7 +43,7 @@ public class MeshControllerManager
             {
                 continue;
             }
-            bool zoomedOut = worldCamera.IsZoomedOutLOD(vo.GetRoughSize());
+            bool zoomedOut = worldCamera.IsZoomedOutLOD(vo.GetRoughSize() * GraphicsOptions.generalDetailLevelFloat);
             if (zoomedOut && frame % LODFrames != 0)
             {
                 continue;

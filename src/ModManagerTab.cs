@@ -10,6 +10,7 @@ public class ModManagerTab : Layout
 {
 	public ToggleGroup buttonGroup;
 	public SelectMod selectMod;
+	public EditMod editMod;
 	Dictionary<ModInfo,bool> pendingModStatusChanges = new Dictionary<ModInfo, bool>();
 	ConfirmationDialog dialog;
 	List<ModInfo> pendingModOrder;
@@ -25,6 +26,8 @@ public class ModManagerTab : Layout
 		buttonGroup = gameObject.AddComponent<ToggleGroup> ();
 		Add(out selectMod).Finish();
 		selectMod.gameObject.SetActive(false);
+		Add(out editMod).Finish();
+		editMod.gameObject.SetActive(false);
 	}
 
 	public override void Style ()
@@ -40,11 +43,12 @@ public class ModManagerTab : Layout
 	public override void Dismiss ()
 	{
 		selectMod.Dismiss();
+		editMod.Dismiss();
 	}
 
 	internal void SaveAndReloadEditTab (bool forceRefresh = false)
 	{
-
+		editMod.SaveAndReload(forceRefresh);
 	}
 
 	internal void ModStatusUpdated (ModInfo modInfo, bool value)
@@ -75,6 +79,7 @@ public class ModManagerTab : Layout
 	internal void Load ()
 	{
 		SingletonPrefab<Backbone>.instance.mainMenu.ReturnCheck = ReturnCheck;
+		editMod.Load();
 	}
 
 	bool ReturnCheck ()

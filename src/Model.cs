@@ -177,7 +177,7 @@ public class Model
                             UIKit.OpenStyle(StyleSheet.Global);
                             UIKit.OpenStyle(StyleSheet.MainMenu);
                             UIKit.OpenStyle(StyleSheet.ConfirmationDialog);
-                            Backbone.instance.mainMenu.Add<ConfirmationDialog>()
+                            Backbone.instance.mainMenu.Add(out Backbone.instance.gameUI.dialog)
                                 .Title(SS.Get("saveWarningTitle"))
                                 .Text(SS.Get("saveWarningTitleText", GetSaveName(string.Empty).Replace('\\', '/').TrimEnd(4)))
                                 .FlatTextButton(SS.Get("ok"), null, true)

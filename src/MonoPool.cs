@@ -3,8 +3,9 @@ using UnityEngine;
 
 /// <summary>
 /// The VisualObjects of one spec, kept for reuse under the game scene. A returned object is
-/// deactivated and taken out of its VO collection; a reused one rejoins it, and the caller
-/// (VisualObject.CreateVOAt) activates and places it.
+/// deactivated and taken out of its VO collection; a reused one is active again and rejoins it
+/// (FBXData reassigns pooled objects to the scene without activating them), and the caller
+/// places it.
 /// </summary>
 public class MonoPool
 {
@@ -24,6 +25,7 @@ public class MonoPool
             // Objects destroyed while pooled (e.g. by GameScene.Clear) are skipped.
             if (pooled != null)
             {
+                pooled.gameObject.SetActive(true);
                 pooled.PulledFromMonoPoolForReuse();
                 return pooled;
             }

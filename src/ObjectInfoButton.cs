@@ -109,7 +109,7 @@ public class ObjectInfoButton : BasicButton
         }
         else
         {
-            cost.Text("{0}{1}".Insert(spec.unlockable.GetCost(ModelThread.model), Utility.PointSprite(spec.unlockable.type)));
+            cost.Text("{0}{1}".Insert(spec.unlockable.GetCost(ModelThread.model).ToString(), Utility.PointSprite(spec.unlockable.type)));
         }
 		Interactable(interactable);
         if (currentlyBeingResearched)

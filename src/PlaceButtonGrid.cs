@@ -219,6 +219,7 @@ public class PlaceButtonGrid : UIObject
         })) {
             ObjectInfoButton button = GetButton(spec);
             placeButtonGrid.AddUIObject(button, 123 * 3f + 10f, false);
+            infoButtons.Add(button);
         }
         yield break;
     }

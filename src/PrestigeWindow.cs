@@ -11,6 +11,7 @@ public class PrestigeWindow : Layout
 
 	private Tabs tabs;
 	private RecentThoughts recentThoughts;
+	private ThoughtAnalysis thoughtAnalysis;
 	private Spacer overview;
 	private CurrentRank currentRank;
 	private NextRank nextRank;
@@ -27,6 +28,7 @@ public class PrestigeWindow : Layout
 		OpenStyle(StyleSheet.ResearchWindowBackground).Add<BackgroundImage>().Height(700)
 			.Add(out normalStuff).Anchor(UIAnchor.StretchTop)
 				.Add(out recentThoughts).Anchor(0, 1, 0, 0.94f).Finish()
+				.Add(out thoughtAnalysis).Anchor(0, 1, 0, 0.94f).Finish()
 				.Add(out overview).Anchor(0, 1, 0, 0.94f)
 					.Add(out currentRank).Anchor(0, 1, 0.56f, 1f).Finish()
 					.Add(out nextRank).Anchor(0, 1, 0, 0.56f).Finish()
@@ -38,10 +40,11 @@ public class PrestigeWindow : Layout
 
 		rankUp.gameObject.SetActive(false);
 		recentThoughts.gameObject.SetActive(false);
+		thoughtAnalysis.gameObject.SetActive(false);
 		overview.gameObject.SetActive(false);
 
 		OpenStyle(StyleSheet.WindowTabs);
-		tabs.AddTextTab(SS.Get("overview"), overview.rectTransform).AddTextTab(SS.Get("recentThoughts"), recentThoughts.rectTransform);
+		tabs.AddTextTab(SS.Get("overview"), overview.rectTransform).AddTextTab(SS.Get("recentThoughts"), recentThoughts.rectTransform).AddTextTab(SS.Get("thoughtAnalysis"), thoughtAnalysis.rectTransform);
 		CloseStyle();
 		tabs.SelectTab(0);
 	}
@@ -61,6 +64,11 @@ public class PrestigeWindow : Layout
 			if (recentThoughts.gameObject.activeSelf)
 			{
 				ModelThread.Do(() => recentThoughts.UpdateValuesModelThread());
+			}
+
+			if (thoughtAnalysis.gameObject.activeSelf)
+			{
+				ModelThread.Do(() => thoughtAnalysis.UpdateValuesModelThread());
 			}
 
 			if (currentRank.gameObject.activeSelf)
@@ -120,6 +128,7 @@ public class PrestigeWindow : Layout
 		ModelThread.Do(() =>
 		{
 			recentThoughts.UpdateValuesModelThread();
+			thoughtAnalysis.UpdateValuesModelThread();
 			currentRank.UpdateValuesModelThread();
 			nextRank.UpdateValuesModelThread();
 		});
@@ -145,6 +154,7 @@ public class PrestigeWindow : Layout
     {
         UITransitions.FadeOut(gameObject);
         recentThoughts.OnDismiss();
+        thoughtAnalysis.OnDismiss();
 	
 	}
 

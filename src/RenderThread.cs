@@ -107,7 +107,8 @@ public static class RenderThread
     /// <summary>
     /// Called from Backbone.LateUpdate every frame. With no model thread running nothing else
     /// pushes, so the main thread hands over what was queued (from the menu, the loading jobs or
-    /// other threads) and runs it here.
+    /// other threads) and runs it here. Then what the frame queued for the model thread is handed
+    /// over to it in one batch.
     /// </summary>
     public static void LateUpdate()
     {
@@ -116,6 +117,7 @@ public static class RenderThread
             PushActions();
         }
         DoActions();
+        ModelThread.PushActions();
     }
 
     private static void DoActions()

@@ -6,10 +6,10 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The main menu's save/load page. Both modes list the player's saves (autosave first, then newest
-/// first); the rotation copies of the autosave are left out. In save mode the list leaves out the
-/// autosave too, a name can be typed for a new save, and a listed save is overwritten when
-/// clicked; in load mode a click loads the save.
+/// The main menu's save/load page. Both modes list the player's saves with their thumbnails
+/// (autosave first, then newest first); the rotation copies of the autosave are left out. In save
+/// mode the list leaves out the autosave too, a name can be typed for a new save, and a listed save
+/// is overwritten when clicked; in load mode a click loads the save.
 /// </summary>
 public class SaveLoadTab : Layout
 {
@@ -63,6 +63,7 @@ public class SaveLoadTab : Layout
         OpenStyle(StyleSheet.SaveItem);
         FlatTextButton item;
         table.Add(out item).Height(60).Finish();
+        item.Add<RawImageWrapper>().Anchor(UIAnchor.MiddleLeft).Pivot(UIAnchor.MiddleLeft).Finish();
         item.OnClick(() => Choose(item.id));
         CloseStyle();
         CloseStyle();
@@ -125,6 +126,10 @@ public class SaveLoadTab : Layout
             item.rectTransform.SetAsLastSibling();
             item.id = name;
             item.Text(name + "   <size=70%>" + File.GetLastWriteTime(model.fullPath).ToString("g", SingletonPrefab<Backbone>.instance.store.GetCulture()) + "</size>");
+            // The thumbnail fills the row's height at the screen's aspect.
+            RawImageWrapper thumb = item.GetComponentInChildren<RawImageWrapper>();
+            thumb.CleanUp();
+            SingletonPrefab<Backbone>.instance.StartCoroutine(Utility.GetTextureFromDisc(Model.GetThumbName(name), tex => { if (tex != null && thisListing == listing) thumb.Texture(tex, 107); }));
         }
     }
 

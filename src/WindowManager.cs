@@ -13,6 +13,7 @@ public class WindowManager : UIObject
     public ObjectivesWindow objectivesWindow;
     public StaffWindow staffWindow;
     public CashflowWindow cashflowWindow;
+    public AnimalWindow animalWindow;
     public ObjectPoolContainer objectWindowPool;
     public List<ObjectWindow> activeObjectWindows = new List<ObjectWindow>();
 
@@ -34,10 +35,12 @@ public class WindowManager : UIObject
             .Add(out staffWindow).Finish()
             .Add(out cashflowWindow).Finish()
             .Add(out objectivesWindow).Finish()
+            .Add(out animalWindow).Finish()
         .CloseStyle();
         staffWindow.gameObject.SetActive(false);
         cashflowWindow.gameObject.SetActive(false);
         objectivesWindow.gameObject.SetActive(false);
+        animalWindow.gameObject.SetActive(false);
     }
 
     public override void Style()
@@ -57,7 +60,7 @@ public class WindowManager : UIObject
 
     /// <summary>
     /// Shows the object in its window, in the pinned object window, or in a new window placed at
-    /// the default spot, and returns that window.
+    /// the default spot, and returns that window (null when it closed the window instead).
     /// </summary>
     public ObjectWindow OpenWindow(ObjectData o)
     {
@@ -66,6 +69,12 @@ public class WindowManager : UIObject
             return null;
         }
         ObjectWindow window = GetObjectWindowAssociatedWithObject(o);
+        // Selecting a shown object again closes its window unless the player keeps it open.
+        if (window != null && GlobalSave.instance.GetGenericSetting("secondTimeSelected", "closeWindow") == "closeWindow")
+        {
+            window.Dismiss();
+            return null;
+        }
         if (window == null)
         {
             window = activeObjectWindows.Find(w => pinnedWindows.Contains(w));

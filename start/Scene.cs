@@ -44,14 +44,15 @@ public static class Scene
         GameObject camera = new GameObject("Camera");
         camera.transform.SetParent(worldCamera.transform, false);
         camera.tag = "MainCamera";
-        camera.AddComponent<Camera>();
+        // The world is seen through orthographic cameras; zoomFactor is their size.
+        camera.AddComponent<Camera>().orthographic = true;
         camera.AddComponent<TakeScreenshotCamera>();
         camera.AddComponent<BlurOptimized>();
         camera.AddComponent<ColorCorrectionCurves>();
 
         GameObject worldUICamera = new GameObject("WorldUICamera");
         worldUICamera.transform.SetParent(camera.transform, false);
-        worldUICamera.AddComponent<Camera>();
+        worldUICamera.AddComponent<Camera>().orthographic = true;
 
         GameObject listener = new GameObject("Listener");
         listener.transform.SetParent(camera.transform, false);
@@ -79,14 +80,12 @@ public static class Scene
         GameObject content = new GameObject("Content");
         content.AddComponent<RectTransform>();
         content.transform.SetParent(viewport.transform, false);
-        viewport.SetActive(false);
         Resources.Register("Prefabs/Viewport", viewport);
 
         GameObject scrollbar = new GameObject("Scrollbar Vertical");
         scrollbar.AddComponent<RectTransform>();
         scrollbar.AddComponent<Image>();
         scrollbar.AddComponent<Scrollbar>();
-        scrollbar.SetActive(false);
         Resources.Register("Prefabs/Scrollbar Vertical", scrollbar);
     }
 }

@@ -10,6 +10,16 @@ namespace WindowComponents
     {
         protected override string titleKey { get { return "animal"; } }
 
+        /// <summary>
+        /// Under the values, a button opens the list of all the aquarium's animals.
+        /// </summary>
+        public override void CreateUI()
+        {
+            base.CreateUI();
+            WindowManager windows = Backbone.instance.gameUI.windowManager;
+            Add<FlatTextButton>().Text(SS.Get("animalWindowTitle")).OnClick(() => windows.OpenWindow(windows.animalWindow)).Height(30f).Finish();
+        }
+
         protected override bool Has(ObjectData o)
         {
             return o.animal != null;

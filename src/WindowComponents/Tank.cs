@@ -11,6 +11,18 @@ namespace WindowComponents
     {
         protected override string titleKey { get { return "tank"; } }
 
+        PrestigeChanceList chances;
+
+        /// <summary>
+        /// Under the values, the chance that a guest enjoys each kind of animal and decoration in
+        /// the tank.
+        /// </summary>
+        public override void CreateUI()
+        {
+            base.CreateUI();
+            Add(out chances).Finish();
+        }
+
         protected override bool Has(ObjectData o)
         {
             return o.tank != null;
@@ -31,6 +43,7 @@ namespace WindowComponents
             values.Add(Line("lighting", "{0} / {1}".Insert(o.tank.GetLighting(), o.tank.HighestLightingReq())));
             values.Add(Line("heating", o.tank.GetHeatingXofY()));
             values.Add(Line("chilling", o.tank.GetChillingXofY()));
+            chances.SetTankObject(o);
         }
     }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
         /// <summary>Folder holding GameData and Resources; the start points it at Assets/.</summary>
         public static string dataPath { get; set; } = Path.Combine(Directory.GetCurrentDirectory(), "Assets").Replace('\\', '/');
         public static string persistentDataPath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), companyName, productName).Replace('\\', '/');
-        public static string streamingAssetsPath => dataPath + "/StreamingAssets";
         public static int targetFrameRate { get; set; } = -1;
         public static bool isPlaying => true;
         public static bool isEditor => false;
@@ -64,25 +63,17 @@ namespace UnityEngine
     /// <summary>Log and warnings go to standard output, errors and exceptions to standard error. Drawing calls do nothing.</summary>
     public static class Debug
     {
-        public static bool isDebugBuild => false;
-        public static void Log(object message) => Console.Out.WriteLine(message);
+        public static void Log(object message) => Console.Out.WriteLine(message?.ToString());
         public static void Log(object message, Object context) => Log(message);
         public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Console.Out.WriteLine("Warning: " + message);
         public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
         public static void LogError(object message, Object context) => LogError(message);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
-        public static void LogException(Exception exception) => Console.Error.WriteLine(exception);
+        public static void LogException(Exception exception) => Console.Error.WriteLine(exception?.ToString());
         public static void LogException(Exception exception, Object context) => LogException(exception);
         public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) LogError(message); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
-        public static void Break() { }
     }
 
     public static class Resources
@@ -169,7 +160,6 @@ namespace UnityEngine
         }
 
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
-        public static void UnloadAsset(Object assetToUnload) { }
         internal static void Reset() { registered.Clear(); blanks.Clear(); }
     }
 

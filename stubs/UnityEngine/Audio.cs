@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's audio types: AudioSource, AudioClip and AudioListener hold their values and play nothing.
+// Stand-in for UnityEngine's audio types: AudioSource and AudioClip hold their values and play nothing.
 using System;
 
 namespace UnityEngine
@@ -24,17 +24,14 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public bool mute { get; set; }
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
-        public float panStereo { get; set; }
         public float spatialBlend { get; set; }
         public float spread { get; set; }
         public float dopplerLevel { get; set; } = 1f;
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
         public int priority { get; set; } = 128;
-        public bool ignoreListenerPause { get; set; }
         public float time
         {
             get => playing ? (loop && clip != null && clip.length > 0f ? (Time.unscaledTime - startedAt) % clip.length : Time.unscaledTime - startedAt) : 0f;
@@ -46,19 +43,10 @@ namespace UnityEngine
         void OnDisable() => Stop();
         public void Play() { playing = true; paused = false; startedAt = Time.unscaledTime; }
         public void Play(ulong delay) => Play();
-        public void PlayDelayed(float delay) { Play(); startedAt += delay; }
         public void PlayOneShot(AudioClip clip) { }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
         public void Pause() => paused = true;
-        public void UnPause() => paused = false;
         public void Stop() { playing = false; paused = false; }
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
     }
 
-    public sealed class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
-    }
 }

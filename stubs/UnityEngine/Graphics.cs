@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's presentation types (Camera, Canvas, CanvasGroup, meshes, materials, shaders, textures,
-// sprites, lights, GL, Graphics, QualitySettings, ScreenCapture, ImageConversion) and Physics ray casts. Presentation
+// sprites, fonts, GL, Graphics, QualitySettings, ScreenCapture, ImageConversion) and Physics ray casts. Presentation
 // holds its values and draws nothing; Camera ray math and Physics.Raycast against collider bounds are real.
 using System;
 using System.Collections.Generic;
@@ -29,22 +29,15 @@ namespace UnityEngine
         public Color backgroundColor { get; set; } = new Color(0.192f, 0.302f, 0.475f, 0f);
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
         public RenderTexture targetTexture { get; set; }
-        public bool allowHDR { get; set; }
-        public bool allowMSAA { get; set; }
-        public bool useOcclusionCulling { get; set; } = true;
-        public Matrix4x4 projectionMatrix { get; set; } = Matrix4x4.identity;
         float? m_Aspect;
 
-        public static Camera main => Object.FindObjectsOfType(typeof(Camera)).Cast<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera"));
+        public static Camera main => Object.FindObjectsOfType(typeof(Camera)).Cast<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
         public static Camera current => main;
-        public static Camera[] allCameras => Object.FindObjectsOfType(typeof(Camera)).Cast<Camera>().ToArray();
-        public static int allCamerasCount => allCameras.Length;
 
         public int pixelWidth => targetTexture != null ? targetTexture.width : Mathf.RoundToInt(Screen.width * rect.width);
         public int pixelHeight => targetTexture != null ? targetTexture.height : Mathf.RoundToInt(Screen.height * rect.height);
         public Rect pixelRect => new Rect(rect.x * Screen.width, rect.y * Screen.height, pixelWidth, pixelHeight);
         public float aspect { get => m_Aspect ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f); set => m_Aspect = value; }
-        public void ResetAspect() => m_Aspect = null;
 
         /// <summary>World to camera space: the inverse of the camera's position and rotation, with z flipped (OpenGL convention).</summary>
         public Matrix4x4 worldToCameraMatrix
@@ -109,16 +102,8 @@ namespace UnityEngine
         public Camera worldCamera { get; set; }
         public float scaleFactor { get; set; } = 1f;
         public float referencePixelsPerUnit { get; set; } = 100f;
-        public float planeDistance { get; set; } = 100f;
         public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public bool overrideSorting { get; set; }
-        public bool pixelPerfect { get; set; }
-        public bool isRootCanvas => rootCanvas == this;
-        public Canvas rootCanvas { get { Canvas c = this; for (Transform t = transform.parent; t != null; t = t.parent) if (t.GetComponent<Canvas>() is Canvas p) c = p; return c; } }
         public Rect pixelRect => renderMode == RenderMode.ScreenSpaceCamera && worldCamera != null ? worldCamera.pixelRect : new Rect(0f, 0f, Screen.width, Screen.height);
-        public static void ForceUpdateCanvases() { }
     }
 
     public sealed class CanvasGroup : Behaviour
@@ -127,46 +112,6 @@ namespace UnityEngine
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
         public bool ignoreParentGroups { get; set; }
-    }
-
-    public sealed class CanvasRenderer : Component
-    {
-        Color m_Color = Color.white;
-        public bool cull { get; set; }
-        public bool cullTransparentMesh { get; set; }
-        public int materialCount { get; set; }
-        public void SetColor(Color color) => m_Color = color;
-        public Color GetColor() => m_Color;
-        public void SetAlpha(float alpha) => m_Color.a = alpha;
-        public float GetAlpha() => m_Color.a;
-        public void Clear() { }
-    }
-
-    public static class RectTransformUtility
-    {
-        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam == null ? (Vector2)worldPoint : (Vector2)cam.WorldToScreenPoint(worldPoint);
-
-        /// <summary>Screen point to the rect's local space: overlay canvases (cam null) have world = screen pixels; otherwise a ray meets the rect's plane.</summary>
-        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
-        {
-            localPoint = Vector2.zero;
-            if (!ScreenPointToWorldPointInRectangle(rect, screenPoint, cam, out Vector3 world)) return false;
-            localPoint = rect.InverseTransformPoint(world);
-            return true;
-        }
-        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
-        {
-            worldPoint = screenPoint;
-            if (cam == null) return true;
-            Ray ray = cam.ScreenPointToRay(screenPoint);
-            Plane plane = new Plane(rect.rotation * Vector3.back, rect.position);
-            if (!plane.Raycast(ray, out float enter)) return false;
-            worldPoint = ray.GetPoint(enter);
-            return true;
-        }
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) =>
-            ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 local) && rect.rect.Contains(local);
     }
 
     [Serializable]
@@ -198,7 +143,6 @@ namespace UnityEngine
         internal int m_Width, m_Height;
         public virtual int width { get => m_Width; set => m_Width = value; }
         public virtual int height { get => m_Height; set => m_Height = value; }
-        public Vector2 texelSize => new Vector2(1f / width, 1f / height);
     }
 
     /// <summary>Holds its pixels (row 0 at the bottom) so GetPixel/SetPixel/ReadPixels/EncodeToPNG work on values.</summary>
@@ -206,17 +150,12 @@ namespace UnityEngine
     {
         internal Color[] pixels;
         public TextureFormat format { get; private set; }
-        public int mipmapCount => 1;
-        public bool isReadable => true;
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { m_Width = width; m_Height = height; format = textureFormat; pixels = new Color[width * height]; }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain) { }
         internal override Object CloneAsset() { Texture2D t = (Texture2D)base.CloneAsset(); t.pixels = (Color[])pixels.Clone(); return t; }
-        public static Texture2D whiteTexture { get { Texture2D t = new Texture2D(4, 4); t.SetPixels(Enumerable.Repeat(Color.white, 16).ToArray()); return t; } }
-        public static Texture2D blackTexture => new Texture2D(4, 4);
 
         public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, m_Height - 1) * m_Width + Mathf.Clamp(x, 0, m_Width - 1)];
-        public Color GetPixelBilinear(float u, float v) => GetPixel((int)(u * m_Width), (int)(v * m_Height));
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) pixels[y * m_Width + x] = color; }
         public Color[] GetPixels() => (Color[])pixels.Clone();
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
@@ -230,12 +169,9 @@ namespace UnityEngine
         {
             for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
         }
-        public Color32[] GetPixels32() => pixels.Select(c => (Color32)c).ToArray();
-        public void SetPixels32(Color32[] colors) { for (int i = 0; i < Math.Min(colors.Length, pixels.Length); i++) pixels[i] = colors[i]; }
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
         public bool Resize(int width, int height) { m_Width = width; m_Height = height; pixels = new Color[width * height]; return true; }
-        public bool Reinitialize(int width, int height) => Resize(width, height);
 
         /// <summary>Copies from RenderTexture.active (a blank screen when none is active) into this texture at destX, destY.</summary>
         public void ReadPixels(Rect source, int destX, int destY)
@@ -254,15 +190,10 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public int antiAliasing { get; set; } = 1;
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { m_Width = width; m_Height = height; this.depth = depth; this.format = format; }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) => new RenderTexture(width, height, depthBuffer);
-        public static void ReleaseTemporary(RenderTexture temp) => temp?.Release();
         public bool Create() { buffer = buffer ?? new Color[m_Width * m_Height]; return true; }
-        public bool IsCreated() => buffer != null;
         public void Release() => buffer = null;
-        public void DiscardContents() { }
         internal void Fill(Color c) { Create(); for (int i = 0; i < buffer.Length; i++) buffer[i] = c; }
         internal Color Get(int x, int y) => buffer == null || x < 0 || y < 0 || x >= m_Width || y >= m_Height ? Color.clear : buffer[y * m_Width + x];
     }
@@ -271,10 +202,8 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
-        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f));
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
             new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
@@ -285,19 +214,11 @@ namespace UnityEngine
         static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
         static readonly Dictionary<int, object> globals = new Dictionary<int, object>();
-        public bool isSupported => true;
         public int renderQueue { get; set; } = 2000;
         public static Shader Find(string name) { if (!shaders.TryGetValue(name, out Shader s)) shaders[name] = s = new Shader { name = name }; return s; }
         public static int PropertyToID(string name) { if (!ids.TryGetValue(name, out int id)) ids[name] = id = ids.Count + 1; return id; }
         public static void SetGlobalFloat(int nameID, float value) => globals[nameID] = value;
         public static void SetGlobalFloat(string name, float value) => SetGlobalFloat(PropertyToID(name), value);
-        public static float GetGlobalFloat(int nameID) => globals.TryGetValue(nameID, out object v) && v is float f ? f : 0f;
-        public static float GetGlobalFloat(string name) => GetGlobalFloat(PropertyToID(name));
-        public static void SetGlobalColor(string name, Color value) => globals[PropertyToID(name)] = value;
-        public static void SetGlobalVector(string name, Vector4 value) => globals[PropertyToID(name)] = value;
-        public static void SetGlobalTexture(string name, Texture value) => globals[PropertyToID(name)] = value;
-        public static void EnableKeyword(string keyword) { }
-        public static void DisableKeyword(string keyword) { }
     }
 
     /// <summary>Holds shader properties by id; "_Color" backs color and "_MainTex" mainTexture.</summary>
@@ -314,38 +235,21 @@ namespace UnityEngine
         public int renderQueue { get => m_RenderQueue ?? shader?.renderQueue ?? 2000; set => m_RenderQueue = value; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
-        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
-        public string[] shaderKeywords { get => keywords.ToArray(); set => keywords = new HashSet<string>(value); }
-        public int passCount => 1;
         T Get<T>(int id, T def) => props.TryGetValue(id, out object v) && v is T t ? t : def;
-        public bool HasProperty(string name) => props.ContainsKey(Shader.PropertyToID(name));
-        public bool HasProperty(int nameID) => props.ContainsKey(nameID);
         public void SetFloat(string name, float value) => props[Shader.PropertyToID(name)] = value;
         public void SetFloat(int nameID, float value) => props[nameID] = value;
         public float GetFloat(string name) => Get(Shader.PropertyToID(name), 0f);
         public float GetFloat(int nameID) => Get(nameID, 0f);
-        public void SetInt(string name, int value) => SetFloat(name, value);
-        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-        public int GetInt(string name) => (int)GetFloat(name);
         public void SetColor(string name, Color value) => props[Shader.PropertyToID(name)] = value;
         public void SetColor(int nameID, Color value) => props[nameID] = value;
         public Color GetColor(string name) => Get(Shader.PropertyToID(name), Color.white);
         public Color GetColor(int nameID) => Get(nameID, Color.white);
-        public void SetVector(string name, Vector4 value) => props[Shader.PropertyToID(name)] = value;
-        public void SetVector(int nameID, Vector4 value) => props[nameID] = value;
-        public Vector4 GetVector(string name) => Get(Shader.PropertyToID(name), Vector4.zero);
         public void SetTexture(string name, Texture value) => props[Shader.PropertyToID(name)] = value;
         public void SetTexture(int nameID, Texture value) => props[nameID] = value;
         public Texture GetTexture(string name) => Get<Texture>(Shader.PropertyToID(name), null);
         public Texture GetTexture(int nameID) => Get<Texture>(nameID, null);
-        public void SetTextureOffset(string name, Vector2 value) => props[Shader.PropertyToID(name + "_ST_offset")] = value;
-        public Vector2 GetTextureOffset(string name) => Get(Shader.PropertyToID(name + "_ST_offset"), Vector2.zero);
-        public void SetTextureScale(string name, Vector2 value) => props[Shader.PropertyToID(name + "_ST_scale")] = value;
-        public Vector2 GetTextureScale(string name) => Get(Shader.PropertyToID(name + "_ST_scale"), Vector2.one);
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
         public bool SetPass(int pass) => pass == 0;
         public void CopyPropertiesFromMaterial(Material mat) { props = new Dictionary<int, object>(mat.props); keywords = new HashSet<string>(mat.keywords); }
     }
@@ -360,7 +264,6 @@ namespace UnityEngine
         public float GetFloat(string name) => props.TryGetValue(Shader.PropertyToID(name), out object v) && v is float f ? f : 0f;
         public void SetColor(string name, Color value) => props[Shader.PropertyToID(name)] = value;
         public void SetColor(int nameID, Color value) => props[nameID] = value;
-        public void SetVector(string name, Vector4 value) => props[Shader.PropertyToID(name)] = value;
         public void SetTexture(string name, Texture value) => props[Shader.PropertyToID(name)] = value;
     }
 
@@ -371,51 +274,29 @@ namespace UnityEngine
         List<int[]> subMeshes = new List<int[]> { new int[0] };
         public Vector3[] vertices { get => (Vector3[])m_Vertices.Clone(); set => m_Vertices = (Vector3[])(value ?? new Vector3[0]).Clone(); }
         public Vector3[] normals { get; set; } = new Vector3[0];
-        public Vector4[] tangents { get; set; } = new Vector4[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
-        public Vector2[] uv2 { get; set; } = new Vector2[0];
         public Color[] colors { get; set; } = new Color[0];
-        public Color32[] colors32 { get => colors.Select(c => (Color32)c).ToArray(); set => colors = value.Select(c => (Color)c).ToArray(); }
         public Bounds bounds { get; set; }
         public Rendering.IndexFormat indexFormat { get; set; }
-        public int vertexCount => m_Vertices.Length;
         public int subMeshCount { get => subMeshes.Count; set { while (subMeshes.Count < value) subMeshes.Add(new int[0]); if (value < subMeshes.Count) subMeshes.RemoveRange(value, subMeshes.Count - value); } }
         public int[] triangles { get => subMeshes.SelectMany(s => s).ToArray(); set { subMeshes = new List<int[]> { (int[])value.Clone() }; } }
-        public bool isReadable => true;
         internal override Object CloneAsset() { Mesh m = (Mesh)base.CloneAsset(); m.subMeshes = subMeshes.Select(s => (int[])s.Clone()).ToList(); return m; }
         public void SetTriangles(int[] triangles, int submesh) { subMeshCount = Math.Max(subMeshCount, submesh + 1); subMeshes[submesh] = (int[])triangles.Clone(); }
         public void SetTriangles(int[] triangles, int submesh, bool calculateBounds) { SetTriangles(triangles, submesh); if (calculateBounds) RecalculateBounds(); }
         public void SetTriangles(List<int> triangles, int submesh) => SetTriangles(triangles.ToArray(), submesh);
         public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds) => SetTriangles(triangles.ToArray(), submesh, calculateBounds);
-        public int[] GetTriangles(int submesh) => (int[])subMeshes[submesh].Clone();
         public void SetVertices(List<Vector3> inVertices) => m_Vertices = inVertices.ToArray();
         public void SetNormals(List<Vector3> inNormals) => normals = inNormals.ToArray();
         public void SetColors(List<Color> inColors) => colors = inColors.ToArray();
-        public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); else uv2 = uvs.ToArray(); }
-        public void GetVertices(List<Vector3> vertices) { vertices.Clear(); vertices.AddRange(m_Vertices); }
+        public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); }
         public void Clear() => Clear(true);
-        public void Clear(bool keepVertexLayout) { m_Vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; uv2 = new Vector2[0]; colors = new Color[0]; tangents = new Vector4[0]; subMeshes = new List<int[]> { new int[0] }; bounds = new Bounds(); }
-        public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
-        public void RecalculateTangents() { }
-        public void Optimize() { }
+        public void Clear(bool keepVertexLayout) { m_Vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0]; subMeshes = new List<int[]> { new int[0] }; bounds = new Bounds(); }
         public void RecalculateBounds()
         {
             if (m_Vertices.Length == 0) { bounds = new Bounds(); return; }
             Bounds b = new Bounds(m_Vertices[0], Vector3.zero);
             foreach (Vector3 v in m_Vertices) b.Encapsulate(v);
             bounds = b;
-        }
-        public void RecalculateNormals()
-        {
-            Vector3[] n = new Vector3[m_Vertices.Length];
-            foreach (int[] s in subMeshes)
-                for (int i = 0; i + 2 < s.Length; i += 3)
-                {
-                    Vector3 f = Vector3.Cross(m_Vertices[s[i + 1]] - m_Vertices[s[i]], m_Vertices[s[i + 2]] - m_Vertices[s[i]]);
-                    n[s[i]] += f; n[s[i + 1]] += f; n[s[i + 2]] += f;
-                }
-            normals = n.Select(v => v.normalized).ToArray();
         }
     }
 
@@ -431,12 +312,9 @@ namespace UnityEngine
         Material[] m_Materials = new Material[0];
         bool m_Enabled = true;
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public bool isVisible => m_Enabled && gameObject.activeInHierarchy;
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
         public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
         public Material sharedMaterial { get => m_Materials.Length > 0 ? m_Materials[0] : null; set => m_Materials = value == null ? new Material[0] : new[] { value }; }
         public Material material { get => sharedMaterial; set => sharedMaterial = value; }
         public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set => m_Materials = (Material[])(value ?? new Material[0]).Clone(); }
@@ -459,20 +337,14 @@ namespace UnityEngine
     public sealed class GL
     {
         public const int TRIANGLES = 4, TRIANGLE_STRIP = 5, QUADS = 7, LINES = 1, LINE_STRIP = 2;
-        public static Matrix4x4 modelview { get; set; } = Matrix4x4.identity;
         public static void Begin(int mode) { }
         public static void End() { }
         public static void Color(Color c) { }
         public static void Vertex(Vector3 v) { }
-        public static void Vertex3(float x, float y, float z) { }
-        public static void TexCoord2(float x, float y) { }
         public static void PushMatrix() { }
         public static void PopMatrix() { }
         public static void LoadIdentity() { }
-        public static void LoadOrtho() { }
-        public static void LoadPixelMatrix() { }
         public static void MultMatrix(Matrix4x4 m) { }
-        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
     }
 
     public sealed class Graphics
@@ -480,20 +352,11 @@ namespace UnityEngine
         public static void Blit(Texture source, RenderTexture dest) { }
         public static void Blit(Texture source, RenderTexture dest, Material mat) { }
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { }
-        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { }
-        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
     }
 
     public sealed class QualitySettings
     {
         public static ShadowQuality shadows { get; set; } = ShadowQuality.All;
-        public static float shadowDistance { get; set; } = 150f;
-        public static int antiAliasing { get; set; }
-        public static int vSyncCount { get; set; } = 1;
-        public static string[] names => new[] { "Low", "Medium", "High" };
-        static int level = 2;
-        public static int GetQualityLevel() => level;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => level = index;
     }
 
     public static class ScreenCapture
@@ -505,7 +368,6 @@ namespace UnityEngine
             int s = Math.Max(1, superSize);
             File.WriteAllBytes(filename, new Texture2D(Screen.width * s, Screen.height * s).EncodeToPNG());
         }
-        public static Texture2D CaptureScreenshotAsTexture() => new Texture2D(Screen.width, Screen.height);
     }
 
     public static class ImageConversion
@@ -535,8 +397,6 @@ namespace UnityEngine
             Chunk(png, "IEND", new byte[0]);
             return png.ToArray();
         }
-        public static byte[] EncodeToJPG(this Texture2D tex) => EncodeToPNG(tex);
-        public static byte[] EncodeToJPG(this Texture2D tex, int quality) => EncodeToPNG(tex);
 
         /// <summary>Takes the size from a PNG or JPEG header (pixels stay blank); false when the data is neither.</summary>
         public static bool LoadImage(this Texture2D tex, byte[] data) => LoadImage(tex, data, false);
@@ -595,7 +455,6 @@ namespace UnityEngine
     public sealed class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
         public override Bounds bounds => sharedMesh == null ? base.bounds : Physics.WorldBounds(transform, sharedMesh.bounds);
     }
 
@@ -603,12 +462,8 @@ namespace UnityEngine
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~4;
-        public const int IgnoreRaycastLayer = 4;
-        public const int AllLayers = -1;
         public static bool autoSimulation { get; set; } = true;
         public static bool queriesHitTriggers { get; set; } = true;
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-        public static void Simulate(float step) { }
 
         internal static Bounds WorldBounds(Transform t, Bounds local)
         {

@@ -14,14 +14,9 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; private set; }
         public static Vector2 mouseScrollDelta => scroll;
-        public static bool mousePresent => true;
         public static bool anyKey => held.Count > 0;
         public static bool anyKeyDown => down.Count > 0;
         public static string inputString => frameString;
-        public static bool touchSupported => false;
-        public static int touchCount => 0;
-        public static string compositionString => "";
-        public static bool imeIsSelected => false;
 
         /// <summary>Harness: presses or releases a key (mouse buttons are KeyCode.Mouse0..6).</summary>
         public static void SetKey(KeyCode key, bool pressed) { if (pressed) held.Add(key); else held.Remove(key); }
@@ -43,7 +38,6 @@ namespace UnityEngine
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0f;
         public static float GetAxisRaw(string axisName) => GetAxis(axisName);
         public static bool GetButton(string buttonName) => GetAxis(buttonName) != 0f;
-        public static void ResetInputAxes() { axes.Clear(); held.Clear(); }
 
         /// <summary>Names as Unity's input manager spells them ("left shift", "a", "[1]", "return" ...).</summary>
         static KeyCode Parse(string name)

@@ -127,16 +127,11 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        public static float timeSinceLevelLoad => time;
         public static float realtimeSinceStartup { get; internal set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime => time;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
-        public static float smoothDeltaTime => deltaTime;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
         public static int captureFramerate { get; set; }
-        public static float captureDeltaTime { get => captureFramerate > 0 ? 1f / captureFramerate : 0f; set => captureFramerate = value > 0f ? Mathf.RoundToInt(1f / value) : 0; }
 
         internal static void Reset()
         {
@@ -172,7 +167,6 @@ namespace UnityEngine
             Time.realtimeSinceStartup += unscaled;
             Time.frameCount++;
             Input.BeginFrame();
-
             RunStarts();
             Send("Update");
             RunCoroutines(false);

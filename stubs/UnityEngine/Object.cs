@@ -8,7 +8,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-
     public class Object
     {
         static int nextId;
@@ -38,7 +37,6 @@ namespace UnityEngine
         }
         public static void DestroyImmediate(Object obj) => EngineLoop.DestroyNow(obj);
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => EngineLoop.DestroyNow(obj);
-        public static void DontDestroyOnLoad(Object target) { }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent, false);
@@ -69,7 +67,7 @@ namespace UnityEngine
                 if (go.destroyed || !go.activeInHierarchy) continue;
                 if (type.IsInstanceOfType(go)) found.Add(go);
                 foreach (Component c in go.components)
-                    if (type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled)) found.Add(c);
+                    if (type.IsInstanceOfType(c)) found.Add(c);
             }
             return found.ToArray();
         }
@@ -110,7 +108,6 @@ namespace UnityEngine
         public bool CompareTag(string tag) => this.tag == tag;
         public bool activeSelf => m_Active;
         public bool activeInHierarchy => m_Active && !destroyed && !asset && (m_Transform.m_Parent == null || m_Transform.m_Parent.gameObject.activeInHierarchy);
-        public bool isStatic { get; set; }
 
         public void SetActive(bool value)
         {
@@ -142,10 +139,6 @@ namespace UnityEngine
             }
             return null;
         }
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject[] FindGameObjectsWithTag(string tag) => all.Where(g => !g.destroyed && g.tag == tag && g.activeInHierarchy).ToArray();
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
@@ -269,6 +262,7 @@ namespace UnityEngine
         /// <summary>Object became (or is) active in the hierarchy: Awake once, then OnEnable when enabled; Start is queued.</summary>
         internal void Activate()
         {
+            if (destroyed || !m_GameObject.activeInHierarchy) return;
             if (!awoken)
             {
                 awoken = true;

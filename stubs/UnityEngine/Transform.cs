@@ -31,7 +31,6 @@ namespace UnityEngine
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
-        public Matrix4x4 localToWorldMatrix => m_Parent == null ? Matrix4x4.TRS(localPosition, m_LocalRotation, m_LocalScale) : m_Parent.localToWorldMatrix * Matrix4x4.TRS(localPosition, m_LocalRotation, m_LocalScale);
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
 
         public Vector3 TransformPoint(Vector3 p)
@@ -50,8 +49,6 @@ namespace UnityEngine
         public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
-        public Vector3 TransformVector(Vector3 v) => rotation * Vector3.Scale(lossyScale, v);
-        public Vector3 InverseTransformVector(Vector3 v) => Unscale(Quaternion.Inverse(rotation) * v, lossyScale);
         static Vector3 Unscale(Vector3 v, Vector3 s) => new Vector3(s.x != 0f ? v.x / s.x : 0f, s.y != 0f ? v.y / s.y : 0f, s.z != 0f ? v.z / s.z : 0f);
 
         public void Translate(Vector3 translation) => Translate(translation, Space.Self);
@@ -78,10 +75,6 @@ namespace UnityEngine
             position = point + q * (position - point);
             rotation = q * rotation;
         }
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp) { Vector3 d = worldPosition - position; if (d != Vector3.zero) rotation = Quaternion.LookRotation(d, worldUp); }
 
         public Transform parent { get => m_Parent; set => SetParent(value, true); }
         public Transform root { get { Transform t = this; while (t.m_Parent != null) t = t.m_Parent; return t; } }
@@ -123,7 +116,6 @@ namespace UnityEngine
         }
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(Siblings.Count);
-        public void DetachChildren() { foreach (Transform c in m_Children.ToArray()) c.SetParent(null, true); }
 
         /// <summary>Finds a child by name, or a descendant by a "a/b" path; inactive children are found too.</summary>
         public Transform Find(string n)
@@ -139,7 +131,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string n) => Find(n);
 
         public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
 
@@ -168,7 +159,6 @@ namespace UnityEngine
     /// A root RectTransform with a non-world-space Canvas takes the screen size divided by the canvas's scaleFactor.</summary>
     public sealed class RectTransform : Transform
     {
-        public enum Edge { Left, Right, Top, Bottom }
         public enum Axis { Horizontal, Vertical }
 
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
@@ -235,31 +225,5 @@ namespace UnityEngine
             sizeDelta = sd;
         }
 
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int i = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            Vector2 amin = anchorMin, amax = anchorMax, sd = sizeDelta, ap = anchoredPosition;
-            amin[i] = amax[i] = end ? 1f : 0f;
-            sd[i] = size;
-            ap[i] = end ? -inset - size * (1f - pivot[i]) : inset + size * pivot[i];
-            anchorMin = amin; anchorMax = amax; sizeDelta = sd; anchoredPosition = ap;
-        }
-
-        /// <summary>World corners: bottom-left, top-left, top-right, bottom-right.</summary>
-        public void GetWorldCorners(Vector3[] fourCornersArray)
-        {
-            GetLocalCorners(fourCornersArray);
-            for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
-        }
-        public void GetLocalCorners(Vector3[] fourCornersArray)
-        {
-            Rect r = rect;
-            fourCornersArray[0] = new Vector3(r.xMin, r.yMin);
-            fourCornersArray[1] = new Vector3(r.xMin, r.yMax);
-            fourCornersArray[2] = new Vector3(r.xMax, r.yMax);
-            fourCornersArray[3] = new Vector3(r.xMax, r.yMin);
-        }
-        public void ForceUpdateRectTransforms() { }
     }
 }

@@ -1,7 +1,10 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -16,7 +19,12 @@ public static class Harness
 {
     public static string home;
 
-    public static string Assets => Scene.FindAssets(AppContext.BaseDirectory, Environment.CurrentDirectory);
+    public static string Assets => Scene.FindAssets(AppContext.BaseDirectory, Environment.CurrentDirectory, SourceFolder());
+
+    /// <summary>
+    /// This file's folder, so the tests find Assets/ when built to an artifacts folder elsewhere.
+    /// </summary>
+    static string SourceFolder([CallerFilePath] string path = "") => Path.GetDirectoryName(path);
 
     public static string UserData => Path.Combine(home, "Documents", "My Games", Backbone.GAME_NAME);
 
@@ -26,7 +34,18 @@ public static class Harness
     /// </summary>
     public static Backbone Start(Action<string> beforeStart = null)
     {
+        // A model thread left running by an earlier test stops the game's way, and its model goes.
+        IEnumerator stop = ModelThread.StopCurrentModel();
+        while (stop.MoveNext()) Thread.Sleep(1);
+        ModelThread.model = null;
         EngineLoop.Reset();
+        // Statics that outlive the scene with no call to clear them: the global save (below) and
+        // the shared pools of UI rows, whose rows went with the old canvas.
+        foreach (var (type, pool) in new[] { (typeof(PrestigeChanceList), "objectPool"), (typeof(TaskFilterGrid), "objectPool"),
+            (typeof(StickerGrid), "stickerPool"), (typeof(ObjectGrid), "buttonPool"), (typeof(TempAudioSource), "audioSourcePool") })
+        {
+            type.GetField(pool, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
         home = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(home, "Documents"));
         Environment.SetEnvironmentVariable("HOME", home);
@@ -35,19 +54,81 @@ public static class Harness
         return Scene.Build(Assets);
     }
 
-    public static Backbone StartToMainMenu()
+    /// <summary>
+    /// From the main menu the player's way: New game, Sandbox, the preset, "start game"; returns
+    /// once the game runs.
+    /// </summary>
+    public static Backbone StartSandbox(string preset = "standard", Action<string> beforeStart = null)
     {
-        Backbone backbone = Start();
-        Assert.True(StepUntil(() => backbone.reachedMainMenu), "main menu not reached");
+        Backbone backbone = StartToMainMenu(beforeStart);
+        GameObject panel = OpenNewGame(backbone, "sandbox");
+        Click(Button(panel, SS.Get(preset)));
+        Click(Button(panel, SS.Get("startGame")));
+        StepUntilRunning(backbone);
         return backbone;
     }
 
+    /// <summary>
+    /// Clicks New game in the main menu (which opens on the campaign), then the given entry unless it
+    /// is the campaign, and returns the panel shown.
+    /// </summary>
+    public static GameObject OpenNewGame(Backbone backbone, string entry)
+    {
+        GameObject menu = backbone.mainMenu.gameObject;
+        Click(Button(menu, SS.Get("newGame")));
+        // A second of frames that also takes a second, as in play: the campaign list it opens on
+        // loads on the thread pool.
+        StepUntil(() => { Thread.Sleep(14); return false; }, 60);
+        if (entry != "campaign") Click(Button(menu, SS.Get(entry)));
+        Step(30);
+        NewGameTab tab = backbone.mainMenu.newGameTab;
+        return entry == "sandbox" ? tab.sandbox.gameObject : tab.campaign.gameObject;
+    }
+
+    /// <summary>
+    /// Steps until a game runs: game UI built, the model on the scene, the transition faded out,
+    /// and (unless the game was saved paused) one tick done on the model thread.
+    /// </summary>
+    public static void StepUntilRunning(Backbone backbone)
+    {
+        Assert.True(StepUntil(() => backbone.gameUI != null && ModelThread.model != null
+            && ModelThread.model.assignedToScene && !backbone.initialisingNewGame), "game not running");
+        int tick = ModelThread.model.tickNumber;
+        Assert.True(StepUntil(() => ModelThread.model.isPaused || ModelThread.model.tickNumber > tick), "model not ticking");
+    }
+
+    /// <summary>
+    /// Runs f on the model thread, where the model may be read safely while it runs, and steps
+    /// frames until it has run.
+    /// </summary>
+    public static T OnModel<T>(Func<T> f)
+    {
+        T result = default;
+        bool done = false;
+        ModelThread.Do(() => { result = f(); done = true; });
+        Assert.True(StepUntil(() => done), "the model thread did not run the action");
+        return result;
+    }
+
+    public static Backbone StartToMainMenu(Action<string> beforeStart = null)
+    {
+        Backbone backbone = Start(beforeStart);
+        Assert.True(StepUntil(() => backbone.reachedMainMenu && backbone.mainMenu.gameObject.activeInHierarchy, 10000), "main menu not reached");
+        Step(30);
+        return backbone;
+    }
+
+    /// <summary>
+    /// Each frame also lets a millisecond pass, as frames take time in play: the model thread and
+    /// the loading jobs run in real time.
+    /// </summary>
     public static bool StepUntil(Func<bool> condition, int maxFrames = 3000)
     {
         for (int i = 0; i < maxFrames; i++)
         {
             if (condition()) return true;
             EngineLoop.Step();
+            Thread.Sleep(1);
         }
         return condition();
     }

@@ -25,17 +25,12 @@ namespace UnityEngine.Networking
         public long responseCode { get; private set; }
         public bool isNetworkError => result == Result.ConnectionError;
         public bool isHttpError => result == Result.ProtocolError;
-        public float downloadProgress => isDone ? 1f : 0f;
-        public ulong downloadedBytes => (ulong)(downloadHandler?.data?.Length ?? 0);
 
         public UnityWebRequest() { }
         public UnityWebRequest(string url) { this.url = url; }
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, object uploadHandler) { this.url = url; this.method = method; this.downloadHandler = downloadHandler; }
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET) { downloadHandler = new DownloadHandlerBuffer() };
-        public void SetRequestHeader(string name, string value) { }
-        public string GetResponseHeader(string name) => null;
-        public void Abort() { }
         public void Dispose() { }
 
         /// <summary>Local path of a file:// URL ("file:///C:/a", "file:////home/a", "file:///home/a"), or null.</summary>
@@ -106,10 +101,7 @@ namespace UnityEngine.Networking
     public sealed class DownloadHandlerAudioClip : DownloadHandler
     {
         AudioClip m_Clip;
-        public AudioType audioType { get; }
-        public bool streamAudio { get; set; }
-        public bool compressed { get; set; }
-        public DownloadHandlerAudioClip(string url, AudioType audioType) { this.audioType = audioType; }
+        public DownloadHandlerAudioClip(string url, AudioType audioType) { }
         /// <summary>A blank clip named after the file; a WAV header gives its length.</summary>
         public AudioClip audioClip
         {

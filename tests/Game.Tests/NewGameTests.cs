@@ -1,0 +1,89 @@
+using System.IO;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+public class NewGameTests
+{
+    [Fact]
+    public void StartGameInTheSandboxPanelRunsTheSandboxMap()
+    {
+        Harness.StartSandbox();
+
+        Assert.Equal(144, Harness.OnModel(() => ModelThread.model.objects.Count(o => o.specId == "tile" && o.inGameWorld)));
+        Assert.Equal(2000, ModelThread.model.playerData.resources.money);
+    }
+
+    [Fact]
+    public void ClickingACampaignCardLoadsItsMapAtTheChosenDifficulty()
+    {
+        Backbone backbone = Harness.StartToMainMenu();
+        GameObject panel = Harness.OpenNewGame(backbone, "campaign");
+        Harness.Click(Harness.Button(panel, SS.Get("difficultyHard")));
+        Assert.True(Harness.StepUntil(() => Shows(panel, "campaign-1-harbour")), "no card");
+        Harness.Step(60);
+
+        Harness.Click(Harness.Button(panel, SS.Get("campaign-1-harbour")));
+        Harness.StepUntilRunning(backbone);
+
+        Assert.Equal("campaign-1-harbour", ModelThread.model.mapName);
+        Assert.Equal("hard", ModelThread.model.gameParameters.difficulty);
+    }
+
+    [Fact]
+    public void ALockedCampaignLevelIsHiddenUntilTheOneBeforeIsDone()
+    {
+        Backbone backbone = Harness.StartToMainMenu();
+        GameObject panel = Harness.OpenNewGame(backbone, "campaign");
+        Assert.True(Harness.StepUntil(() => Shows(panel, "campaign-1-harbour")), "no card");
+        Assert.False(Shows(panel, "campaign-2-reef"));
+
+        GlobalSave.instance.campaignProgress["campaign"] = 1;
+        Harness.Click(Harness.Button(backbone.mainMenu.gameObject, SS.Get("backToMainMenu")));
+        Harness.Step(60);
+        Harness.OpenNewGame(backbone, "campaign");
+        Assert.True(Harness.StepUntil(() => Shows(panel, "campaign-2-reef")), "reached level hidden");
+    }
+
+    [Fact]
+    public void ACustomPresetIsSavedAndOfferedAgain()
+    {
+        Backbone backbone = Harness.StartToMainMenu();
+        Harness.Click(Harness.Button(Harness.OpenNewGame(backbone, "sandbox"), "3"));
+        GlobalSave.instance.ForceSave();
+        string global = File.ReadAllText(Path.Combine(Harness.UserData, "Saves", "global.data"));
+
+        Harness.StartSandbox("custom", user => WriteSave(user, "global.data", global));
+
+        Assert.Equal(6000, ModelThread.model.playerData.resources.money);
+    }
+
+    [Fact]
+    public void ContinueLoadsTheAutosaveWrittenBefore()
+    {
+        Backbone backbone = Harness.StartSandbox();
+        string path = Path.Combine(Harness.UserData, "Saves", "autosave.sav");
+        backbone.AutosaveThenGotoMenu(false);
+        Assert.True(Harness.StepUntil(() => File.Exists(path) && !backbone.autosaving), "no autosave");
+        string autosave = File.ReadAllText(path);
+
+        backbone = Harness.StartToMainMenu(user => WriteSave(user, "autosave.sav", autosave));
+        Harness.Click(Harness.Button(backbone.mainMenu.gameObject, SS.Get("continue")));
+        Harness.StepUntilRunning(backbone);
+
+        Assert.Equal("autosave", ModelThread.model.saveName);
+        Assert.Equal(144, Harness.OnModel(() => ModelThread.model.objects.Count(o => o.specId == "tile")));
+    }
+
+    static bool Shows(GameObject panel, string key)
+    {
+        return panel.GetComponentsInChildren<TMP_Text>().Any(t => t.text == SS.Get(key) && t.gameObject.activeInHierarchy);
+    }
+
+    static void WriteSave(string user, string file, string text)
+    {
+        Directory.CreateDirectory(Path.Combine(user, "Saves"));
+        File.WriteAllText(Path.Combine(user, "Saves", file), text);
+    }
+}

@@ -1,0 +1,218 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Xunit;
+
+/// <summary>
+/// The model running a sandbox day after day: the set-up is built through the model calls the
+/// build tools make, the aquarium is opened with the clock button, and frames are stepped at a
+/// raised game speed.
+/// </summary>
+public class SimulationTests
+{
+    static Model M => ModelThread.model;
+
+    static ResourceData Money => M.playerData.resources;
+
+    /// <summary>
+    /// Steps frames until the condition holds or the seconds run out: the model thread runs in
+    /// real time beside the frames.
+    /// </summary>
+    static bool Until(Func<bool> condition, int seconds = 20)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (clock.Elapsed.TotalSeconds > seconds) return false;
+            Harness.Step(1);
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Runs the action on the model thread, as the tools do, and steps frames until it has run.
+    /// </summary>
+    static void OnModel(Action a)
+    {
+        bool done = false;
+        ModelThread.Do(() => { a(); done = true; });
+        Assert.True(Until(() => done), "the model thread did not run the action");
+    }
+
+    /// <summary>
+    /// The model calls the tools make inside the game's assembly (placing, game speed).
+    /// </summary>
+    static object Call(object target, string name, params object[] args)
+    {
+        Type type = target as Type ?? target.GetType();
+        return type.GetMethod(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target is Type ? null : target, args);
+    }
+
+    static ObjectData Place(string id, int m, int n, ObjectData host = null)
+    {
+        ObjectData o = null;
+        ObjectSpec spec = Backbone.instance.store.allObjectSpecs[id];
+        OnModel(() =>
+        {
+            if (host == null) Call(M, "CreatePlaceableAtCoord", new Coord(m, n), spec, 0, false);
+            else Call(M, "CreatePlaceableOnHost", host, spec);
+            o = M.GetObjectBySpecId(id);
+        });
+        Assert.True(o != null && Until(() => o.inGameWorld), id + " not placed");
+        return o;
+    }
+
+    /// <summary>
+    /// A sandbox with a tank (view cells left, access cells right) holding one fish; returns the fish.
+    /// </summary>
+    static ObjectData FishInTank()
+    {
+        Harness.StartSandbox();
+        return Place("fish1", 0, 0, Place("tank_2_2", 2, 5));
+    }
+
+    static ObjectData Hire()
+    {
+        OnModel(() =>
+        {
+            M.staffManager.GenerateSpecificStaffs(new[] { "staffSim" });
+            M.staffManager.HireStaff(M.staffManager.GetAvailableStaff().Last());
+        });
+        ObjectData staff = M.playerData.staffManager.staffObjects.Single();
+        Assert.True(Until(() => staff.inGameWorld), "staff did not enter");
+        return staff;
+    }
+
+    /// <summary>
+    /// The clock button opens the aquarium and toggles the pause; a second click runs a game that
+    /// the first click paused. Then the speed is raised.
+    /// </summary>
+    static void Open()
+    {
+        DateAndTimeControls clock = Backbone.instance.gameUI.gameBar.dateAndTimeControls;
+        clock.ButtonClicked();
+        Assert.True(Until(() => M.GetObjectByTag("entrance").entrance.open), "not opened");
+        for (int i = 0; i < 5 && M.isPaused; i++)
+        {
+            clock.ButtonClicked();
+            Harness.Step(30);
+        }
+        Assert.False(M.isPaused, "still paused");
+        Call(typeof(ModelThread), "SetSpeed", 20);
+    }
+
+    /// <summary>
+    /// Moves the clock to the last tick of the day and steps until the day has rolled over and the
+    /// next tick has begun (so the new day's handlers have all run).
+    /// </summary>
+    static void EndDay()
+    {
+        int day = M.dayTick.dayNumber;
+        OnModel(() => M.dateAndTimeData.dayTick.timeTickNumber = DateAndTimeData.TicksInDay - 1);
+        Assert.True(Until(() => M.dayTick.dayNumber > day && M.dayTick.timeTickNumber > 0), "the day did not end");
+    }
+
+    static bool Logged(string id) => M.playerData.logManager.messages.Any(x => x.id == id);
+
+    [Fact]
+    public void AGuestArrivesPaysViewsTheTankAndLeaves()
+    {
+        ObjectData tank = FishInTank().hosting.hostObject;
+        var viewers = new List<ObjectData>();
+        tank.RegisterDo<ObjectData>(viewers, Events.AttractionViewedBy, viewers.Add);
+        Open();
+
+        int price = M.gameParameters.GetEntrancePrice(Money.rankNumber);
+        Assert.True(Until(() => Money.moneyHistoryByType.Last()[ResourceData.MoneyType.EntranceTickets] >= price), "no guest paid");
+        ObjectData guest = null;
+        OnModel(() => guest = M.GetObjectsByHasSpec("guest")[0]);
+        Assert.True(Until(() => viewers.Contains(guest), 40), "the guest did not view the tank");
+        Assert.True(Until(() => !guest.isAlive, 40), "the guest did not leave");
+    }
+
+    [Fact]
+    public void TheStaffMemberFeedsTheAnimalAndItGrows()
+    {
+        ObjectData fish = FishInTank();
+        Place("filter1", 2, 7);
+        Place("foodBox1", 8, 8);
+        Place("toolBox1", 9, 8);
+        ObjectData staff = Hire();
+        Open();
+
+        for (int day = 0; day < fish.animal.stage.growthTime; day++)
+        {
+            Assert.True(Until(() => fish.animal.fed, 40), "not fed on day " + day);
+            EndDay();
+        }
+        Assert.True(fish.animal.stageNumber == 1, $"growth {fish.animal.growth}, {fish.animal.GetWorstProblem()}");
+        Assert.True(Logged("growthEvent"));
+        Assert.True(staff.staff.experience > 0);
+    }
+
+    [Fact]
+    public void ANeglectedAnimalDies()
+    {
+        ObjectData fish = FishInTank();
+        Open();
+
+        for (int day = 0; day < 200 && fish.isAlive; day++)
+        {
+            EndDay();
+        }
+        Assert.False(fish.isAlive);
+        Assert.True(fish.animal.daysWithoutBeingFed > 0);
+        Assert.True(Logged("deathEvent"));
+    }
+
+    [Fact]
+    public void ABrokenFilterIsFixedByTheStaffMember()
+    {
+        Harness.StartSandbox();
+        Place("tank_2_2", 2, 5);
+        ObjectData filter = Place("filter1", 2, 7);
+        ObjectData heater = Place("heater1", 3, 7);
+        Place("toolBox1", 9, 8);
+        ObjectData staff = Hire();
+        Open();
+
+        Assert.True(Until(() => M.tasking.GetTask(filter, Events.FixEquipment) != null, 40), "the filter did not break down");
+        Assert.True(filter.chemistry.BrokenDown());
+        Assert.True(Until(() => M.tasking.GetTask(filter, Events.FixEquipment) == null, 40), "the filter was not fixed");
+        Assert.False(filter.chemistry.BrokenDown());
+        Assert.Equal("15_toolbox", staff.staff.currentItem);
+        // Equipment without a reliability in 1..99 never wears out.
+        Assert.Equal(0, heater.chemistry.breakdownOnTick);
+    }
+
+    [Fact]
+    public void TheDaySummaryChargesSalaries()
+    {
+        Harness.StartSandbox();
+        ObjectData staff = Hire();
+        Open();
+
+        EndDay();
+        var yesterday = Money.moneyHistoryByType[Money.moneyHistoryByType.Count - 2];
+        Assert.True(staff.staff.salary > 0);
+        Assert.Equal(-staff.staff.salary, yesterday[ResourceData.MoneyType.StaffSalaries]);
+    }
+
+    [Fact]
+    public void AScenarioTriggerRunsItsAction()
+    {
+        Harness.StartSandbox();
+        int money = Money.money;
+        var trigger = new Trigger
+        {
+            conditions = new[] { new Condition { haveMoney = new Condition.HaveMoney { quantity = 1 } } },
+            doOnTrigger = new[] { new ScenarioAction { money = 500 } },
+        };
+        OnModel(() => M.playerData.scenario.globalTriggers = new List<Trigger> { trigger });
+
+        Assert.True(Until(() => trigger.inactive), "the trigger did not fire");
+        Assert.Equal(money + 500, Money.money);
+        Assert.Equal(500, Money.moneyHistoryByType.Last()[ResourceData.MoneyType.Gift]);
+    }
+}
