@@ -12,9 +12,7 @@ public abstract class AbstractObjectSpec
     /// </summary>
     public static class ShadowDetailLevel
     {
-        public const int HighRes = 1;
         public const int MidRes = 2;
-        public const int LowRes = 3;
     }
 
     /// <summary>

@@ -49,12 +49,6 @@ public class FlatModelButton : BasicButton
         return this;
     }
 
-    public FlatModelButton Model(ObjectSpec spec)
-    {
-        model.Model(spec);
-        return this;
-    }
-
     public FlatModelButton Model(ObjectData o)
     {
         model.Model(o);

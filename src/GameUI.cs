@@ -84,6 +84,10 @@ public class GameUI : UIObject
     {
     }
 
+    /// <summary>
+    /// Like WorldUI's bubbles, the open windows, the hand and the emergency warning refresh every
+    /// frame.
+    /// </summary>
     void Update()
     {
         UpdateValues();

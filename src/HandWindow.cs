@@ -61,6 +61,7 @@ public class HandWindow : GridLayoutWrapper
             if (ModelThread.model.playerData.handData.hand.Count <= 1)
             {
                 RenderThread.Do(id, () => { gameObject.SetActive(false); });
+                return;
             }
             List<ObjectSpec> contentsList = new List<ObjectSpec>();
             bool first = false;

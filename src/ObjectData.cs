@@ -625,7 +625,7 @@ public class ObjectData
     /// A weak listener holds the listener and the handler in a WeakReference so that it can be
     /// garbage collected without referencing it beforehand.
     /// </summary>
-    private class WeakListener
+    internal class WeakListener
     {
         public readonly WeakReference Listener;
         /// <summary>

@@ -86,7 +86,7 @@ public class ObjectSpec : ISpec
     static readonly Dictionary<string, FieldInfo> componentFields = GetComponentFields();
 
     HashSet<string> searchTags = new HashSet<string>();
-    Dictionary<string, List<WeakListener>> _listeners = new Dictionary<string, List<WeakListener>>();
+    Dictionary<string, List<ObjectData.WeakListener>> _listeners = new Dictionary<string, List<ObjectData.WeakListener>>();
 
     public ObjectSpec()
     {
@@ -302,32 +302,15 @@ public class ObjectSpec : ISpec
 
     #endregion
 
-    #region Notification system (as ObjectData's: weakly held listeners, one list per event)
-
-    class WeakListener
-    {
-        public readonly WeakReference Listener;
-        public readonly object Handler;
-
-        public WeakListener(object listener, object handler)
-        {
-            Listener = new WeakReference(listener);
-            Handler = handler;
-        }
-
-        public bool IsAlive
-        {
-            get { return Listener.IsAlive && Listener.Target != null; }
-        }
-    }
+    #region Notification system (ObjectData's weakly held listeners, one list per event)
 
     void AddListener(string eventName, object listener, object handler)
     {
         if (!_listeners.ContainsKey(eventName))
         {
-            _listeners[eventName] = new List<WeakListener>();
+            _listeners[eventName] = new List<ObjectData.WeakListener>();
         }
-        _listeners[eventName].Add(new WeakListener(listener, handler));
+        _listeners[eventName].Add(new ObjectData.WeakListener(listener, handler));
     }
 
     /// <summary>
@@ -337,7 +320,7 @@ public class ObjectSpec : ISpec
     List<D> GetHandlers<D>(string eventName) where D : class
     {
         var handlers = new List<D>();
-        List<WeakListener> listeners;
+        List<ObjectData.WeakListener> listeners;
         if (!_listeners.TryGetValue(eventName, out listeners))
         {
             return handlers;
@@ -356,11 +339,6 @@ public class ObjectSpec : ISpec
             }
         }
         return handlers;
-    }
-
-    public void RegisterDo(object listener, string eventName, Action handler)
-    {
-        AddListener(eventName, listener, handler);
     }
 
     public void RegisterDo<T>(object listener, string eventName, Action<T> handler)
@@ -387,22 +365,9 @@ public class ObjectSpec : ISpec
         AddListener(eventName, listener, handler);
     }
 
-    public void RegisterGet<T, T2, TResult>(object listener, string eventName, Func<T, T2, TResult> handler)
-    {
-        AddListener(eventName, listener, handler);
-    }
-
     public void RegisterGet<T, T2, T3, TResult>(object listener, string eventName, Func<T, T2, T3, TResult> handler)
     {
         AddListener(eventName, listener, handler);
-    }
-
-    public void Do(string eventName)
-    {
-        foreach (var h in GetHandlers<Action>(eventName))
-        {
-            h();
-        }
     }
 
     public void Do<T>(string eventName, T param)
@@ -419,20 +384,6 @@ public class ObjectSpec : ISpec
     public TResult Get<TResult>(string eventName)
     {
         return GetWithDefault(eventName, default(TResult));
-    }
-
-    public TResult Get<T, TResult>(string eventName, T param1)
-    {
-        return GetWithDefault(eventName, param1, default(TResult));
-    }
-
-    public TResult Get<T, T2, TResult>(string eventName, T param1, T2 param2)
-    {
-        foreach (var h in GetHandlers<Func<T, T2, TResult>>(eventName))
-        {
-            return h(param1, param2);
-        }
-        return default(TResult);
     }
 
     public TResult Get<T, T2, T3, TResult>(string eventName, T param1, T2 param2, T3 param3)

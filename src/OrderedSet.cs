@@ -48,11 +48,6 @@ public class OrderedSet<T> : IEnumerable<T>
         return true;
     }
 
-    public bool Contains(T item)
-    {
-        return nodeByItem.ContainsKey(item);
-    }
-
     public IEnumerator<T> GetEnumerator()
     {
         return items.GetEnumerator();

@@ -51,11 +51,6 @@ public class PodiumData : ObjectDataChild
         spec = o.GetSpec().podium;
     }
 
-    public void SetTalkType(TalkType talkType)
-    {
-        this.talkType = talkType;
-    }
-
     private void PostLoad()
     {
         if (o.inGameWorld)

@@ -36,7 +36,7 @@ public class PointValue
 /// Amounts per kind of point. Reading a kind that is not in the set gives 0. Saved (in point chains)
 /// as a JSON object keyed by the PointType name, e.g. {"Ecology": 3.0, "Science": 1.5}.
 /// </summary>
-public class PointValueSet : Dictionary<PointType, float>
+public class PointValueSet : AutoPrimitiveDictionary<PointType, float>
 {
     public PointValueSet()
     {
@@ -47,17 +47,6 @@ public class PointValueSet : Dictionary<PointType, float>
         base[PointType.Ecology] = ecology;
         base[PointType.Science] = science;
         base[PointType.Prestige] = prestige;
-    }
-
-    public new float this[PointType type]
-    {
-        get
-        {
-            float value;
-            TryGetValue(type, out value);
-            return value;
-        }
-        set { base[type] = value; }
     }
 
     public void Add(PointValue pointValue)

@@ -133,13 +133,7 @@ public class WallTool : MouseTool {
     }
 
     private ICollection<Coord> GetCoordsBetween(Coord a, Coord b) {
-        HashSet<Coord> coords = new HashSet<Coord>();
-        for (int m = Mathf.Min(a.m, b.m); m <= Mathf.Max(a.m, b.m); m++) {
-            for (int n = Mathf.Min(a.n, b.n); n <= Mathf.Max(a.n, b.n); n++) {
-                coords.Add(new Coord(m, n));
-            }
-        }
-        return coords;
+        return new HashSet<Coord>(Coord.Between(a, b));
     }
 
     private Coord GetClampedEndCoord(Vector2 position) {

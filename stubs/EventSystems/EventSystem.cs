@@ -9,11 +9,6 @@ namespace UnityEngine.EventSystems
 
         private GameObject m_CurrentSelected;
 
-        /// <summary>What IsPointerOverGameObject answers: false (no pointer over UI) unless a harness sets it.</summary>
-        public bool pointerOverGameObject;
-
-        public BaseInputModule currentInputModule { get { return GetComponent<BaseInputModule>(); } }
-        public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
         public bool alreadySelecting { get; private set; }
 
         protected override void OnEnable()
@@ -43,9 +38,6 @@ namespace UnityEngine.EventSystems
         {
             SetSelectedGameObject(selected, new BaseEventData(this));
         }
-
-        public bool IsPointerOverGameObject() { return pointerOverGameObject; }
-        public bool IsPointerOverGameObject(int pointerId) { return pointerOverGameObject; }
     }
 
     public abstract class BaseInputModule : UIBehaviour { }

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.EventSystems.ExecuteEvents (Unity UI package): delivers an event to the
-// handler interfaces of a GameObject's active and enabled components. A test or harness clicks with
+// handler interfaces of a GameObject's active and enabled components, so a test or harness can click,
+// hover and drag the game's own widgets; it clicks with
 //   ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 using System;
 using System.Collections.Generic;
@@ -18,20 +19,17 @@ namespace UnityEngine.EventSystems
             return t;
         }
 
-        public static readonly EventFunction<IPointerEnterHandler> pointerEnterHandler = (h, d) => h.OnPointerEnter(ValidateEventData<PointerEventData>(d));
-        public static readonly EventFunction<IPointerExitHandler> pointerExitHandler = (h, d) => h.OnPointerExit(ValidateEventData<PointerEventData>(d));
         public static readonly EventFunction<IPointerDownHandler> pointerDownHandler = (h, d) => h.OnPointerDown(ValidateEventData<PointerEventData>(d));
         public static readonly EventFunction<IPointerUpHandler> pointerUpHandler = (h, d) => h.OnPointerUp(ValidateEventData<PointerEventData>(d));
         public static readonly EventFunction<IPointerClickHandler> pointerClickHandler = (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d));
-        public static readonly EventFunction<IInitializePotentialDragHandler> initializePotentialDrag = (h, d) => h.OnInitializePotentialDrag(ValidateEventData<PointerEventData>(d));
+        public static readonly EventFunction<IPointerEnterHandler> pointerEnterHandler = (h, d) => h.OnPointerEnter(ValidateEventData<PointerEventData>(d));
+        public static readonly EventFunction<IPointerExitHandler> pointerExitHandler = (h, d) => h.OnPointerExit(ValidateEventData<PointerEventData>(d));
         public static readonly EventFunction<IBeginDragHandler> beginDragHandler = (h, d) => h.OnBeginDrag(ValidateEventData<PointerEventData>(d));
         public static readonly EventFunction<IDragHandler> dragHandler = (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d));
         public static readonly EventFunction<IEndDragHandler> endDragHandler = (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d));
-        public static readonly EventFunction<IDropHandler> dropHandler = (h, d) => h.OnDrop(ValidateEventData<PointerEventData>(d));
         public static readonly EventFunction<IScrollHandler> scrollHandler = (h, d) => h.OnScroll(ValidateEventData<PointerEventData>(d));
         public static readonly EventFunction<ISelectHandler> selectHandler = (h, d) => h.OnSelect(d);
         public static readonly EventFunction<IDeselectHandler> deselectHandler = (h, d) => h.OnDeselect(d);
-        public static readonly EventFunction<ISubmitHandler> submitHandler = (h, d) => h.OnSubmit(d);
 
         static List<T> Handlers<T>(GameObject go) where T : IEventSystemHandler
         {
@@ -65,21 +63,6 @@ namespace UnityEngine.EventSystems
             for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
             {
                 if (Execute(t.gameObject, eventData, callbackFunction))
-                    return t.gameObject;
-            }
-            return null;
-        }
-
-        public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler
-        {
-            return Handlers<T>(go).Count > 0;
-        }
-
-        public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
-        {
-            for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
-            {
-                if (CanHandleEvent<T>(t.gameObject))
                     return t.gameObject;
             }
             return null;

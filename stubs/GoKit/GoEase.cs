@@ -7,9 +7,7 @@ public enum GoEaseType
     Linear,
     SineIn, SineOut, SineInOut,
     QuadIn, QuadOut, QuadInOut,
-    CubicIn, CubicOut, CubicInOut,
-    QuartIn, QuartOut, QuartInOut,
-    QuintIn, QuintOut, QuintInOut
+    CubicIn, CubicOut, CubicInOut
 }
 
 public enum GoLoopType { RestartFromBeginning, PingPong }

@@ -162,11 +162,6 @@ public class GoTweenChain : AbstractGoTweenCollection
         return this;
     }
 
-    public GoTweenChain appendDelay(float delay)
-    {
-        return append(new GoTween(null, delay, new GoTweenConfig()));
-    }
-
     internal override float update(float deltaTime)
     {
         if (state == GoTweenState.Complete || state == GoTweenState.Destroyed)

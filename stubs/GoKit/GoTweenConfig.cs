@@ -26,23 +26,17 @@ public class GoTweenConfig
 
     public GoTweenConfig floatProp(string propertyName, float endValue, bool isRelative = false) { return Prop(propertyName, endValue, isRelative); }
     public GoTweenConfig vector2Prop(string propertyName, Vector2 endValue, bool isRelative = false) { return Prop(propertyName, endValue, isRelative); }
-    public GoTweenConfig vector3Prop(string propertyName, Vector3 endValue, bool isRelative = false) { return Prop(propertyName, endValue, isRelative); }
     public GoTweenConfig colorProp(string propertyName, Color endValue, bool isRelative = false) { return Prop(propertyName, endValue, isRelative); }
     public GoTweenConfig position(Vector3 endValue, bool isRelative = false) { return Prop("position", endValue, isRelative); }
     public GoTweenConfig localPosition(Vector3 endValue, bool isRelative = false) { return Prop("localPosition", endValue, isRelative); }
     public GoTweenConfig scale(Vector3 endValue, bool isRelative = false) { return Prop("localScale", endValue, isRelative); }
     public GoTweenConfig scale(float endValue, bool isRelative = false) { return Prop("localScale", Vector3.one * endValue, isRelative); }
     public GoTweenConfig rotation(Quaternion endValue, bool isRelative = false) { return Prop("rotation", endValue, isRelative); }
-    public GoTweenConfig localEulerAngles(Vector3 endValue, bool isRelative = false) { return Prop("localEulerAngles", endValue, isRelative); }
 
     public GoTweenConfig setDelay(float seconds) { delay = seconds; return this; }
     public GoTweenConfig setEaseType(GoEaseType easeType) { this.easeType = easeType; return this; }
 
-    /// <summary>iterations of -1 loops for ever.</summary>
-    public GoTweenConfig setIterations(int iterations) { this.iterations = iterations; return this; }
     public GoTweenConfig setIterations(int iterations, GoLoopType loopType) { this.iterations = iterations; this.loopType = loopType; return this; }
-    public GoTweenConfig setUpdateType(GoUpdateType setUpdateType) { propertyUpdateType = setUpdateType; return this; }
-    public GoTweenConfig onUpdate(Action<AbstractGoTween> onUpdate) { onUpdateHandler = onUpdate; return this; }
     public GoTweenConfig onComplete(Action<AbstractGoTween> onComplete) { onCompleteHandler = onComplete; return this; }
 }
 

@@ -1,5 +1,5 @@
 // Stand-in for Unity's Standard Assets image effects (UnityStandardAssets.ImageEffects):
-// PostEffectsBase, BlurOptimized and ColorCorrectionCurves hold their settings; nothing is rendered.
+// PostEffectsBase, BlurOptimized and ColorCorrectionCurves; nothing is rendered.
 using UnityEngine;
 
 namespace UnityStandardAssets.ImageEffects
@@ -10,24 +10,7 @@ namespace UnityStandardAssets.ImageEffects
         public bool IsSupported() { return true; }
     }
 
-    public class BlurOptimized : PostEffectsBase
-    {
-        public enum BlurType { StandardGauss = 0, SgxGauss = 1 }
+    public class BlurOptimized : PostEffectsBase { }
 
-        public int downsample = 1;
-        public float blurSize = 3f;
-        public int blurIterations = 2;
-        public BlurType blurType = BlurType.StandardGauss;
-    }
-
-    public class ColorCorrectionCurves : PostEffectsBase
-    {
-        public enum ColorCorrectionMode { Simple = 0, Advanced = 1 }
-
-        public float saturation = 1f;
-        public bool selective;
-        public Color selectiveFromColor = Color.white;
-        public Color selectiveToColor = Color.white;
-        public ColorCorrectionMode mode;
-    }
+    public class ColorCorrectionCurves : PostEffectsBase { }
 }

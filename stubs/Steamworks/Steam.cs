@@ -9,8 +9,7 @@ namespace Steamworks
     public static class SteamFriends
     {
         public static string GetPersonaName() { return ""; }
-        public static void ActivateGameOverlayToWebPage(string pchURL,
-            EActivateGameOverlayToWebPageMode eMode = EActivateGameOverlayToWebPageMode.k_EActivateGameOverlayToWebPageMode_Default) { }
+        public static void ActivateGameOverlayToWebPage(string pchURL) { }
     }
 
     public static class SteamUser

@@ -5,22 +5,15 @@ using System;
 
 namespace Steamworks
 {
-    public enum EResult { k_EResultNone = 0, k_EResultOK = 1, k_EResultFail = 2 }
+    public enum EResult { k_EResultOK = 1, k_EResultFail = 2 }
 
     [Flags]
     public enum EItemState
     {
-        k_EItemStateNone = 0, k_EItemStateSubscribed = 1, k_EItemStateLegacyItem = 2, k_EItemStateInstalled = 4,
-        k_EItemStateNeedsUpdate = 8, k_EItemStateDownloading = 16, k_EItemStateDownloadPending = 32
+        k_EItemStateNone = 0, k_EItemStateInstalled = 4
     }
 
-    public enum EWorkshopFileType { k_EWorkshopFileTypeFirst = 0, k_EWorkshopFileTypeCommunity = 0 }
-
-    public enum EActivateGameOverlayToWebPageMode
-    {
-        k_EActivateGameOverlayToWebPageMode_Default = 0,
-        k_EActivateGameOverlayToWebPageMode_Modal = 1
-    }
+    public enum EWorkshopFileType { k_EWorkshopFileTypeFirst = 0 }
 
     public struct AppId_t : IEquatable<AppId_t>, IComparable<AppId_t>
     {
@@ -83,14 +76,11 @@ namespace Steamworks
     public struct SubmitItemUpdateResult_t
     {
         public EResult m_eResult;
-        public bool m_bUserNeedsToAcceptWorkshopLegalAgreement;
-        public PublishedFileId_t m_nPublishedFileId;
     }
 
     public struct RemoteStorageSubscribePublishedFileResult_t
     {
         public EResult m_eResult;
-        public PublishedFileId_t m_nPublishedFileId;
     }
 
     public struct StartPlaytimeTrackingResult_t { public EResult m_eResult; }
@@ -98,10 +88,7 @@ namespace Steamworks
 
     public struct SteamUGCQueryCompleted_t
     {
-        public UGCQueryHandle_t m_handle;
-        public EResult m_eResult;
         public uint m_unNumResultsReturned;
-        public uint m_unTotalMatchingResults;
     }
 
     public struct SteamUGCDetails_t

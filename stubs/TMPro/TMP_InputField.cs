@@ -11,7 +11,7 @@ namespace TMPro
 {
     public class TMP_InputField : Selectable
     {
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
+        public enum LineType { SingleLine, MultiLineNewline }
 
         public class OnChangeEvent : UnityEvent<string> { }
         public class SubmitEvent : UnityEvent<string> { }
@@ -34,19 +34,16 @@ namespace TMPro
             set { m_TextComponent = value; UpdateLabel(); }
         }
 
-        public string text { get { return m_Text; } set { SetText(value, true); } }
+        public string text { get { return m_Text; } set { SetText(value); } }
 
-        public void SetTextWithoutNotify(string input) { SetText(input, false); }
-
-        private void SetText(string value, bool sendCallback)
+        private void SetText(string value)
         {
             value = value ?? "";
             if (m_Text == value)
                 return;
             m_Text = value;
             UpdateLabel();
-            if (sendCallback)
-                onValueChanged.Invoke(m_Text);
+            onValueChanged.Invoke(m_Text);
         }
 
         private void UpdateLabel()
@@ -89,7 +86,7 @@ namespace TMPro
                 }
                 else if ((c == '\n' || c == '\r') && lineType != LineType.MultiLineNewline)
                 {
-                    SetText(edited, true);
+                    SetText(edited);
                     DeactivateInputField();
                     return;
                 }
@@ -98,7 +95,7 @@ namespace TMPro
                     edited += c == '\r' ? '\n' : c;
                 }
             }
-            SetText(edited, true);
+            SetText(edited);
         }
 
         public override void OnSelect(BaseEventData eventData)

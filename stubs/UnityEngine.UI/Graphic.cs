@@ -9,14 +9,12 @@ namespace UnityEngine.UI
     {
         private Color m_Color = Color.white;
         private bool m_RaycastTarget = true;
-        private Material m_Material;
 
         /// <summary>The tint a CrossFade asks for (Unity keeps it on the CanvasRenderer, apart from color).</summary>
         internal Color crossFadeColor = Color.white;
 
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
         public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
-        public virtual Material material { get { return m_Material; } set { m_Material = value; } }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
 
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
@@ -40,20 +38,16 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable = true;
     }
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-
-        private float m_FillAmount = 1f;
+        public enum Type { Simple, Sliced }
 
         public Sprite sprite;
         public Type type;
         public bool preserveAspect;
         public bool fillCenter = true;
-        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
     }
 
     public class RawImage : MaskableGraphic

@@ -6,26 +6,12 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public interface ILayoutElement
-    {
-        void CalculateLayoutInputHorizontal();
-        void CalculateLayoutInputVertical();
-        float minWidth { get; }
-        float preferredWidth { get; }
-        float flexibleWidth { get; }
-        float minHeight { get; }
-        float preferredHeight { get; }
-        float flexibleHeight { get; }
-        int layoutPriority { get; }
-    }
-
     public interface ILayoutController
     {
         void SetLayoutHorizontal();
         void SetLayoutVertical();
     }
 
-    public interface ILayoutGroup : ILayoutController { }
     public interface ILayoutSelfController : ILayoutController { }
 
     [RequireComponent(typeof(RectTransform))]
@@ -41,7 +27,6 @@ namespace UnityEngine.UI
         public bool childForceExpandWidth = true;
         public bool childForceExpandHeight = true;
         public bool childControlWidth = true;
-        public bool childControlHeight = true;
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
@@ -71,7 +56,7 @@ namespace UnityEngine.UI
     }
 
     [RequireComponent(typeof(RectTransform))]
-    public class LayoutElement : UIBehaviour, ILayoutElement
+    public class LayoutElement : UIBehaviour
     {
         public virtual float minWidth { get; set; } = -1f;
         public virtual float minHeight { get; set; } = -1f;
@@ -79,11 +64,6 @@ namespace UnityEngine.UI
         public virtual float preferredHeight { get; set; } = -1f;
         public virtual float flexibleWidth { get; set; } = -1f;
         public virtual float flexibleHeight { get; set; } = -1f;
-        public virtual int layoutPriority { get; set; } = 1;
-
-        /// <summary>The values are the settings themselves; nothing to calculate.</summary>
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
     }
 
     /// <summary>Keeps its RectTransform's height (or width) at the aspect ratio of the other side.</summary>
@@ -119,6 +99,5 @@ namespace UnityEngine.UI
     public static class LayoutRebuilder
     {
         public static void MarkLayoutForRebuild(RectTransform rect) { }
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
     }
 }

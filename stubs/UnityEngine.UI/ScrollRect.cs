@@ -11,12 +11,12 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler
     {
         public enum MovementType { Unrestricted, Elastic, Clamped }
-        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
+        public enum ScrollbarVisibility { Permanent, AutoHide }
 
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
         private Vector2 m_NormalizedPosition = new Vector2(0f, 1f);
-        private Scrollbar m_HorizontalScrollbar, m_VerticalScrollbar;
+        private Scrollbar m_VerticalScrollbar;
         private bool m_Dragging;
 
         public RectTransform content;
@@ -26,15 +26,8 @@ namespace UnityEngine.UI
         public MovementType movementType = MovementType.Elastic;
         public float elasticity = 0.1f;
         public float scrollSensitivity = 1f;
-        public ScrollbarVisibility horizontalScrollbarVisibility;
         public ScrollbarVisibility verticalScrollbarVisibility;
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
-
-        public Scrollbar horizontalScrollbar
-        {
-            get { return m_HorizontalScrollbar; }
-            set { Hook(ref m_HorizontalScrollbar, value, SetHorizontalNormalizedPosition); }
-        }
 
         public Scrollbar verticalScrollbar
         {
@@ -42,13 +35,6 @@ namespace UnityEngine.UI
             set { Hook(ref m_VerticalScrollbar, value, SetVerticalNormalizedPosition); }
         }
 
-        public Vector2 normalizedPosition
-        {
-            get { return m_NormalizedPosition; }
-            set { SetNormalizedPosition(value.x, 0); SetNormalizedPosition(value.y, 1); }
-        }
-
-        public float horizontalNormalizedPosition { get { return m_NormalizedPosition.x; } set { SetNormalizedPosition(value, 0); } }
         public float verticalNormalizedPosition { get { return m_NormalizedPosition.y; } set { SetNormalizedPosition(value, 1); } }
 
         private RectTransform viewRect { get { return viewport != null ? viewport : transform as RectTransform; } }
@@ -62,7 +48,6 @@ namespace UnityEngine.UI
                 field.onValueChanged.AddListener(listener);
         }
 
-        private void SetHorizontalNormalizedPosition(float value) { SetNormalizedPosition(value, 0); }
         private void SetVerticalNormalizedPosition(float value) { SetNormalizedPosition(value, 1); }
 
         /// <summary>Length of the content on the axis that the viewport does not show.</summary>
@@ -88,7 +73,7 @@ namespace UnityEngine.UI
                 anchored[axis] = axis == 0 ? -value * HiddenLength(0) : (1f - value) * HiddenLength(1);
                 content.anchoredPosition = anchored;
             }
-            Scrollbar bar = axis == 0 ? m_HorizontalScrollbar : m_VerticalScrollbar;
+            Scrollbar bar = axis == 1 ? m_VerticalScrollbar : null;
             if (bar != null)
                 bar.SetValueWithoutNotify(value);
             onValueChanged.Invoke(m_NormalizedPosition);
@@ -136,7 +121,6 @@ namespace UnityEngine.UI
 
         protected virtual void LateUpdate()
         {
-            UpdateVisibility(m_HorizontalScrollbar, horizontalScrollbarVisibility, 0);
             UpdateVisibility(m_VerticalScrollbar, verticalScrollbarVisibility, 1);
         }
 
@@ -163,7 +147,6 @@ namespace UnityEngine.UI
         public ScrollEvent onValueChanged = new ScrollEvent();
 
         public float value { get { return m_Value; } set { Set(value, true); } }
-        public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
 
         public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
 

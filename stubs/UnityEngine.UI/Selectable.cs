@@ -9,7 +9,7 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler,
         ISelectHandler, IDeselectHandler
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        public enum Transition { None, ColorTint }
         protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
 
         private bool m_Interactable = true;
@@ -23,7 +23,6 @@ namespace UnityEngine.UI
         public bool interactable { get { return m_Interactable; } set { m_Interactable = value; DoStateTransition(); } }
         public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; DoStateTransition(); } }
         public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; DoStateTransition(); } }
-        public Image image { get { return m_TargetGraphic as Image; } set { targetGraphic = value; } }
 
         /// <summary>Interactable unless switched off here or by a CanvasGroup above.</summary>
         public virtual bool IsInteractable()
@@ -114,8 +113,6 @@ namespace UnityEngine.UI
         public class ButtonClickedEvent : UnityEvent { }
 
         private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-
-        public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
 
         private void Press()
         {

@@ -13,14 +13,7 @@ namespace UnityEngine
     {
         /// <summary>Folder holding GameData and Resources; the start points it at Assets/.</summary>
         public static string dataPath { get; set; } = Path.Combine(Directory.GetCurrentDirectory(), "Assets").Replace('\\', '/');
-        public static string persistentDataPath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), companyName, productName).Replace('\\', '/');
         public static int targetFrameRate { get; set; } = -1;
-        public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static bool isFocused => true;
-        public static string version { get; set; } = "1.0";
-        public static string productName { get; set; } = "Game";
-        public static string companyName { get; set; } = "DefaultCompany";
         /// <summary>The licence check stays in force: no Pro licence.</summary>
         public static bool HasProLicense() => false;
         public static event Action quitting;
@@ -36,7 +29,7 @@ namespace UnityEngine
         }
     }
 
-    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
+    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, Windowed = 3 }
 
     public struct Resolution
     {
@@ -51,12 +44,10 @@ namespace UnityEngine
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-        public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
         public static Resolution[] resolutions => new[] { R(1280, 720), R(1366, 768), R(1600, 900), R(1920, 1080) };
         static Resolution R(int w, int h) => new Resolution { width = w, height = h, refreshRate = 60 };
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) { Screen.width = width; Screen.height = height; fullScreenMode = fullscreenMode; }
-        public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
         internal static void Reset() { width = 1920; height = 1080; fullScreenMode = FullScreenMode.FullScreenWindow; }
     }
 
@@ -64,16 +55,9 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.Out.WriteLine(message?.ToString());
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Console.Out.WriteLine("Warning: " + message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => Console.Error.WriteLine(exception?.ToString());
-        public static void LogException(Exception exception, Object context) => LogException(exception);
-        public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) LogError(message); }
     }
 
     public static class Resources
@@ -99,7 +83,6 @@ namespace UnityEngine
             if (was) go.PropagateActive(false);
         }
 
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path, Type systemTypeInstance)
         {
@@ -112,7 +95,6 @@ namespace UnityEngine
             return file == null ? null : Blank(path, systemTypeInstance);
         }
 
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
         public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
@@ -172,15 +154,11 @@ namespace UnityEngine
             Messages.Call(so, "OnEnable");
             return so;
         }
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
     }
 
     public static class Random
     {
         static System.Random rng = new System.Random();
-        public static void InitState(int seed) => rng = new System.Random(seed);
-        public static int seed { set => InitState(value); }
-        public static float value => (float)rng.NextDouble();
         public static float Range(float minInclusive, float maxInclusive) => minInclusive + (float)rng.NextDouble() * (maxInclusive - minInclusive);
         public static int Range(int minInclusive, int maxExclusive) => maxExclusive <= minInclusive ? minInclusive : rng.Next(minInclusive, maxExclusive);
     }
@@ -190,12 +168,6 @@ namespace UnityEngine
     {
         static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null,
             "WorldUI", "BackUI", "Outline0", "Outline1", "Outline2", "Outline3", "Outline4", "Outline5", "Outline6", "Outline7" };
-        int m_Mask;
-        public int value { get => m_Mask; set => m_Mask = value; }
-        public static implicit operator int(LayerMask mask) => mask.m_Mask;
-        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
         public static int NameToLayer(string layerName) => Array.IndexOf(names, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < names.Length ? names[layer] ?? "" : "";
-        public static int GetMask(params string[] layerNames) { int m = 0; foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; } return m; }
     }
 }

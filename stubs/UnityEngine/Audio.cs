@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum AudioType { UNKNOWN = 0, ACC = 1, AIFF = 2, IT = 10, MOD = 12, MPEG = 13, OGGVORBIS = 14, S3M = 17, WAV = 20, XM = 21, XMA = 22, VAG = 23, AUDIOQUEUE = 24 }
+    public enum AudioType { OGGVORBIS = 14, WAV = 20 }
 
     public sealed class AudioClip : Object
     {
@@ -25,13 +25,11 @@ namespace UnityEngine
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public float spatialBlend { get; set; }
         public float spread { get; set; }
         public float dopplerLevel { get; set; } = 1f;
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
-        public int priority { get; set; } = 128;
         public float time
         {
             get => playing ? (loop && clip != null && clip.length > 0f ? (Time.unscaledTime - startedAt) % clip.length : Time.unscaledTime - startedAt) : 0f;
@@ -42,11 +40,8 @@ namespace UnityEngine
         void OnEnable() { if (playOnAwake && clip != null && !playing) Play(); }
         void OnDisable() => Stop();
         public void Play() { playing = true; paused = false; startedAt = Time.unscaledTime; }
-        public void Play(ulong delay) => Play();
-        public void PlayOneShot(AudioClip clip) { }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
         public void Pause() => paused = true;
         public void Stop() { playing = false; paused = false; }
     }
-
 }

@@ -9,12 +9,12 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3 }
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, BGRA32 = 14 }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, ARGBFloat = 11 }
-    public enum ShadowQuality { Disable, HardOnly, All }
+    public enum TextAnchor { UpperLeft, UpperCenter, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerRight }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum RenderTextureFormat { ARGB32 = 0 }
+    public enum ShadowQuality { Disable, All }
 
     public class Camera : Behaviour
     {
@@ -30,9 +30,6 @@ namespace UnityEngine
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
         public RenderTexture targetTexture { get; set; }
         float? m_Aspect;
-
-        public static Camera main => Object.FindObjectsOfType(typeof(Camera)).Cast<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
-        public static Camera current => main;
 
         public int pixelWidth => targetTexture != null ? targetTexture.width : Mathf.RoundToInt(Screen.width * rect.width);
         public int pixelHeight => targetTexture != null ? targetTexture.height : Mathf.RoundToInt(Screen.height * rect.height);
@@ -66,10 +63,6 @@ namespace UnityEngine
             Vector3 dir = orthographic ? transform.forward : origin - transform.position;
             return new Ray(origin, dir);
         }
-        public Ray ScreenPointToRay(Vector3 pos) => ViewportPointToRay(ScreenToViewportPoint(pos));
-        public Vector3 ViewportToWorldPoint(Vector3 position) => transform.position + transform.rotation * ViewportToLocal(position, position.z);
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
-        public Vector3 ScreenToViewportPoint(Vector3 position) => new Vector3((position.x - pixelRect.x) / pixelWidth, (position.y - pixelRect.y) / pixelHeight, position.z);
         public Vector3 ViewportToScreenPoint(Vector3 position) => new Vector3(position.x * pixelWidth + pixelRect.x, position.y * pixelHeight + pixelRect.y, position.z);
 
         public Vector3 WorldToViewportPoint(Vector3 position)
@@ -101,8 +94,6 @@ namespace UnityEngine
         public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
         public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
-        public int sortingOrder { get; set; }
         public Rect pixelRect => renderMode == RenderMode.ScreenSpaceCamera && worldCamera != null ? worldCamera.pixelRect : new Rect(0f, 0f, Screen.width, Screen.height);
     }
 
@@ -121,21 +112,9 @@ namespace UnityEngine
         public int right { get; set; }
         public int top { get; set; }
         public int bottom { get; set; }
-        public int horizontal => left + right;
-        public int vertical => top + bottom;
         public RectOffset() { }
         public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
-        public Rect Add(Rect rect) => new Rect(rect.x - left, rect.y - top, rect.width + horizontal, rect.height + vertical);
-        public Rect Remove(Rect rect) => new Rect(rect.x + left, rect.y + top, rect.width - horizontal, rect.height - vertical);
         public override string ToString() => string.Format("RectOffset (l:{0} r:{1} t:{2} b:{3})", left, right, top, bottom);
-    }
-
-    public sealed class Font : Object
-    {
-        public int fontSize { get; set; } = 14;
-        public Material material { get; set; }
-        public Font() { }
-        public Font(string name) { this.name = name; }
     }
 
     public class Texture : Object
@@ -152,7 +131,6 @@ namespace UnityEngine
         public TextureFormat format { get; private set; }
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { m_Width = width; m_Height = height; format = textureFormat; pixels = new Color[width * height]; }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain) { }
         internal override Object CloneAsset() { Texture2D t = (Texture2D)base.CloneAsset(); t.pixels = (Color[])pixels.Clone(); return t; }
 
         public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, m_Height - 1) * m_Width + Mathf.Clamp(x, 0, m_Width - 1)];
@@ -170,7 +148,6 @@ namespace UnityEngine
             for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
         }
         public void Apply() { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
         public bool Resize(int width, int height) { m_Width = width; m_Height = height; pixels = new Color[width * height]; return true; }
 
         /// <summary>Copies from RenderTexture.active (a blank screen when none is active) into this texture at destX, destY.</summary>
@@ -181,7 +158,6 @@ namespace UnityEngine
                 for (int i = 0; i < (int)source.width; i++)
                     SetPixel(destX + i, destY + j, rt == null ? Color.black : rt.Get((int)source.x + i, (int)source.y + j));
         }
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) => ReadPixels(source, destX, destY);
     }
 
     public sealed class RenderTexture : Texture
@@ -190,7 +166,6 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { m_Width = width; m_Height = height; this.depth = depth; this.format = format; }
         public bool Create() { buffer = buffer ?? new Color[m_Width * m_Height]; return true; }
         public void Release() => buffer = null;
@@ -218,53 +193,34 @@ namespace UnityEngine
         public static Shader Find(string name) { if (!shaders.TryGetValue(name, out Shader s)) shaders[name] = s = new Shader { name = name }; return s; }
         public static int PropertyToID(string name) { if (!ids.TryGetValue(name, out int id)) ids[name] = id = ids.Count + 1; return id; }
         public static void SetGlobalFloat(int nameID, float value) => globals[nameID] = value;
-        public static void SetGlobalFloat(string name, float value) => SetGlobalFloat(PropertyToID(name), value);
     }
 
     /// <summary>Holds shader properties by id; "_Color" backs color and "_MainTex" mainTexture.</summary>
     public class Material : Object
     {
         Dictionary<int, object> props = new Dictionary<int, object>();
-        HashSet<string> keywords = new HashSet<string>();
         int? m_RenderQueue;
         public Shader shader { get; set; }
         Material() { }
         public Material(Shader shader) { this.shader = shader; name = shader?.name ?? ""; }
         public Material(Material source) { CopyPropertiesFromMaterial(source); shader = source.shader; name = source.name; m_RenderQueue = source.m_RenderQueue; }
-        internal override Object CloneAsset() { Material m = (Material)base.CloneAsset(); m.props = new Dictionary<int, object>(props); m.keywords = new HashSet<string>(keywords); return m; }
+        internal override Object CloneAsset() { Material m = (Material)base.CloneAsset(); m.props = new Dictionary<int, object>(props); return m; }
         public int renderQueue { get => m_RenderQueue ?? shader?.renderQueue ?? 2000; set => m_RenderQueue = value; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         T Get<T>(int id, T def) => props.TryGetValue(id, out object v) && v is T t ? t : def;
         public void SetFloat(string name, float value) => props[Shader.PropertyToID(name)] = value;
-        public void SetFloat(int nameID, float value) => props[nameID] = value;
-        public float GetFloat(string name) => Get(Shader.PropertyToID(name), 0f);
-        public float GetFloat(int nameID) => Get(nameID, 0f);
         public void SetColor(string name, Color value) => props[Shader.PropertyToID(name)] = value;
-        public void SetColor(int nameID, Color value) => props[nameID] = value;
         public Color GetColor(string name) => Get(Shader.PropertyToID(name), Color.white);
-        public Color GetColor(int nameID) => Get(nameID, Color.white);
         public void SetTexture(string name, Texture value) => props[Shader.PropertyToID(name)] = value;
-        public void SetTexture(int nameID, Texture value) => props[nameID] = value;
         public Texture GetTexture(string name) => Get<Texture>(Shader.PropertyToID(name), null);
-        public Texture GetTexture(int nameID) => Get<Texture>(nameID, null);
-        public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
         public bool SetPass(int pass) => pass == 0;
-        public void CopyPropertiesFromMaterial(Material mat) { props = new Dictionary<int, object>(mat.props); keywords = new HashSet<string>(mat.keywords); }
+        public void CopyPropertiesFromMaterial(Material mat) { props = new Dictionary<int, object>(mat.props); }
     }
 
     public sealed class MaterialPropertyBlock
     {
         readonly Dictionary<int, object> props = new Dictionary<int, object>();
-        public bool isEmpty => props.Count == 0;
-        public void Clear() => props.Clear();
         public void SetFloat(string name, float value) => props[Shader.PropertyToID(name)] = value;
-        public void SetFloat(int nameID, float value) => props[nameID] = value;
-        public float GetFloat(string name) => props.TryGetValue(Shader.PropertyToID(name), out object v) && v is float f ? f : 0f;
-        public void SetColor(string name, Color value) => props[Shader.PropertyToID(name)] = value;
-        public void SetColor(int nameID, Color value) => props[nameID] = value;
-        public void SetTexture(string name, Texture value) => props[Shader.PropertyToID(name)] = value;
     }
 
     /// <summary>Mesh data holder; bounds from the vertices (RecalculateBounds), normals from the triangles (RecalculateNormals).</summary>
@@ -282,9 +238,7 @@ namespace UnityEngine
         public int[] triangles { get => subMeshes.SelectMany(s => s).ToArray(); set { subMeshes = new List<int[]> { (int[])value.Clone() }; } }
         internal override Object CloneAsset() { Mesh m = (Mesh)base.CloneAsset(); m.subMeshes = subMeshes.Select(s => (int[])s.Clone()).ToList(); return m; }
         public void SetTriangles(int[] triangles, int submesh) { subMeshCount = Math.Max(subMeshCount, submesh + 1); subMeshes[submesh] = (int[])triangles.Clone(); }
-        public void SetTriangles(int[] triangles, int submesh, bool calculateBounds) { SetTriangles(triangles, submesh); if (calculateBounds) RecalculateBounds(); }
         public void SetTriangles(List<int> triangles, int submesh) => SetTriangles(triangles.ToArray(), submesh);
-        public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds) => SetTriangles(triangles.ToArray(), submesh, calculateBounds);
         public void SetVertices(List<Vector3> inVertices) => m_Vertices = inVertices.ToArray();
         public void SetNormals(List<Vector3> inNormals) => normals = inNormals.ToArray();
         public void SetColors(List<Color> inColors) => colors = inColors.ToArray();
@@ -304,7 +258,6 @@ namespace UnityEngine
     {
         Mesh m_Mesh;
         public Mesh sharedMesh { get => m_Mesh; set => m_Mesh = value; }
-        public Mesh mesh { get => m_Mesh ?? (m_Mesh = new Mesh()); set => m_Mesh = value; }
     }
 
     public class Renderer : Component
@@ -314,11 +267,8 @@ namespace UnityEngine
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
-        public int sortingOrder { get; set; }
         public Material sharedMaterial { get => m_Materials.Length > 0 ? m_Materials[0] : null; set => m_Materials = value == null ? new Material[0] : new[] { value }; }
-        public Material material { get => sharedMaterial; set => sharedMaterial = value; }
         public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set => m_Materials = (Material[])(value ?? new Material[0]).Clone(); }
-        public Material[] materials { get => sharedMaterials; set => sharedMaterials = value; }
         public Bounds bounds
         {
             get
@@ -336,7 +286,6 @@ namespace UnityEngine
     /// <summary>Immediate-mode drawing: records nothing, draws nothing.</summary>
     public sealed class GL
     {
-        public const int TRIANGLES = 4, TRIANGLE_STRIP = 5, QUADS = 7, LINES = 1, LINE_STRIP = 2;
         public static void Begin(int mode) { }
         public static void End() { }
         public static void Color(Color c) { }
@@ -349,9 +298,7 @@ namespace UnityEngine
 
     public sealed class Graphics
     {
-        public static void Blit(Texture source, RenderTexture dest) { }
         public static void Blit(Texture source, RenderTexture dest, Material mat) { }
-        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { }
     }
 
     public sealed class QualitySettings
@@ -444,18 +391,12 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Physics.Hit(this, ray, maxDistance, out hitInfo);
     }
     public sealed class BoxCollider : Collider
     {
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
         public override Bounds bounds => Physics.WorldBounds(transform, new Bounds(center, size));
-    }
-    public sealed class MeshCollider : Collider
-    {
-        public Mesh sharedMesh { get; set; }
-        public override Bounds bounds => sharedMesh == null ? base.bounds : Physics.WorldBounds(transform, sharedMesh.bounds);
     }
 
     /// <summary>No simulation: ray casts test the world-space bounds of the active, enabled colliders.</summary>
@@ -496,14 +437,11 @@ namespace UnityEngine
             return hits.OrderBy(h => h.distance).ToArray();
         }
         public static bool Raycast(Ray ray, out RaycastHit hitInfo) => Raycast(ray, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers);
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers);
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
             RaycastHit[] hits = RaycastAll(ray, maxDistance, layerMask);
             hitInfo = hits.FirstOrDefault();
             return hits.Length > 0;
         }
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => RaycastAll(ray, maxDistance, layerMask).Length > 0;
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
     }
 }

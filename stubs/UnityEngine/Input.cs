@@ -14,8 +14,6 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; private set; }
         public static Vector2 mouseScrollDelta => scroll;
-        public static bool anyKey => held.Count > 0;
-        public static bool anyKeyDown => down.Count > 0;
         public static string inputString => frameString;
 
         /// <summary>Harness: presses or releases a key (mouse buttons are KeyCode.Mouse0..6).</summary>
@@ -29,42 +27,10 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
-        public static bool GetKey(string name) => GetKey(Parse(name));
-        public static bool GetKeyDown(string name) => GetKeyDown(Parse(name));
-        public static bool GetKeyUp(string name) => GetKeyUp(Parse(name));
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0f;
         public static float GetAxisRaw(string axisName) => GetAxis(axisName);
-        public static bool GetButton(string buttonName) => GetAxis(buttonName) != 0f;
-
-        /// <summary>Names as Unity's input manager spells them ("left shift", "a", "[1]", "return" ...).</summary>
-        static KeyCode Parse(string name)
-        {
-            switch (name.ToLowerInvariant())
-            {
-                case "left shift": return KeyCode.LeftShift;
-                case "right shift": return KeyCode.RightShift;
-                case "left ctrl": return KeyCode.LeftControl;
-                case "right ctrl": return KeyCode.RightControl;
-                case "left alt": return KeyCode.LeftAlt;
-                case "right alt": return KeyCode.RightAlt;
-                case "enter": return KeyCode.KeypadEnter;
-                case "up": return KeyCode.UpArrow;
-                case "down": return KeyCode.DownArrow;
-                case "left": return KeyCode.LeftArrow;
-                case "right": return KeyCode.RightArrow;
-                case "page up": return KeyCode.PageUp;
-                case "page down": return KeyCode.PageDown;
-                case "escape": return KeyCode.Escape;
-                case "space": return KeyCode.Space;
-            }
-            if (name.Length == 1 && char.IsLetter(name[0])) return KeyCode.A + (char.ToLowerInvariant(name[0]) - 'a');
-            if (name.Length == 1 && char.IsDigit(name[0])) return KeyCode.Alpha0 + (name[0] - '0');
-            if (name.Length == 3 && name[0] == '[' && char.IsDigit(name[1])) return KeyCode.Keypad0 + (name[1] - '0');
-            return System.Enum.TryParse(name.Replace(" ", ""), true, out KeyCode k) ? k : throw new System.ArgumentException("Input Key named: " + name + " is unknown");
-        }
 
         internal static void BeginFrame()
         {
@@ -89,7 +55,7 @@ namespace UnityEngine
     }
 
     public enum CursorLockMode { None, Locked, Confined }
-    public enum CursorMode { Auto, ForceSoftware }
+    public enum CursorMode { Auto }
 
     public static class Cursor
     {

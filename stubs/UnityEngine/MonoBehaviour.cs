@@ -12,14 +12,6 @@ namespace UnityEngine
     {
 
         public Coroutine StartCoroutine(IEnumerator routine) => StartCoroutine(routine, null);
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            MethodInfo m = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-            IEnumerator e = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
-            return StartCoroutine(e, methodName);
-        }
 
         Coroutine StartCoroutine(IEnumerator routine, string methodName)
         {
@@ -115,10 +107,6 @@ namespace UnityEngine
     {
         internal bool m_Done = true;
         public bool isDone => m_Done;
-        public float progress => m_Done ? 1f : 0f;
-        public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed { add { if (m_Done) value(this); } remove { } }
     }
 
     public static class Time
@@ -232,14 +220,11 @@ namespace UnityEngine
                 if (c.Ready(endOfFrame)) c.Advance();
         }
 
-        /// <summary>Harness: the application loses (true) or regains (false) focus; sends OnApplicationPause(paused).</summary>
-        public static void ApplicationPause(bool paused) => Broadcast("OnApplicationPause", paused);
-
-        /// <summary>Sends a message to every live behaviour (used for OnApplicationQuit/OnApplicationPause).</summary>
-        internal static void Broadcast(string message, object arg = null)
+        /// <summary>Sends a message to every live behaviour (used for OnApplicationQuit).</summary>
+        internal static void Broadcast(string message)
         {
             foreach (Behaviour b in behaviours.ToArray())
-                if (!b.destroyed && b is MonoBehaviour && b.gameObject.activeInHierarchy) Messages.Call(b, message, arg);
+                if (!b.destroyed && b is MonoBehaviour && b.gameObject.activeInHierarchy) Messages.Call(b, message);
         }
 
         internal static void QueueDestroy(Object o) { if (!destroyQueue.Contains(o)) destroyQueue.Add(o); }

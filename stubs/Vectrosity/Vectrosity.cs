@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace Vectrosity
 {
-    public enum EndCap { Front, Both, Mirror, Back, None }
+    public enum EndCap { Both }
 
     public class VectorLine
     {

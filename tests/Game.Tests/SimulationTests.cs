@@ -17,17 +17,38 @@ public class SimulationTests
 
     /// <summary>
     /// Steps frames until the condition holds or the seconds run out: the model thread runs in
-    /// real time beside the frames.
+    /// real time beside the frames. The research prompt that the earned points raise at a new day
+    /// is answered by picking a research, as a player would.
     /// </summary>
-    static bool Until(Func<bool> condition, int seconds = 20)
+    static bool Until(Func<bool> condition, int seconds)
     {
         var clock = System.Diagnostics.Stopwatch.StartNew();
         while (!condition())
         {
             if (clock.Elapsed.TotalSeconds > seconds) return false;
+            foreach (ResearchWindow w in new[] { Backbone.instance.gameUI.ecologyWindow, Backbone.instance.gameUI.scienceWindow })
+            {
+                var card = w.GetComponentsInChildren<ObjectInfoButton>().FirstOrDefault(b => b.spec != null);
+                if (card != null) Harness.Click(card.gameObject);
+            }
             Harness.Step(1);
         }
         return true;
+    }
+
+    /// <summary>
+    /// Until, with the condition read on the model thread between ticks.
+    /// </summary>
+    static bool Eventually(Func<bool> condition, int seconds = 20)
+    {
+        return Until(() => Read(condition), seconds);
+    }
+
+    static T Read<T>(Func<T> read)
+    {
+        T value = default;
+        OnModel(() => value = read());
+        return value;
     }
 
     /// <summary>
@@ -37,7 +58,7 @@ public class SimulationTests
     {
         bool done = false;
         ModelThread.Do(() => { a(); done = true; });
-        Assert.True(Until(() => done), "the model thread did not run the action");
+        Assert.True(Until(() => done, 20), "the model thread did not run the action");
     }
 
     /// <summary>
@@ -59,7 +80,7 @@ public class SimulationTests
             else Call(M, "CreatePlaceableOnHost", host, spec);
             o = M.GetObjectBySpecId(id);
         });
-        Assert.True(o != null && Until(() => o.inGameWorld), id + " not placed");
+        Assert.True(o != null && Eventually(() => o.inGameWorld), id + " not placed");
         return o;
     }
 
@@ -80,40 +101,36 @@ public class SimulationTests
             M.staffManager.HireStaff(M.staffManager.GetAvailableStaff().Last());
         });
         ObjectData staff = M.playerData.staffManager.staffObjects.Single();
-        Assert.True(Until(() => staff.inGameWorld), "staff did not enter");
+        Assert.True(Eventually(() => staff.inGameWorld), "staff did not enter");
         return staff;
     }
 
     /// <summary>
-    /// The clock button opens the aquarium and toggles the pause; a second click runs a game that
-    /// the first click paused. Then the speed is raised.
+    /// The clock button opens the aquarium and toggles the pause (the map is saved paused; a
+    /// second click runs one the first click paused). Then the speed is raised past the player's 3.
     /// </summary>
     static void Open()
     {
         DateAndTimeControls clock = Backbone.instance.gameUI.gameBar.dateAndTimeControls;
         clock.ButtonClicked();
-        Assert.True(Until(() => M.GetObjectByTag("entrance").entrance.open), "not opened");
-        for (int i = 0; i < 5 && M.isPaused; i++)
-        {
-            clock.ButtonClicked();
-            Harness.Step(30);
-        }
-        Assert.False(M.isPaused, "still paused");
+        Assert.True(Read(() => M.GetObjectByTag("entrance").entrance.open), "not opened");
+        if (Read(() => M.isPaused)) clock.ButtonClicked();
+        Assert.False(Read(() => M.isPaused), "still paused");
         Call(typeof(ModelThread), "SetSpeed", 20);
     }
 
     /// <summary>
-    /// Moves the clock to the last tick of the day and steps until the day has rolled over and the
-    /// next tick has begun (so the new day's handlers have all run).
+    /// Moves the clock to the last tick of the day and steps until the day has rolled over (read
+    /// between ticks, so the new day's handlers have all run).
     /// </summary>
     static void EndDay()
     {
         int day = M.dayTick.dayNumber;
         OnModel(() => M.dateAndTimeData.dayTick.timeTickNumber = DateAndTimeData.TicksInDay - 1);
-        Assert.True(Until(() => M.dayTick.dayNumber > day && M.dayTick.timeTickNumber > 0), "the day did not end");
+        Assert.True(Eventually(() => M.dayTick.dayNumber > day), "the day did not end");
     }
 
-    static bool Logged(string id) => M.playerData.logManager.messages.Any(x => x.id == id);
+    static bool Logged(string id) => Read(() => M.playerData.logManager.messages.Any(x => x.id == id));
 
     [Fact]
     public void AGuestArrivesPaysViewsTheTankAndLeaves()
@@ -124,11 +141,11 @@ public class SimulationTests
         Open();
 
         int price = M.gameParameters.GetEntrancePrice(Money.rankNumber);
-        Assert.True(Until(() => Money.moneyHistoryByType.Last()[ResourceData.MoneyType.EntranceTickets] >= price), "no guest paid");
+        Assert.True(Eventually(() => Money.moneyHistoryByType.Last()[ResourceData.MoneyType.EntranceTickets] >= price), "no guest paid");
         ObjectData guest = null;
         OnModel(() => guest = M.GetObjectsByHasSpec("guest")[0]);
-        Assert.True(Until(() => viewers.Contains(guest), 40), "the guest did not view the tank");
-        Assert.True(Until(() => !guest.isAlive, 40), "the guest did not leave");
+        Assert.True(Eventually(() => viewers.Contains(guest), 40), "the guest did not view the tank");
+        Assert.True(Eventually(() => !guest.isAlive, 40), "the guest did not leave");
     }
 
     [Fact]
@@ -143,7 +160,7 @@ public class SimulationTests
 
         for (int day = 0; day < fish.animal.stage.growthTime; day++)
         {
-            Assert.True(Until(() => fish.animal.fed, 40), "not fed on day " + day);
+            Assert.True(Eventually(() => fish.animal.fed, 40), "not fed on day " + day);
             EndDay();
         }
         Assert.True(fish.animal.stageNumber == 1, $"growth {fish.animal.growth}, {fish.animal.GetWorstProblem()}");
@@ -177,9 +194,9 @@ public class SimulationTests
         ObjectData staff = Hire();
         Open();
 
-        Assert.True(Until(() => M.tasking.GetTask(filter, Events.FixEquipment) != null, 40), "the filter did not break down");
+        Assert.True(Eventually(() => M.tasking.GetTask(filter, Events.FixEquipment) != null, 40), "the filter did not break down");
         Assert.True(filter.chemistry.BrokenDown());
-        Assert.True(Until(() => M.tasking.GetTask(filter, Events.FixEquipment) == null, 40), "the filter was not fixed");
+        Assert.True(Eventually(() => M.tasking.GetTask(filter, Events.FixEquipment) == null, 40), "the filter was not fixed");
         Assert.False(filter.chemistry.BrokenDown());
         Assert.Equal("15_toolbox", staff.staff.currentItem);
         // Equipment without a reliability in 1..99 never wears out.
@@ -211,7 +228,7 @@ public class SimulationTests
         };
         OnModel(() => M.playerData.scenario.globalTriggers = new List<Trigger> { trigger });
 
-        Assert.True(Until(() => trigger.inactive), "the trigger did not fire");
+        Assert.True(Eventually(() => trigger.inactive), "the trigger did not fire");
         Assert.Equal(money + 500, Money.money);
         Assert.Equal(500, Money.moneyHistoryByType.Last()[ResourceData.MoneyType.Gift]);
     }

@@ -13,24 +13,19 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { InProgress, Success, ConnectionError }
         public const string kHttpVerbGET = "GET";
         public string url { get; set; }
         public string method { get; set; } = kHttpVerbGET;
-        public int timeout { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public bool isDone { get; private set; }
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
         public long responseCode { get; private set; }
         public bool isNetworkError => result == Result.ConnectionError;
-        public bool isHttpError => result == Result.ProtocolError;
 
         public UnityWebRequest() { }
-        public UnityWebRequest(string url) { this.url = url; }
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
-        public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, object uploadHandler) { this.url = url; this.method = method; this.downloadHandler = downloadHandler; }
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET) { downloadHandler = new DownloadHandlerBuffer() };
         public void Dispose() { }
 
         /// <summary>Local path of a file:// URL ("file:///C:/a", "file:////home/a", "file:///home/a"), or null.</summary>
@@ -67,21 +62,14 @@ namespace UnityEngine.Networking
         internal string fileName;
         public bool isDone { get; private set; }
         public byte[] data => m_Data;
-        public string text => m_Data == null ? null : Encoding.UTF8.GetString(m_Data);
         internal virtual void Receive(byte[] bytes, string name) { m_Data = bytes; fileName = name; isDone = true; }
         public void Dispose() { }
-    }
-
-    public sealed class DownloadHandlerBuffer : DownloadHandler
-    {
-        public static string GetContent(UnityWebRequest www) => www.downloadHandler?.text;
     }
 
     public sealed class DownloadHandlerTexture : DownloadHandler
     {
         Texture2D m_Texture;
         public DownloadHandlerTexture() { }
-        public DownloadHandlerTexture(bool readable) { }
         /// <summary>A blank texture named after the file, sized from the image header when it has one.</summary>
         public Texture2D texture
         {
@@ -126,7 +114,6 @@ namespace UnityEngine.Networking
     public static class UnityWebRequestTexture
     {
         public static UnityWebRequest GetTexture(string uri) => new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET) { downloadHandler = new DownloadHandlerTexture() };
-        public static UnityWebRequest GetTexture(string uri, bool nonReadable) => GetTexture(uri);
     }
 
     public static class UnityWebRequestMultimedia
