@@ -12,14 +12,6 @@ public class CameraTests
     static CameraControl Camera => Backbone.instance.worldCamera;
 
     /// <summary>Presses and releases a key, a few frames each.</summary>
-    static void Press(KeyCode key)
-    {
-        Input.SetKey(key, true);
-        Harness.Step(2);
-        Input.SetKey(key, false);
-        Harness.Step(2);
-    }
-
     static bool Wait(Func<bool> condition) => Harness.StepUntil(() => { Thread.Sleep(1); return condition(); }, 600);
 
     /// <summary>The objects with a dropaway: the sandbox's walls.</summary>
@@ -35,7 +27,7 @@ public class CameraTests
         Input.SetKey(KeyCode.D, false);
         Harness.Step(30);
         Assert.True((Camera.transform.position - before).magnitude > 1f, "camera at " + Camera.transform.position + " from " + before);
-        Press(KeyCode.H);
+        Harness.Press(KeyCode.H);
         Assert.True(Wait(() => ModelThread.model.playerData.scenario.didHome));
     }
 
@@ -55,7 +47,7 @@ public class CameraTests
         Harness.Step(20);
         Input.SetKey(KeyCode.W, false);
         Assert.NotEqual(at, Camera.transform.position);
-        Press(KeyCode.Escape);
+        Harness.Press(KeyCode.Escape);
         Harness.Step(60);
         Assert.False(Camera.mouseLook);
         Assert.True(Camera.cameraInstance.orthographic);
@@ -79,7 +71,7 @@ public class CameraTests
     public void ScreenshotKeyWritesPng()
     {
         Harness.StartSandbox();
-        Press(KeyCode.F12);
+        Harness.Press(KeyCode.F12);
         string[] shots = Directory.GetFiles(Path.Combine(Harness.UserData, "Screenshots"), "*.png");
         Assert.Single(shots);
         Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(shots[0]).Take(4));
@@ -92,7 +84,7 @@ public class CameraTests
         Parameters.values.cheats = true;
         Backbone.instance.control.SaveKeyCombination(Control.Key.MONEY, new KeyCombination(KeyCode.F5), false);
         int money = ModelThread.model.playerData.resources.money;
-        Press(KeyCode.F5);
+        Harness.Press(KeyCode.F5);
         Assert.True(Wait(() => ModelThread.model.playerData.resources.money == money + 500), "money " + ModelThread.model.playerData.resources.money);
     }
 

@@ -18,13 +18,6 @@ public class FoundationTests
     /// <summary>
     /// Runs the action on the model thread, where the game changes its model, and steps until done.
     /// </summary>
-    static void OnModel(Action action)
-    {
-        bool done = false;
-        ModelThread.Do(() => { action(); done = true; });
-        Assert.True(Harness.StepUntil(() => done), "the model thread did not run the action");
-    }
-
     // Issue 2: the CyneNex pathfinder over the game's sectors.
 
     static Sector Rect(int left, int top, int right, int bottom)
@@ -189,11 +182,11 @@ public class FoundationTests
         var prestige = new Condition { havePoints = new Condition.HavePoints { id = PointType.Prestige, quantity = rating + 3 } };
         Assert.False(ecology.IsComplete(M));
 
-        OnModel(() => resources.AddPointAt(PointType.Ecology, Vector3.zero, 5));
+        Harness.OnModel(() => resources.AddPointAt(PointType.Ecology, Vector3.zero, 5));
         Assert.True(ecology.IsComplete(M));
-        OnModel(() => resources.AddPointAt(PointType.Prestige, Vector3.zero, 5));
+        Harness.OnModel(() => resources.AddPointAt(PointType.Prestige, Vector3.zero, 5));
         Assert.False(prestige.IsComplete(M));
-        OnModel(() => typeof(ResourceData).GetMethod("AddBasePrestige", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(resources, new object[] { 3 }));
+        Harness.OnModel(() => typeof(ResourceData).GetMethod("AddBasePrestige", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(resources, new object[] { 3 }));
         Assert.True(prestige.IsComplete(M));
     }
 

@@ -110,6 +110,29 @@ public static class Harness
         return result;
     }
 
+    public static void OnModel(Action action) => OnModel(() => { action(); return true; });
+
+    /// <summary>
+    /// Calls a game method this assembly cannot see (internal or private).
+    /// </summary>
+    public static object Call(object target, string method, params object[] args)
+    {
+        Type type = target as Type ?? target.GetType();
+        return type.GetMethod(method, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+            .Invoke(target is Type ? null : target, args);
+    }
+
+    /// <summary>
+    /// Presses and releases a key on the stand-in's input, two frames each.
+    /// </summary>
+    public static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Step(2);
+        Input.SetKey(key, false);
+        Step(2);
+    }
+
     public static Backbone StartToMainMenu(Action<string> beforeStart = null)
     {
         Backbone backbone = Start(beforeStart);

@@ -16,18 +16,6 @@ public class ManageTests
 
     static bool Wait(Func<bool> condition) => Harness.StepUntil(condition);
 
-    static void OnModel(Action action) => Harness.OnModel(() => { action(); return true; });
-
-    /// <summary>
-    /// Calls a game method this assembly cannot see (internal).
-    /// </summary>
-    static object Call(object target, string method, params object[] args)
-    {
-        Type type = target as Type ?? target.GetType();
-        return type.GetMethod(method, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
-            .Invoke(target is Type ? null : target, args);
-    }
-
     /// <summary>
     /// The game-bar image button with the given sound (image buttons carry no text).
     /// </summary>
@@ -56,7 +44,7 @@ public class ManageTests
         GameUI ui = Harness.StartSandbox().gameUI;
         Harness.Click(ui.gameBar.dateAndTimeControls.gameObject);
         Assert.True(Wait(() => Harness.OnModel(() => M.staffManager.GetAvailableStaff().Count) > 0), "no candidates");
-        OnModel(() => M.playerData.resources.money = 0);
+        Harness.OnModel(() => M.playerData.resources.money = 0);
 
         Harness.Click(BarButton(ui, "staff_button"));
         GameObject window = ui.windowManager.staffWindow.gameObject;
@@ -68,7 +56,7 @@ public class ManageTests
 
         int salary = candidate.staff.salary;
         Assert.True(salary > 0);
-        OnModel(() => M.dateAndTimeData.dayTick.timeTickNumber = DateAndTimeData.TicksInDay - 2);
+        Harness.OnModel(() => M.dateAndTimeData.dayTick.timeTickNumber = DateAndTimeData.TicksInDay - 2);
         Assert.True(Wait(() => M.dateAndTimeData.dayTick.dayNumber == 1 && ui.dayAnnouncer.gameObject.activeSelf), "no new day");
         var history = M.playerData.resources.moneyHistoryByType;
         Assert.Equal(-salary, history[history.Count - 2][ResourceData.MoneyType.StaffSalaries]);
@@ -88,7 +76,7 @@ public class ManageTests
     {
         GameUI ui = Harness.StartSandbox().gameUI;
         ObjectSpec kelp = Backbone.instance.store.allObjectSpecs["kelp"];
-        OnModel(() => M.playerData.resources.AddPointAt(PointType.Ecology, Vector3.zero, 1));
+        Harness.OnModel(() => M.playerData.resources.AddPointAt(PointType.Ecology, Vector3.zero, 1));
         Assert.True(M.dateAndTimeData.IsForcedPaused());
         Assert.True(Wait(() => ResearchCard(ui.ecologyWindow, "kelp") != null), "no research window");
 
@@ -97,7 +85,7 @@ public class ManageTests
         Assert.Equal(kelp, M.playerData.unlockableManager.GetCurrentResearch(PointType.Ecology));
         Assert.False(M.playerData.unlockableManager.IsUnlocked(kelp));
 
-        OnModel(() => M.playerData.resources.AddPointAt(PointType.Ecology, Vector3.zero, 100000));
+        Harness.OnModel(() => M.playerData.resources.AddPointAt(PointType.Ecology, Vector3.zero, 100000));
         Assert.True(M.playerData.unlockableManager.IsUnlocked(kelp));
         Assert.True(Wait(() => Shows(ui.ecologyWindow.gameObject, SS.Get("newlyResearched", SS.Get(kelp.tags[0])))), "not shown as researched");
     }
@@ -107,9 +95,9 @@ public class ManageTests
     {
         GameUI ui = Harness.StartSandbox().gameUI;
         ObjectSpec kelp = Backbone.instance.store.allObjectSpecs["kelp"];
-        OnModel(() =>
+        Harness.OnModel(() =>
         {
-            Call(M.playerData.unlockableManager, "SetCurrentResearch", kelp);
+            Harness.Call(M.playerData.unlockableManager, "SetCurrentResearch", kelp);
             M.playerData.resources.points[PointType.Ecology] = 40;
         });
 
@@ -132,7 +120,7 @@ public class ManageTests
     public void ReachingTheRanksPrestigeAndClickingRankUpRaisesTheRank()
     {
         GameUI ui = Harness.StartSandbox().gameUI;
-        OnModel(() =>
+        Harness.OnModel(() =>
         {
             // The sandbox map sets no maxRank (0: always at the top rank); a scenario action sets it.
             M.playerData.scenario.Do(new ScenarioAction { maxRank = 12 }, null);
@@ -155,7 +143,7 @@ public class ManageTests
     {
         GameUI ui = Harness.StartSandbox().gameUI;
         int money = M.playerData.resources.money;
-        OnModel(() => M.playerData.scenario.Do(new ScenarioAction { merchant = new MerchantData { id = "clownfish", quantity = 2 } }, null));
+        Harness.OnModel(() => M.playerData.scenario.Do(new ScenarioAction { merchant = new MerchantData { id = "clownfish", quantity = 2 } }, null));
         MessageData message = M.playerData.logManager.messages.Single();
         int cost = message.buttons[0].req.conditions[0].haveMoney.quantity;
         Assert.True(cost > 0 && cost <= money);
@@ -189,7 +177,7 @@ public class ManageTests
             objectives = new List<Objective> { new Objective { id = "o1", conditions = new[] { new Condition { haveMoney = new Condition.HaveMoney { quantity = 900000 } } } } },
             doOnComplete = new[] { new ScenarioAction { money = 500 } },
         };
-        OnModel(() =>
+        Harness.OnModel(() =>
         {
             M.playerData.scenario.sections.Add(section);
             M.playerData.scenario.sectionById["s1"] = section;
@@ -201,7 +189,7 @@ public class ManageTests
         Harness.Step(30);
         Assert.Contains("s1", M.playerData.scenario.currentSections);
 
-        OnModel(() => M.playerData.resources.money = 900000);
+        Harness.OnModel(() => M.playerData.resources.money = 900000);
         Assert.True(Wait(() => !M.playerData.scenario.currentSections.Contains("s1")), "section not completed");
         Assert.Equal(900500, M.playerData.resources.money);
         Assert.False(window.activeSelf);
@@ -227,6 +215,6 @@ public class ManageTests
 
         // Fast forward unpauses and runs at speed 3.
         Harness.Click(ui.gameBar.fastForwardButton.gameObject);
-        Assert.True(Wait(() => (int)Call(typeof(ModelThread), "GetGameSpeed") == 3 && !M.isPaused), "no fast forward");
+        Assert.True(Wait(() => (int)Harness.Call(typeof(ModelThread), "GetGameSpeed") == 3 && !M.isPaused), "no fast forward");
     }
 }

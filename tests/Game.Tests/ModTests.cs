@@ -23,14 +23,6 @@ public class ModTests
         return Path.Combine(mod, "info.data");
     }
 
-    static Backbone StartToMainMenu(System.Action<string> beforeStart)
-    {
-        Backbone backbone = Harness.Start(beforeStart);
-        Assert.True(Harness.StepUntil(() => backbone.reachedMainMenu && backbone.mainMenu.gameObject.activeInHierarchy));
-        Harness.Step(30);
-        return backbone;
-    }
-
     static GameObject OpenModManager(Backbone backbone, string button = null)
     {
         GameObject menu = backbone.mainMenu.gameObject;
@@ -45,7 +37,7 @@ public class ModTests
     public void DisablingAModAndReloadingRemovesItsSpec()
     {
         string info = null;
-        Backbone backbone = StartToMainMenu(user => info = UserMod(user, "userRock"));
+        Backbone backbone = Harness.StartToMainMenu(user => info = UserMod(user, "userRock"));
         Assert.Contains("userRock", backbone.store.allObjectSpecs.Keys);
 
         GameObject menu = OpenModManager(backbone);
@@ -64,7 +56,7 @@ public class ModTests
     public void AModThatFailsToLoadIsDisabled()
     {
         string info = null;
-        Backbone backbone = StartToMainMenu(user => info = UserMod(user, "userRock", "{\"objects\": ["));
+        Backbone backbone = Harness.StartToMainMenu(user => info = UserMod(user, "userRock", "{\"objects\": ["));
 
         Assert.DoesNotContain("userRock", backbone.store.allObjectSpecs.Keys);
         Assert.True(ModInfo.StaticModList.Single(m => m.folderName == "UserReef").disabled);
@@ -75,7 +67,7 @@ public class ModTests
     public void EditModWritesAnEditedFieldToTheDataFile()
     {
         // The player turns the editor on with a mod that sets the parameter.
-        Backbone backbone = StartToMainMenu(user => File.WriteAllText(Path.Combine(Path.GetDirectoryName(UserMod(user, "userRock")), "Data", "editor.data"), "{\"parameters\": {\"showEditor\": true}}"));
+        Backbone backbone = Harness.StartToMainMenu(user => File.WriteAllText(Path.Combine(Path.GetDirectoryName(UserMod(user, "userRock")), "Data", "editor.data"), "{\"parameters\": {\"showEditor\": true}}"));
         // The editor works on the game's Data folder; a copy keeps the repository's files as they are.
         string data = Path.Combine(Harness.home, "GameData", "Data", "coral.data");
         Directory.CreateDirectory(Path.GetDirectoryName(data));
@@ -96,7 +88,7 @@ public class ModTests
     public void UploadWithSteamNotRunningUploadsNothing()
     {
         string info = null;
-        Backbone backbone = StartToMainMenu(user => info = UserMod(user, "userRock"));
+        Backbone backbone = Harness.StartToMainMenu(user => info = UserMod(user, "userRock"));
 
         GameObject menu = OpenModManager(backbone);
         Harness.Click(Harness.Button(menu, "UserReef"));

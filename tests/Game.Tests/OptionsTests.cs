@@ -49,10 +49,7 @@ public class OptionsTests
     static void Bind(int row, KeyCode key)
     {
         Harness.Click(Options.keyAssignment.GetComponentsInChildren<FlatTextToggleButton>(true)[row].gameObject);
-        Input.SetKey(key, true);
-        Harness.Step(2);
-        Input.SetKey(key, false);
-        Harness.Step(2);
+        Harness.Press(key);
     }
 
     [Fact]

@@ -26,14 +26,6 @@ public class SaveLoadTests
         return Tab(backbone).GetComponentsInChildren<FlatTextButton>().Select(b => b.id).Where(id => id != null).ToArray();
     }
 
-    static void Key(KeyCode key)
-    {
-        Input.SetKey(key, true);
-        Harness.Step(2);
-        Input.SetKey(key, false);
-        Harness.Step(2);
-    }
-
     [Fact]
     public void AGameSavedOnTheSavePageLoadsBackTheSame()
     {
@@ -44,7 +36,7 @@ public class SaveLoadTests
         ModelThread.Do(() => { played.CreateTilesAtCoords(new[] { new Coord(12, 0) }, false); carved = true; });
         Assert.True(Harness.StepUntil(() => carved));
 
-        Key(KeyCode.Escape);
+        Harness.Press(KeyCode.Escape);
         Assert.True(Harness.StepUntil(() => ModelThread.inMenu && !backbone.autosaving && menu.activeInHierarchy));
         Assert.True(File.Exists(Path.Combine(Saves, "autosave.sav")));
         var before = (played.objects.Count, played.playerData.resources.money, played.dayTick.dayNumber, played.staffManager.availableStaffUIDs.Count);
@@ -98,7 +90,7 @@ public class SaveLoadTests
         Assert.False(ModelThread.inMenu);
 
         backbone.control.SaveKeyCombination(Control.Key.RETURN_TO_MENU, new KeyCombination(KeyCode.F9), false);
-        Key(KeyCode.F9);
+        Harness.Press(KeyCode.F9);
         Assert.True(Harness.StepUntil(() => ModelThread.model == null && menu.activeInHierarchy));
         Assert.False(backbone.mainMenu.saveButton.gameObject.activeInHierarchy);
     }

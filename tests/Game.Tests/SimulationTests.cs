@@ -61,23 +61,14 @@ public class SimulationTests
         Assert.True(Until(() => done, 20), "the model thread did not run the action");
     }
 
-    /// <summary>
-    /// The model calls the tools make inside the game's assembly (placing, game speed).
-    /// </summary>
-    static object Call(object target, string name, params object[] args)
-    {
-        Type type = target as Type ?? target.GetType();
-        return type.GetMethod(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target is Type ? null : target, args);
-    }
-
     static ObjectData Place(string id, int m, int n, ObjectData host = null)
     {
         ObjectData o = null;
         ObjectSpec spec = Backbone.instance.store.allObjectSpecs[id];
         OnModel(() =>
         {
-            if (host == null) Call(M, "CreatePlaceableAtCoord", new Coord(m, n), spec, 0, false);
-            else Call(M, "CreatePlaceableOnHost", host, spec);
+            if (host == null) Harness.Call(M, "CreatePlaceableAtCoord", new Coord(m, n), spec, 0, false);
+            else Harness.Call(M, "CreatePlaceableOnHost", host, spec);
             o = M.GetObjectBySpecId(id);
         });
         Assert.True(o != null && Eventually(() => o.inGameWorld), id + " not placed");
@@ -116,7 +107,7 @@ public class SimulationTests
         Assert.True(Read(() => M.GetObjectByTag("entrance").entrance.open), "not opened");
         if (Read(() => M.isPaused)) clock.ButtonClicked();
         Assert.False(Read(() => M.isPaused), "still paused");
-        Call(typeof(ModelThread), "SetSpeed", 20);
+        Harness.Call(typeof(ModelThread), "SetSpeed", 20);
     }
 
     /// <summary>
