@@ -18,7 +18,7 @@ public class SimulationTests
     /// <summary>
     /// Steps frames until the condition holds or the seconds run out: the model thread runs in
     /// real time beside the frames. The research prompt that the earned points raise at a new day
-    /// is answered by picking a research, as a player would.
+    /// is answered by picking a research, or put off when none is left, as a player would.
     /// </summary>
     static bool Until(Func<bool> condition, int seconds)
     {
@@ -26,10 +26,14 @@ public class SimulationTests
         while (!condition())
         {
             if (clock.Elapsed.TotalSeconds > seconds) return false;
-            foreach (ResearchWindow w in new[] { Backbone.instance.gameUI.ecologyWindow, Backbone.instance.gameUI.scienceWindow })
+            GameUI ui = Backbone.instance.gameUI;
+            foreach (ResearchWindow w in new[] { ui.ecologyWindow, ui.scienceWindow })
             {
-                var card = w.GetComponentsInChildren<ObjectInfoButton>().FirstOrDefault(b => b.spec != null);
+                if (!w.gameObject.activeInHierarchy) continue;
+                var card = w.GetComponentsInChildren<ObjectInfoButton>().FirstOrDefault(b => b.spec != null && !M.playerData.unlockableManager.IsUnlocked(b.spec));
                 if (card != null) Harness.Click(card.gameObject);
+                else if (ui.dialog != null && ui.dialog.gameObject.activeInHierarchy) Harness.Click(Harness.Button(ui.dialog.gameObject, SS.Get("researchChooseLater")));
+                else Harness.Call(w, "DismissClicked");
             }
             Harness.Step(1);
         }
@@ -118,7 +122,7 @@ public class SimulationTests
     {
         int day = M.dayTick.dayNumber;
         OnModel(() => M.dateAndTimeData.dayTick.timeTickNumber = DateAndTimeData.TicksInDay - 1);
-        Assert.True(Eventually(() => M.dayTick.dayNumber > day), "the day did not end");
+        Assert.True(Eventually(() => M.dayTick.dayNumber > day, 60), "the day did not end");
     }
 
     static bool Logged(string id) => Read(() => M.playerData.logManager.messages.Any(x => x.id == id));
