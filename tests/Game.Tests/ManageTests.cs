@@ -120,12 +120,7 @@ public class ManageTests
     public void ReachingTheRanksPrestigeAndClickingRankUpRaisesTheRank()
     {
         GameUI ui = Harness.StartSandbox().gameUI;
-        Harness.OnModel(() =>
-        {
-            // The sandbox map sets no maxRank (0: always at the top rank); a scenario action sets it.
-            M.playerData.scenario.Do(new ScenarioAction { maxRank = 12 }, null);
-            M.playerData.scenario.Do(new ScenarioAction { basePrestige = M.playerData.resources.GetCurrentRank().nextRankAt }, null);
-        });
+        Harness.OnModel(() => M.playerData.scenario.Do(new ScenarioAction { basePrestige = M.playerData.resources.GetCurrentRank().nextRankAt }, null));
         Assert.Equal("rankUpPrestige", M.dateAndTimeData.forcedPauses.Single().statementCode);
         GameObject window = ui.prestigeWindow.gameObject;
         Assert.True(Wait(() => window.activeSelf && Shows(window, SS.Get("rankUpButton"))), "no rank-up window");

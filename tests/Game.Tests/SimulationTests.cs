@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using TMPro;
+using UnityEngine;
 using Xunit;
 
 /// <summary>
@@ -18,7 +20,9 @@ public class SimulationTests
     /// <summary>
     /// Steps frames until the condition holds or the seconds run out: the model thread runs in
     /// real time beside the frames. The research prompt that the earned points raise at a new day
-    /// is answered by picking a research, or put off when none is left, as a player would.
+    /// is answered as a player would, each button clicked once while its window is open: past the
+    /// newly researched page, then a research not yet done (with none left, the page's button
+    /// closes it). A prompt whose window closed before it was answered is reopened from the clock.
     /// </summary>
     static bool Until(Func<bool> condition, int seconds)
     {
@@ -27,15 +31,35 @@ public class SimulationTests
         {
             if (clock.Elapsed.TotalSeconds > seconds) return false;
             GameUI ui = Backbone.instance.gameUI;
-            foreach (ResearchWindow w in new[] { ui.ecologyWindow, ui.scienceWindow })
+            var open = new[] { ui.ecologyWindow, ui.scienceWindow }.Where(w => w.gameObject.activeInHierarchy).ToList();
+            foreach (ResearchWindow w in open)
             {
-                if (!w.gameObject.activeInHierarchy) continue;
+                var next = w.GetComponentsInChildren<TMP_Text>().FirstOrDefault(t => t.text == SS.Get("pickNextResearch") || t.text == SS.Get("nothingLeftToResearch"));
                 var card = w.GetComponentsInChildren<ObjectInfoButton>().FirstOrDefault(b => b.spec != null && !M.playerData.unlockableManager.IsUnlocked(b.spec));
-                if (card != null) Harness.Click(card.gameObject);
-                else if (ui.dialog != null && ui.dialog.gameObject.activeInHierarchy) Harness.Click(Harness.Button(ui.dialog.gameObject, SS.Get("researchChooseLater")));
-                else Harness.Call(w, "DismissClicked");
+                GameObject target = next != null ? Harness.Button(w.gameObject, next.text) : card?.gameObject;
+                if (target != null && Clickable(target) && clicked.Add(target)) Harness.Click(target);
+            }
+            if (open.Count == 0)
+            {
+                clicked.Clear();
+                DateAndTimeControls clockButton = ui.gameBar.dateAndTimeControls;
+                if (clockButton.GetComponentsInChildren<TMP_Text>().Any(t => t.text == SS.Get("chooseResearchForcedPause"))) clockButton.ButtonClicked();
             }
             Harness.Step(1);
+        }
+        return true;
+    }
+
+    static readonly HashSet<GameObject> clicked = new HashSet<GameObject>();
+
+    /// <summary>
+    /// Whether a pointer reaches the object: a fading canvas group blocks no raycasts.
+    /// </summary>
+    static bool Clickable(GameObject target)
+    {
+        for (Transform t = target.transform; t != null; t = t.parent)
+        {
+            if (t.GetComponent<CanvasGroup>()?.blocksRaycasts == false) return false;
         }
         return true;
     }
@@ -122,7 +146,7 @@ public class SimulationTests
     {
         int day = M.dayTick.dayNumber;
         OnModel(() => M.dateAndTimeData.dayTick.timeTickNumber = DateAndTimeData.TicksInDay - 1);
-        Assert.True(Eventually(() => M.dayTick.dayNumber > day, 60), "the day did not end");
+        Assert.True(Eventually(() => M.dayTick.dayNumber > day, 60), "the day did not end, forced pauses: " + string.Join(", ", M.dateAndTimeData.forcedPauses.Select(f => f.statementCode)));
     }
 
     static bool Logged(string id) => Read(() => M.playerData.logManager.messages.Any(x => x.id == id));
