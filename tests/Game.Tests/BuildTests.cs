@@ -217,7 +217,7 @@ public class BuildTests
         Assert.True(StepUntil(() => tank.inGameWorld && !tank.immobile.coord.Equals(new Coord(3, 3)) && b.control.currentTool == MoveTool.instance));
         Coord moved = tank.immobile.coord;
         ClickAt(Top(tank));
-        Assert.True(StepUntil(() => !tank.inGameWorld));
+        Assert.True(StepUntil(() => b.control.currentTool == CarryTool.instance && !tank.inGameWorld));
         ClickAt(new Vector3(2, 0, 8), Button.Right);
         Assert.True(StepUntil(() => tank.inGameWorld && tank.immobile.coord.Equals(moved) && b.control.currentTool == MoveTool.instance));
 
