@@ -83,7 +83,7 @@ public class BuildTests
     static ObjectData Placed(string id)
     {
         ObjectData o = null;
-        Assert.True(StepUntil(() => (o = M.GetObjectBySpecId(id)) != null && o.inGameWorld), id + " not placed");
+        Assert.True(StepUntil(() => (o = OnModel(() => M.GetObjectBySpecId(id))) != null && o.inGameWorld), id + " not placed");
         return o;
     }
 
@@ -110,7 +110,7 @@ public class BuildTests
         Assert.True(StepUntil(() => b.worldUI.floatTextManager.currentFloats > 0));
         Click(Card(3, "fish1").gameObject);
         ClickAt(Top(tank));
-        Assert.True(StepUntil(() => tank.hosting.GetObjectsHostedOnMe().Any(o => o.specId == "fish1")));
+        Assert.True(StepUntil(() => OnModel(() => tank.hosting.GetObjectsHostedOnMe().Any(o => o.specId == "fish1"))));
     }
 
     [Fact]
@@ -179,7 +179,7 @@ public class BuildTests
         Assert.True(StepUntil(() => zoneUI.GetComponentsInChildren<TMP_Text>().Any(t => t.text == SS.Get("createNewZone"))));
         Click(Harness.Button(zoneUI, SS.Get("createNewZone")));
         Zone zone = null;
-        Assert.True(StepUntil(() => (zone = M.playerData.zoneManager.GetZones().FirstOrDefault(z => z.isEditable)) != null));
+        Assert.True(StepUntil(() => (zone = OnModel(() => M.playerData.zoneManager.GetZones().FirstOrDefault(z => z.isEditable))) != null));
         Assert.True(StepUntil(() => ZoneTool.instance.IsCurrentZone(zone.uid)));
         ClickAt(new Vector3(2, 0, 2), Button.Left, new Vector3(3, 0, 3));
         Assert.True(StepUntil(() => zone.ContainsCoordStrict(new Coord(3, 3)) && zone.ContainsCoordStrict(new Coord(2, 2))));
@@ -260,14 +260,14 @@ public class BuildTests
         ModelThread.Do(() => M.dateAndTimeData.dayTick.timeTickNumber = DateAndTimeData.TicksInDay - 1);
         GameObject clock = b.gameUI.gameBar.dateAndTimeControls.gameObject;
         Click(clock);
-        Assert.True(StepUntil(() => M.GetObjectByTag("entrance").entrance.open));
+        Assert.True(StepUntil(() => OnModel(() => M.GetObjectByTag("entrance").entrance.open)));
         if (M.isPaused) Click(clock);
-        Assert.True(StepUntil(() => M.dayTick.dayNumber == 1 && pool.GetAvailableStaff().Count == Parameters.values.minAvailableStaff));
+        Assert.True(StepUntil(() => OnModel(() => M.dayTick.dayNumber == 1 && pool.GetAvailableStaff().Count == Parameters.values.minAvailableStaff)));
 
         WindowManager windows = b.gameUI.windowManager;
         windows.OpenWindow(windows.staffWindow);
         Click(Harness.Button(windows.staffWindow.GetComponentInChildren<HireStaffTab>().gameObject, SS.Get("hire")));
         Assert.True(StepUntil(() => M.playerData.staffManager.staffObjects.Count == 1));
-        Assert.Equal(Parameters.values.minAvailableStaff - 1, pool.GetAvailableStaff().Count);
+        Assert.Equal(Parameters.values.minAvailableStaff - 1, OnModel(() => pool.GetAvailableStaff().Count));
     }
 }
