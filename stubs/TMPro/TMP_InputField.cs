@@ -1,7 +1,8 @@
 // Stand-in for TextMesh Pro's TMP_InputField (TMPro): holds its text and shows it in its text
 // component; changing the text invokes onValueChanged; selecting focuses it (onSelect), deselecting
-// or DeactivateInputField ends the edit (onEndEdit). While focused it takes the characters typed in
-// the frame (Input.inputString, which a test or harness sets).
+// or DeactivateInputField ends the edit (onEndEdit); a left press or click selects and focuses it
+// whatever its navigation. While focused it takes the characters typed in the frame
+// (Input.inputString, which a test or harness sets).
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -9,7 +10,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_InputField : Selectable
+    public class TMP_InputField : Selectable, IPointerClickHandler
     {
         public enum LineType { SingleLine, MultiLineNewline }
 
@@ -96,6 +97,23 @@ namespace TMPro
                 }
             }
             SetText(edited);
+        }
+
+        public override void OnPointerDown(PointerEventData eventData)
+        {
+            base.OnPointerDown(eventData);
+            Focus(eventData);
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData) { Focus(eventData); }
+
+        private void Focus(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left || !IsInteractable())
+                return;
+            if (EventSystem.current != null)
+                EventSystem.current.SetSelectedGameObject(gameObject, eventData);
+            ActivateInputField();
         }
 
         public override void OnSelect(BaseEventData eventData)

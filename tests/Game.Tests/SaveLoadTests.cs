@@ -43,8 +43,8 @@ public class SaveLoadTests
 
         Harness.Click(Shown(menu, SS.Get("saveGame")));
         Harness.Step(60);
-        Tab(backbone).GetComponentInChildren<TMP_InputField>().text = "mine";
-        Harness.Click(Shown(Tab(backbone).gameObject, SS.Get("saveGame")));
+        Harness.Click(Tab(backbone).GetComponentInChildren<TMP_InputField>().gameObject);
+        Input.SetInputString("mine\n");
         Assert.True(Harness.StepUntil(() => Listed(backbone).SequenceEqual(new[] { "mine" })));
         Assert.True(File.Exists(Path.Combine(Saves, "mine.png")));
 
