@@ -484,6 +484,7 @@ public class EditMod : LayoutPanel
             fileButtonPool.ReturnToPool(child);
         }
         ClearSpecButtons();
+        currentFileName = null;
         currentFileButtons.Clear();
 
         foreach (JsonBox child in currentJsonBoxes)

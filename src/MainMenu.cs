@@ -677,9 +677,9 @@ public class MainMenu : UIObject
 
         FadeSwapMenuItemsAllAtOnce(mainMenuButtons, modManagerButtons, delegate
         {
-            selectMod.isOn = true;
             currentTab = modManagerTab;
             UITransitions.FadeIn(modManagerTab.gameObject);
+            selectMod.isOn = true;
 
             //refresh when opening because the list may have changed after backing out of 
             //the select mod dialog, opening an editor window or other dialogs that trigger a refresh

@@ -82,6 +82,20 @@ public class ModTests
         Harness.Step(2);
 
         Assert.Contains("\"id\": \"coralStone\"", File.ReadAllText(data));
+
+        // A second visit: back to the main menu, the mod manager again, the same file, another field.
+        Harness.Click(Harness.Button(menu, SS.Get("backToMainMenu")));
+        Harness.Step(60);
+        OpenModManager(backbone, "editMod");
+        Assert.False(backbone.mainMenu.modManagerTab.selectMod.gameObject.activeSelf);
+        Harness.Click(Harness.Button(menu, "coral.data"));
+        // The file's spec button, not the id field that shows the same text.
+        Harness.Click(menu.GetComponentsInChildren<FlatTextToggleButton>().Single(b => b.GetComponentInChildren<TMP_Text>().text == "coralStone").gameObject);
+        Harness.Click(Harness.Button(menu, "name : "));
+        Input.SetInputString("\b\b\b\bshark\n");
+        Harness.Step(2);
+
+        Assert.Contains("\"name\": \"grey_shark\"", File.ReadAllText(data));
     }
 
     [Fact]
