@@ -384,6 +384,22 @@ public class MainMenu : UIObject
             newGameButtons.Add(customMaps);
         else
             customMaps.gameObject.SetActive(false);
+        // Each loaded official mod with maps gets its own entry before sandbox, named by the folder
+        // name that GetDLCMod matches.
+        foreach (ModInfo mod in ModInfo.StaticModList)
+        {
+            if (!mod.officialContent || mod.maps == null || mod.maps.Count == 0)
+                continue;
+            string folderName = mod.folderName;
+            OpenStyle(StyleSheet.MainMenu).OpenStyle(StyleSheet.MainMenuButtons);
+            buttonContainer.Add(out FlatTextImageToggleButton dlcMaps)
+                .SetToggleGroup(newGameTab.buttonGroup)
+                .Image("mod_icon", 0.5f).Text(SS.Get(folderName)).OnValueChanged((b) => { if (b) newGameTab.campaign.LoadDLCMaps(folderName); newGameTab.OnTabChanged(newGameTab.campaign, b); }).Height(ButtonHeight)
+            .Finish();
+            CloseStyle().CloseStyle();
+            dlcMaps.transform.SetSiblingIndex(sandbox.transform.GetSiblingIndex());
+            newGameButtons.Add(dlcMaps);
+        }
         newGameButtons.Add(sandbox);
         HideMenuItems(newGameButtons);
 

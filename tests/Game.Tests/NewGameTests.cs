@@ -32,6 +32,20 @@ public class NewGameTests
     }
 
     [Fact]
+    public void TheOfficialContentEntryListsItsMapAndClickingItsCardRunsIt()
+    {
+        Backbone backbone = Harness.StartToMainMenu();
+        GameObject panel = Harness.OpenNewGame(backbone, "CoralReef");
+        Assert.True(Harness.StepUntil(() => Shows(panel, "coralReefMap")), "no card");
+        Harness.Step(60);
+
+        Harness.Click(Harness.Button(panel, SS.Get("coralReefMap")));
+        Harness.StepUntilRunning(backbone);
+
+        Assert.Equal("coralReefMap", ModelThread.model.mapName);
+    }
+
+    [Fact]
     public void ALockedCampaignLevelIsHiddenUntilTheOneBeforeIsDone()
     {
         Backbone backbone = Harness.StartToMainMenu();
