@@ -9,10 +9,17 @@ public class NewGameTests
     [Fact]
     public void StartGameInTheSandboxPanelRunsTheSandboxMap()
     {
-        Harness.StartSandbox();
+        // Merchants High on its set-up row (the preset turns custom): the game lists merchant events.
+        Backbone backbone = Harness.StartToMainMenu();
+        GameObject panel = Harness.OpenNewGame(backbone, "sandbox");
+        GameObject merchants = panel.GetComponentsInChildren<ScenarioSetupRow>().First(r => Shows(r.gameObject, "merchants")).gameObject;
+        Harness.Click(Harness.Button(merchants, SS.Get("defaultDifficultySetting.1")));
+        Harness.Click(Harness.Button(panel, SS.Get("startGame")));
+        Harness.StepUntilRunning(backbone);
 
         Assert.Equal(144, Harness.OnModel(() => ModelThread.model.objects.Count(o => o.specId == "tile" && o.inGameWorld)));
         Assert.Equal(2000, ModelThread.model.playerData.resources.money);
+        Assert.Contains(Harness.OnModel(() => ModelThread.model.playerData.scenario.globalTriggers.ToList()), t => t.doOnTrigger[0].merchant != null);
     }
 
     [Fact]
