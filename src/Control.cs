@@ -394,7 +394,7 @@ public class Control : MonoBehaviour {
 		
 	}
 	
-	public VisualObject RayCastForVisualObject (Vector2 pixelPos) {
+	public VisualObject RayCastForVisualObject (Vector2 pixelPos, bool inside = false) {
 
 		pixelPos.x /= UIKit.uiCanvas.pixelRect.width;
 		pixelPos.y /= UIKit.uiCanvas.pixelRect.height;
@@ -404,6 +404,17 @@ public class Control : MonoBehaviour {
 		// Only colliders carrying a SubCollider resolve to an object. Any other hit, or no hit,
 		// gives null.
 		if (Physics.Raycast(ray, out hit)) {
+			// With inside, the nearest contained object (an animal in its tank) within the box hit
+			// is picked before the box that holds it.
+			Bounds box = hit.collider.bounds;
+			bool found = false;
+			foreach (RaycastHit h in inside ? Physics.RaycastAll(ray) : new RaycastHit[0]) {
+				SubCollider c = h.transform.GetComponent<SubCollider>();
+				if (c != null && c.GetVisualObject().spec.contained != null && box.Contains(h.collider.bounds.center) && (!found || h.distance < hit.distance)) {
+					hit = h;
+					found = true;
+				}
+			}
 			SubCollider subCollider = hit.transform.GetComponent<SubCollider>();
 			if (subCollider != null) {
 				return subCollider.GetVisualObject();

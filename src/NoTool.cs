@@ -29,7 +29,7 @@ public class NoTool : MouseTool
 
     public override void WhileHovering(Vector2 mousePos)
     {
-        VisualObject selectVO = SingletonPrefab<Backbone>.instance.control.RayCastForVisualObject(mousePos);
+        VisualObject selectVO = SingletonPrefab<Backbone>.instance.control.RayCastForVisualObject(mousePos, true);
         if (selectVO != null)
         {
             System.Action A = () =>
@@ -94,7 +94,7 @@ public class NoTool : MouseTool
         // Any click first clears tools in the build window, even one that hits nothing.
         SingletonPrefab<Backbone>.instance.gameUI.buildWindow.DeselectAllTools();
 
-        VisualObject selectVO = SingletonPrefab<Backbone>.instance.control.RayCastForVisualObject(eventData.position);
+        VisualObject selectVO = SingletonPrefab<Backbone>.instance.control.RayCastForVisualObject(eventData.position, true);
         if (selectVO != null)
         {
             System.Action A = () =>
