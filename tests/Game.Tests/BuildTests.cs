@@ -224,9 +224,15 @@ public class BuildTests
         ObjectData fish = null;
         ModelThread.Do(() => fish = M.CreateObjectInternal("fish1", null, 0, true, true, null, tank));
         Assert.True(StepUntil(() => fish != null));
+        ObjectData bin = Put("bin1", 6, 3);
         int money = M.playerData.resources.money;
-        int refund = M.costData.GetCost(tank) + M.costData.GetCost(fish);
         Click(w.deleteTool.gameObject);
+        ClickAt(Top(bin));
+        Assert.True(StepUntil(() => M.playerData.resources.money == money + M.costData.GetCost(bin)));
+        Assert.False(bin.isAlive);
+
+        money = M.playerData.resources.money;
+        int refund = M.costData.GetCost(tank) + M.costData.GetCost(fish);
         ClickAt(Top(tank));
         Assert.True(StepUntil(() => b.gameUI.dialog != null));
         Click(Harness.Button(b.gameUI.dialog.gameObject, SS.Get("confirmSell")));
@@ -250,6 +256,16 @@ public class BuildTests
         nameInput.text = "big blue";
         nameInput.onEndEdit.Invoke(nameInput.text);
         Assert.True(StepUntil(() => tank.name == "Big Blue" && Shows(window, "Big Blue")));
+
+        ObjectData bin = Put("bin1", 6, 3);
+        ObjectData fish = null;
+        ModelThread.Do(() => fish = M.CreateObjectInternal("fish1", null, 0, true, true, null, tank));
+        Assert.True(StepUntil(() => fish != null));
+        foreach (ObjectData o in new[] { bin, fish })
+        {
+            ClickAt(Top(o));
+            Assert.True(StepUntil(() => b.gameUI.windowManager.GetObjectWindowAssociatedWithObject(o) != null), "no window for " + o.specId);
+        }
     }
 
     [Fact]
