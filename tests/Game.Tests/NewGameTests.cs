@@ -39,10 +39,22 @@ public class NewGameTests
         Assert.True(Harness.StepUntil(() => Shows(panel, "campaign-1-harbour")), "no card");
         Assert.False(Shows(panel, "campaign-2-reef"));
 
-        GlobalSave.instance.campaignProgress["campaign"] = 1;
-        Harness.Click(Harness.Button(backbone.mainMenu.gameObject, SS.Get("backToMainMenu")));
+        // The harbour is done through its objective: the doors opened with the clock, the money
+        // taken at the door (at a raised speed), then the completion message's reply.
         Harness.Step(60);
-        Harness.OpenNewGame(backbone, "campaign");
+        Harness.Click(Harness.Button(panel, SS.Get("campaign-1-harbour")));
+        Harness.StepUntilRunning(backbone);
+        GameUI ui = backbone.gameUI;
+        Assert.True(Harness.StepUntil(() => Shows(ui.windowManager.objectivesWindow.gameObject, "harbourMoney")), "no objective");
+        Harness.Click(ui.gameBar.dateAndTimeControls.gameObject);
+        Harness.Call(typeof(ModelThread), "SetSpeed", 20);
+        Assert.True(Harness.StepUntil(() => Shows(ui.gameBar.gameObject, "newMessage"), 20000), "the objective was not reached");
+        Harness.Click(ui.gameBar.dateAndTimeControls.gameObject);
+        Assert.True(Harness.StepUntil(() => Shows(ui.newMessage.gameObject, "harbourComplete.reply.0")), "no completion message");
+        Assert.Equal(1, GlobalSave.instance.campaignProgress["campaign"]);
+        Assert.Equal("normal", GlobalSave.instance.levelStats["campaign-1-harbour"].highestDifficulty);
+
+        Harness.Click(Harness.Button(ui.newMessage.gameObject, SS.Get("harbourComplete.reply.0")));
         Assert.True(Harness.StepUntil(() => Shows(panel, "campaign-2-reef")), "reached level hidden");
     }
 
