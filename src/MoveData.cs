@@ -482,9 +482,11 @@ public class MoveData : ObjectDataChild {
 			if (targetVector.magnitude < move.magnitude) {
 				move = targetVector;
 				targetVector = Vector3.zero;
-				Sector sector = o.model.pathfinding.GetSectorForCoord (currentCoord);
-				if (sector != null) {
-					sectorVisitCounts[sector.uid]++;
+				if (currentCoord != null) {
+					Sector sector = o.model.pathfinding.GetSectorForCoord (currentCoord);
+					if (sector != null) {
+						sectorVisitCounts[sector.uid]++;
+					}
 				}
 				walking = false;
 			} else {
