@@ -583,10 +583,12 @@ public class Tasking
 
     private void OnPreDaySummary()
     {
+        UpdateTaskAccessibility();
     }
 
     private void OnOpenDoors()
     {
+        UpdateTaskAccessibility();
     }
 
     public void AssignToGameScene() {

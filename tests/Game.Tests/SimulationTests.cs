@@ -195,6 +195,15 @@ public class SimulationTests
         Assert.True(fish.animal.stageNumber == 1, $"growth {fish.animal.growth}, {fish.animal.GetWorstProblem()}");
         Assert.True(Logged("growthEvent"));
         Assert.True(staff.staff.experience > 0);
+
+        // Three more fish: the food runs out before all are fed, and after the box is refilled at
+        // day end the staff member feeds the one left hungry.
+        ObjectData tank = fish.hosting.hostObject;
+        for (int i = 0; i < 3; i++) Place("fish1", 0, 0, tank);
+        Assert.True(Eventually(() => M.tasking.GetTask(tank, fish.animal.GetFoodTask()) is { } t && t.IsItemNotAccessibleFromTask() && t.NobodyAssigned() && staff.staff.currentItem != "food1", 40), "the food did not run out");
+        ObjectData hungry = Read(() => tank.hosting.GetObjectsHostedOnMe().First(f => f.animal != null && !f.animal.fed));
+        EndDay();
+        Assert.True(Eventually(() => hungry.animal.fed, 40), "not fed after the refill");
     }
 
     [Fact]
