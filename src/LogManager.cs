@@ -118,6 +118,18 @@ public class LogManager
 
     public void LogNotFedEvent(ObjectData o)
     {
+        MessageData message = new MessageData
+        {
+            id = "notFedEvent",
+            inserts = new List<string>
+            {
+                "*" + o.name,
+                o.animal.daysWithoutBeingFed.ToString(),
+                "*" + o.GetSpec().id
+            },
+            isNew = true
+        };
+        LogMessage(message);
     }
 
     internal void LogDeath(ObjectData o, string cause)
