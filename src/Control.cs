@@ -406,13 +406,15 @@ public class Control : MonoBehaviour {
 		if (Physics.Raycast(ray, out hit)) {
 			// With inside, the nearest contained object (an animal in its tank) within the box hit
 			// is picked before the box that holds it.
-			Bounds box = hit.collider.bounds;
-			bool found = false;
-			foreach (RaycastHit h in inside ? Physics.RaycastAll(ray) : new RaycastHit[0]) {
-				SubCollider c = h.transform.GetComponent<SubCollider>();
-				if (c != null && c.GetVisualObject().spec.contained != null && box.Contains(h.collider.bounds.center) && (!found || h.distance < hit.distance)) {
-					hit = h;
-					found = true;
+			if (inside) {
+				Bounds box = hit.collider.bounds;
+				bool found = false;
+				foreach (RaycastHit h in Physics.RaycastAll(ray)) {
+					SubCollider c = h.transform.GetComponent<SubCollider>();
+					if (c != null && c.GetVisualObject().spec.contained != null && box.Contains(h.collider.bounds.center) && (!found || h.distance < hit.distance)) {
+						hit = h;
+						found = true;
+					}
 				}
 			}
 			SubCollider subCollider = hit.transform.GetComponent<SubCollider>();
