@@ -161,19 +161,25 @@ public class SimulationTests
         Place("seat1", 5, 3).RegisterDo<ObjectData>(sitters, Events.AttractionViewedBy, sitters.Add);
         var (stderr, errors) = (Console.Error, new System.IO.StringWriter());
         Console.SetError(errors);
-        Open();
+        try
+        {
+            Open();
 
-        int price = M.gameParameters.GetEntrancePrice(Money.rankNumber);
-        Assert.True(Eventually(() => Money.moneyHistoryByType.Last()[ResourceData.MoneyType.EntranceTickets] >= price), "no guest paid");
-        ObjectData guest = null;
-        OnModel(() => guest = M.GetObjectBySpecId("guest"));
-        Assert.True(Eventually(() => viewers.Contains(guest), 40), "the guest did not view the tank");
-        // The scenario actions a tutorial uses: tiredness counts from the first rank, and the guest
-        // is tired, so it sits on the bench by the entrance.
-        OnModel(() => M.playerData.scenario.Do(new[] { new ScenarioAction { enableMoodletAtRank = new EnableMoodletAtRank { moodlet = "energy", rank = 1 } }, new ScenarioAction { makeAGuest = "energy" } }));
-        Assert.True(Eventually(() => sitters.Contains(guest), 40), "the guest did not sit");
-        Assert.True(Eventually(() => !guest.isAlive, 40), "the guest did not leave");
-        Console.SetError(stderr);
+            int price = M.gameParameters.GetEntrancePrice(Money.rankNumber);
+            Assert.True(Eventually(() => Money.moneyHistoryByType.Last()[ResourceData.MoneyType.EntranceTickets] >= price), "no guest paid");
+            ObjectData guest = null;
+            OnModel(() => guest = M.GetObjectBySpecId("guest"));
+            Assert.True(Eventually(() => viewers.Contains(guest), 40), "the guest did not view the tank");
+            // The scenario actions a tutorial uses: tiredness counts from the first rank, and the guest
+            // is tired, so it sits on the bench by the entrance.
+            OnModel(() => M.playerData.scenario.Do(new[] { new ScenarioAction { enableMoodletAtRank = new EnableMoodletAtRank { moodlet = "energy", rank = 1 } }, new ScenarioAction { makeAGuest = "energy" } }));
+            Assert.True(Eventually(() => sitters.Contains(guest), 40), "the guest did not sit");
+            Assert.True(Eventually(() => !guest.isAlive, 40), "the guest did not leave");
+        }
+        finally
+        {
+            Console.SetError(stderr);
+        }
         Assert.DoesNotContain("Exception", errors.ToString());
     }
 
