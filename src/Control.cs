@@ -404,14 +404,17 @@ public class Control : MonoBehaviour {
 		// Only colliders carrying a SubCollider resolve to an object. Any other hit, or no hit,
 		// gives null.
 		if (Physics.Raycast(ray, out hit)) {
-			// With inside, the nearest contained object (an animal in its tank) within the box hit
-			// is picked before the box that holds it.
+			// With inside, the nearest contained object (an animal in its tank), or other object
+			// hosted in a container hit (a feeder, a plant in a tank), within the box hit is picked
+			// before the box that holds it.
 			if (inside) {
 				Bounds box = hit.collider.bounds;
+				SubCollider boxCollider = hit.transform.GetComponent<SubCollider>();
+				ObjectData container = boxCollider != null && boxCollider.GetVisualObject().spec.container != null ? boxCollider.GetVisualObject().GetAssignedObjectData() : null;
 				bool found = false;
 				foreach (RaycastHit h in Physics.RaycastAll(ray)) {
 					SubCollider c = h.transform.GetComponent<SubCollider>();
-					if (c != null && c.GetVisualObject().spec.contained != null && box.Contains(h.collider.bounds.center) && (!found || h.distance < hit.distance)) {
+					if (c != null && (c.GetVisualObject().spec.contained != null || container != null && c.GetVisualObject().GetAssignedObjectData()?.hosting?.hostObject == container) && box.Contains(h.collider.bounds.center) && (!found || h.distance < hit.distance)) {
 						hit = h;
 						found = true;
 					}
