@@ -71,7 +71,7 @@ public class PodiumData : ObjectDataChild
     {
         if (lastTalkDay != o.model.dateAndTimeData.dayTick.dayNumber)
         {
-            o.model.tasking.RegisterTask(new Tasking.Task(o, Events.GiveTalk, ObjectGameObjectSpec.skill.talking, Events.GiveTalk, null, spec.skillNumber));
+            o.model.tasking.RegisterTask(new Tasking.Task(o, Events.GiveTalk, ObjectGameObjectSpec.skill.talking, Events.GiveTalk, spec.item, spec.skillNumber));
         }
     }
 
@@ -108,10 +108,12 @@ public class PodiumData : ObjectDataChild
 
 /// <summary>
 /// A podium: talkTime and difficulty of a talk (as StartTask takes them), the skill level it
-/// needs, the range in tiles of its audience and the prestige each listener thinks of it.
+/// needs, the item the speaker fetches for it, the range in tiles of its audience and the prestige
+/// each listener thinks of it.
 /// </summary>
 public class PodiumSpec : AbstractObjectSpec
 {
+    public string item = "microphone1";
     public int talkTime = 30 * 15;
     public int difficulty;
     public int skillNumber;
