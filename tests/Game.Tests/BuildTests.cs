@@ -268,6 +268,36 @@ public class BuildTests
         }
     }
 
+    /// <summary>
+    /// The autofeeder bought from the build menu into a tank; a click on it opens its window,
+    /// whose food choice feeds the tank's unfed fish.
+    /// </summary>
+    [Fact]
+    public void AFoodChosenInTheFeedersWindowFeedsTheFishInItsTank()
+    {
+        Backbone b = StartSandbox();
+        ObjectData tank = Put("tank_2_2", 3, 3);
+        ObjectData fish = null;
+        ModelThread.Do(() => fish = M.CreateObjectInternal("fish1", null, 0, true, true, null, tank));
+        Assert.True(StepUntil(() => fish != null));
+        Click(Card(2, "88_auto_feeder").gameObject);
+        ClickAt(new Vector3(3, 0, 3));
+        ObjectData feeder = Placed("88_auto_feeder");
+        Assert.Same(tank, feeder.hosting.hostObject);
+
+        b.control.currentTool = NoTool.instance;
+        ClickAt(Top(feeder));
+        ObjectWindow window = null;
+        Assert.True(StepUntil(() => (window = b.gameUI.windowManager.GetObjectWindowAssociatedWithObject(feeder)) != null), "no window for the feeder");
+        DropdownWrapper choice = window.GetComponentInChildren<WindowComponents.Autofeeder>(true).GetComponentInChildren<DropdownWrapper>(true);
+        Assert.True(StepUntil(() => Shows(choice, SS.Get("food1"))), "no food to choose");
+        Assert.False(fish.animal.fed);
+        Click(Harness.Button(choice.gameObject, SS.Get("nothing")));
+        Click(Harness.Button(choice.gameObject, SS.Get("food1")));
+        Assert.True(StepUntil(() => OnModel(() => fish.animal.fed)), "the fish was not fed");
+        Assert.Equal("food1", feeder.autofeeder.foodType);
+    }
+
     [Fact]
     public void StaffCandidatesArriveEachDayAndHiringAddsStaff()
     {

@@ -247,6 +247,52 @@ public class SimulationTests
         Assert.Equal(0, heater.chemistry.breakdownOnTick);
     }
 
+    /// <summary>
+    /// A candidate with the talking skill, hired, fetches the microphone from the tool cupboard and
+    /// gives the podium's talk of the day: a guest within the podium's range thinks of it, one
+    /// farther away does not.
+    /// </summary>
+    [Fact]
+    public void AStaffMemberWithTheTalkingSkillGivesTheDaysTalkToTheGuestsInRange()
+    {
+        Harness.StartSandbox();
+        ObjectData podium = Place("podium", 2, 2);
+        Place("toolBox1", 9, 8);
+        ObjectData speaker = null;
+        OnModel(() =>
+        {
+            for (int i = 0; i < 100 && speaker == null; i++)
+            {
+                M.staffManager.GenerateSpecificStaffs(new string[] { null });
+                speaker = M.staffManager.GetAvailableStaff().FirstOrDefault(s => s.staff.skills.ContainsKey("talking"));
+            }
+            M.staffManager.HireStaff(speaker);
+        });
+        Assert.True(speaker != null && Eventually(() => speaker.inGameWorld), "no speaker hired");
+        Open();
+
+        // Once the talk is under way it ends at the next tick, with one guest beside the podium
+        // and one out of its range.
+        ObjectData near = null, far = null;
+        string item = null;
+        Assert.True(Eventually(() =>
+        {
+            if (speaker.staff.taskFinishesOn == 0 || speaker.taskfinder.currentTask?.task.parent != podium) return false;
+            item = speaker.staff.currentItem;
+            near = M.CreateFree("guest", new Coord(3, 2), 0);
+            far = M.CreateFree("guest", new Coord(10, 3), 0);
+            speaker.staff.taskFinishesOn = M.tickNumber + 1;
+            return true;
+        }, 60), "the talk did not start");
+        Assert.Equal("microphone1", item);
+        Assert.True(Eventually(() => podium.podium.lastTalkDay == M.dayTick.dayNumber), "the talk was not given");
+        string thought = SS.Get("attendedTalk", podium.podium.talkType.GetDisplayString(false));
+        IEnumerable<string> Thoughts(ObjectData guest) => Read(() => ((IEnumerable<PrestigeData>)Harness.Call(M.playerData.prestigeList, "GetThoughtsAssociatedWithGuest", guest)).Select(t => t.thought).ToList());
+        Assert.Contains(thought, Thoughts(near));
+        Assert.DoesNotContain(thought, Thoughts(far));
+        Assert.Null(Read(() => M.tasking.GetTask(podium, Events.GiveTalk)));
+    }
+
     [Fact]
     public void TheDaySummaryChargesSalaries()
     {
