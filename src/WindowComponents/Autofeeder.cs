@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 
 namespace WindowComponents
 {
@@ -12,7 +11,7 @@ namespace WindowComponents
     {
         DropdownWrapper foodDropdown;
         ObjectData feeder;
-        string optionIds;
+        List<DropdownData> options;
 
         protected override string titleKey { get { return "autofeeder"; } }
 
@@ -38,7 +37,21 @@ namespace WindowComponents
             base.UpdateValues(o);
             if (o.autofeeder != null)
             {
-                var options = new List<DropdownData> { new DropdownData("nothing", SS.Get("nothing")) };
+                string current = o.autofeeder.foodType ?? "nothing";
+                RenderThread.Do(() => ShowChoice(o, current));
+            }
+        }
+
+        /// <summary>
+        /// The options hang on the feeder's spec alone, so the list is built once for each feeder
+        /// shown, and an open list keeps its entries.
+        /// </summary>
+        void ShowChoice(ObjectData o, string current)
+        {
+            if (o != feeder)
+            {
+                feeder = o;
+                options = new List<DropdownData> { new DropdownData("nothing", SS.Get("nothing")) };
                 foreach (ObjectSpec spec in SingletonPrefab<Backbone>.instance.store.allObjectSpecs.Values)
                 {
                     if (spec.item != null && spec.HasTag("food") && o.autofeeder.CanHaveItem(spec.id))
@@ -46,22 +59,7 @@ namespace WindowComponents
                         options.Add(new DropdownData(spec.id, SS.Get(spec.id)));
                     }
                 }
-                string current = o.autofeeder.foodType ?? "nothing";
-                RenderThread.Do(() => ShowChoice(o, options, current));
-            }
-        }
-
-        /// <summary>
-        /// The list is rebuilt only when the options change, so an open list keeps its entries.
-        /// </summary>
-        void ShowChoice(ObjectData o, List<DropdownData> options, string current)
-        {
-            feeder = o;
-            string ids = string.Join(",", options.Select(d => d.id));
-            if (ids != optionIds)
-            {
                 foodDropdown.SetOptions(options);
-                optionIds = ids;
             }
             foodDropdown.SetCurrentDropdownData(options.Find(d => d.id == current) ?? options[0]);
         }
