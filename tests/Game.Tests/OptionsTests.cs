@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -52,6 +53,9 @@ public class OptionsTests
         Harness.Press(key);
     }
 
+    /// <summary>A string's {n} inserts, in order.</summary>
+    static string Inserts(string text) => string.Concat(Regex.Matches(text, @"\{\d+[^}]*\}").Select(m => m.Value).OrderBy(v => v));
+
     [Fact]
     public void GeneralLanguageSpeedAndResolutionAreAppliedAndKept()
     {
@@ -63,6 +67,12 @@ public class OptionsTests
         Assert.True(Harness.StepUntil(() => Screen.width == 1280 && Options.generalOptions.gameObject.activeInHierarchy));
         Pick(Options.generalOptions, 0, "Deutsch");
         Assert.True(Harness.StepUntil(() => Menu.GetComponentsInChildren<TMP_Text>().Any(t => t.text == "Allgemein")));
+        foreach (var english in Backbone.instance.store.ReadStringsFromPath(Backbone.GAME_DATA_PATH, e => throw e).Where(s => s.twoLetterCode == "en").SelectMany(s => s.stringFile))
+        {
+            string german = SS.TryGet(english.Key);
+            Assert.True(german != english.Key, english.Key + " has no German string");
+            Assert.True(Inserts(english.Value) == Inserts(german), english.Key + " has other inserts in German");
+        }
 
         Restart();
         Harness.Click(Harness.Button(Menu, "Optionen"));
