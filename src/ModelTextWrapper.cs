@@ -41,6 +41,10 @@ public class ModelTextWrapper : UIObject, IPointerEnterHandler, IPointerExitHand
 
     public override void Style()
     {
+        if (soundId == null)
+        {
+            soundId = style.soundId;
+        }
     }
 
     public ModelTextWrapper Text(string s)

@@ -47,6 +47,10 @@ public class SkillBarButton : SkillBar, IPointerClickHandler, IPointerEnterHandl
         base.Style();
 
         button.colors = style.buttonColorBlock;
+        if (soundId == null)
+        {
+            soundId = style.soundId;
+        }
 
         // A border of 0 keeps the default sprite. Otherwise 2 loads "2pxborder", drawn sliced and
         // hollow so only the frame shows.

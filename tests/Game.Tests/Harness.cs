@@ -175,6 +175,25 @@ public static class Harness
         throw new Exception("nothing clickable holds " + text);
     }
 
+    /// <summary>
+    /// What the game logs to standard error (its errors) while the play runs.
+    /// </summary>
+    public static string ErrorsDuring(Action play)
+    {
+        TextWriter stderr = Console.Error;
+        StringWriter errors = new StringWriter();
+        Console.SetError(errors);
+        try
+        {
+            play();
+        }
+        finally
+        {
+            Console.SetError(stderr);
+        }
+        return errors.ToString();
+    }
+
     public static void Click(GameObject target)
     {
         PointerEventData data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };

@@ -127,8 +127,10 @@ public class ManageTests
 
         Harness.Click(Harness.Button(window, SS.Get("rankUpButton")));
         Assert.True(Wait(() => M.playerData.resources.rankNumber == 1), "no rank up");
-        // What the new rank makes available is listed.
+        // What the new rank makes available is listed; a hover over it plays its style's sound.
         Assert.True(Wait(() => Shows(window, SS.Get("sea_fan"))), "the new rank's specs are not listed");
+        PointerEventData pointer = new PointerEventData(EventSystem.current);
+        Assert.DoesNotContain("could not find sound", Harness.ErrorsDuring(() => ExecuteEvents.Execute(window.GetComponentInChildren<ModelTextWrapper>().gameObject, pointer, ExecuteEvents.pointerEnterHandler)));
         Harness.Click(Harness.Button(window, SS.Get("letsgo")));
         Assert.True(Wait(() => !M.dateAndTimeData.IsForcedPaused()), "the rank-up pause stays");
     }
@@ -188,6 +190,41 @@ public class ManageTests
         Assert.True(Wait(() => !M.playerData.scenario.currentSections.Contains("s1")), "section not completed");
         Assert.Equal(900500, M.playerData.resources.money);
         Assert.False(window.activeSelf);
+    }
+
+    /// <summary>
+    /// The sounds and icons the interface asks for by name ship: a tank's window with its stickers,
+    /// and a staff member's level-up, whose skill button plays the click sound of its style.
+    /// </summary>
+    [Fact]
+    public void TheInterfaceFindsTheSoundsAndIconsItAsksForByName()
+    {
+        GameUI ui = Harness.StartSandbox().gameUI;
+        string errors = Harness.ErrorsDuring(() =>
+        {
+            ObjectData tank = Harness.OnModel(() => M.CreateObjectInternal("tank_2_2", new Coord(3, 3), 0, true));
+            Harness.OnModel(() => M.CreateObjectInternal("fish1", null, 0, true, true, null, tank));
+            ui.windowManager.OpenWindow(tank);
+            Assert.True(Wait(() => ui.windowManager.GetObjectWindowAssociatedWithObject(tank)?.GetComponentInChildren<StickerGrid>() != null), "no tank window");
+
+            Harness.Click(ui.gameBar.dateAndTimeControls.gameObject);
+            Harness.OnModel(() =>
+            {
+                M.staffManager.GenerateSpecificStaffs(new[] { "staffSim" });
+                M.staffManager.HireStaff(M.staffManager.GetAvailableStaff()[0]);
+                M.playerData.staffManager.staffObjects.First().staff.experience = 1;
+            });
+            Assert.True(Wait(() => M.playerData.logManager.messages.Any(m => m.id == "levelUpStaff")), "no level-up");
+            Harness.Click(BarButton(ui, "messages"));
+            Assert.True(Wait(() => ui.messageWindow.GetComponentInChildren<LogRow>() != null), "the level-up is not listed");
+            Harness.Click(ui.messageWindow.GetComponentInChildren<LogRow>().gameObject);
+            SkillBarButton skill = null;
+            Assert.True(Wait(() => (skill = ui.messageWindow.GetComponentInChildren<SkillBarButton>()) != null), "no skill buttons");
+            Harness.Click(skill.gameObject);
+            Harness.Step(10);
+        });
+        Assert.DoesNotContain("could not find sound", errors);
+        Assert.DoesNotContain("Sprite not in the sprite list", errors);
     }
 
     [Fact]

@@ -42,9 +42,14 @@ public class NewGameTests
     public void TheOfficialContentEntryListsItsMapAndClickingItsCardRunsIt()
     {
         Backbone backbone = Harness.StartToMainMenu();
-        GameObject panel = Harness.OpenNewGame(backbone, "CoralReef");
-        Assert.True(Harness.StepUntil(() => Shows(panel, "coralReefMap")), "no card");
-        Harness.Step(60);
+        GameObject panel = null;
+        // The card shows the map's thumbnail.
+        Assert.DoesNotContain("screenshot", Harness.ErrorsDuring(() =>
+        {
+            panel = Harness.OpenNewGame(backbone, "CoralReef");
+            Assert.True(Harness.StepUntil(() => Shows(panel, "coralReefMap")), "no card");
+            Harness.Step(60);
+        }));
 
         Harness.Click(Harness.Button(panel, SS.Get("coralReefMap")));
         Harness.StepUntilRunning(backbone);
