@@ -159,9 +159,7 @@ public class SimulationTests
         tank.RegisterDo<ObjectData>(viewers, Events.AttractionViewedBy, viewers.Add);
         var sitters = new List<ObjectData>();
         Place("seat1", 5, 3).RegisterDo<ObjectData>(sitters, Events.AttractionViewedBy, sitters.Add);
-        var (stderr, errors) = (Console.Error, new System.IO.StringWriter());
-        Console.SetError(errors);
-        try
+        string errors = Harness.ErrorsDuring(() =>
         {
             Open();
 
@@ -175,12 +173,8 @@ public class SimulationTests
             OnModel(() => M.playerData.scenario.Do(new[] { new ScenarioAction { enableMoodletAtRank = new EnableMoodletAtRank { moodlet = "energy", rank = 1 } }, new ScenarioAction { makeAGuest = "energy" } }));
             Assert.True(Eventually(() => sitters.Contains(guest), 40), "the guest did not sit");
             Assert.True(Eventually(() => !guest.isAlive, 40), "the guest did not leave");
-        }
-        finally
-        {
-            Console.SetError(stderr);
-        }
-        Assert.DoesNotContain("Exception", errors.ToString());
+        });
+        Assert.DoesNotContain("Exception", errors);
     }
 
     [Fact]
