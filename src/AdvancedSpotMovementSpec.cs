@@ -49,6 +49,7 @@ public class AdvancedSpotMovementSpec : AbstractObjectSpec {
         fbxTurnAnimFrames = geometry.GetAnimationLengthInFrames(animName);
       } else {
         Debug.LogWarning("Could not find fbx file called " + spec.fbx.name + " for spec " + spec.id);
+        fbxTurnAnimFrames = 60; //Just sort of guess...
       }
     } catch(Exception e) {
       if (spec.fbx != null) {
