@@ -96,8 +96,11 @@ public class AnimalStats {
             }
             var a = field.GetValue(baseStats) as AnimalPoint;
             if (a != null) {
-                // create a new, clean instance of the AnimalPoint
-                field.SetValue(this, Activator.CreateInstance(a.GetType()));
+                // create a new, clean instance of the AnimalPoint; a prestige value given in data
+                // keeps its number
+                var fresh = (AnimalPoint)Activator.CreateInstance(a.GetType());
+                if (a.GetPointType() == PointType.Prestige) fresh.value = a.value;
+                field.SetValue(this, fresh);
             }
         }
     }
@@ -131,13 +134,15 @@ public class AnimalStats {
         // after every requirement has been summed.
         foreach (var field in this.GetType().GetFields()) {
             var a = field.GetValue(this) as AnimalPoint;
-            // Prestige is skipped here so a prestige value given in data keeps its number and is
-            // never overwritten by the size formula.
+            // Prestige does not take the size formula here, so a prestige value given in data keeps
+            // its number and is never overwritten.
             if (a != null && a.GetPointType() != PointType.Prestige) {
                 // Example: difficulty 6 and size 5 give 6*5/2 = 15; the +0.01 pushes exact .5
                 // results up, so difficulty 3 and size 3 give 4.5 -> 5 rather than Unity's
                 // banker's rounding to 4.
                 a.value = Mathf.RoundToInt(difficulty * size / 2f + 0.01f);
+                points.Add(a);
+            } else if (a != null) {
                 points.Add(a);
             }
         }
@@ -268,7 +273,7 @@ public class AnimalStats {
             }
         }
         // If the animal is not hosted, or has no requirements, worstReq is still null here.
-        return worstReq.GetCauseOfDeath();
+        return worstReq?.GetCauseOfDeath();
     }
 
 
