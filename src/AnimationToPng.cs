@@ -103,6 +103,12 @@ public class AnimationToPNG : MonoBehaviour
       UnityEngine.Object.DestroyImmediate((UnityEngine.Object) this.blackCamRenderTexture);
       UnityEngine.Object.Destroy((UnityEngine.Object) this.blackCam.gameObject);
     }
+    else
+    {
+      UnityEngine.Object.Destroy((UnityEngine.Object) this.whiteCam.gameObject);
+      UnityEngine.Object.Destroy((UnityEngine.Object) this.blackCam.gameObject);
+    }
+    Time.captureFramerate = 0;
     this.done = false;
     UnityEngine.Object.Destroy((UnityEngine.Object) this);
   }
@@ -119,8 +125,19 @@ public class AnimationToPNG : MonoBehaviour
       Time.timeScale = 0.0f;
       // The read must wait until the frame has finished rendering.
       yield return (object) new WaitForEndOfFrame();
+      if (this.texb != null)
+        UnityEngine.Object.Destroy((UnityEngine.Object) this.texb);
+      if (this.texw != null)
+        UnityEngine.Object.Destroy((UnityEngine.Object) this.texw);
+      if (this.outputtex != null)
+        UnityEngine.Object.Destroy((UnityEngine.Object) this.outputtex);
       if (this.useRenderTexture)
       {
+        RenderTexture.active = (RenderTexture) null;
+        if (this.blackCamRenderTexture != null)
+          UnityEngine.Object.DestroyImmediate((UnityEngine.Object) this.blackCamRenderTexture);
+        if (this.whiteCamRenderTexture != null)
+          UnityEngine.Object.DestroyImmediate((UnityEngine.Object) this.whiteCamRenderTexture);
         this.blackCamRenderTexture = new RenderTexture(Screen.width, Screen.height, 24, RenderTextureFormat.ARGB32);
         this.whiteCamRenderTexture = new RenderTexture(Screen.width, Screen.height, 24, RenderTextureFormat.ARGB32);
         this.blackCam.targetTexture = this.blackCamRenderTexture;
