@@ -736,9 +736,9 @@ public class ResourceData {
 					Backbone.instance.gameUI.gameBar.prestigeBar.SetIncome(GetCurrentPrestigeRating(), IsAtMaxRank() ? 0 : rank.nextRankAt, rankNumber);
 					;
 				});
-				// Unlike AddBasePrestige this does not check IsAlreadyRankUpForcePause, so it can
-				// add the pause again on later steps while the rating stays above the threshold.
-				if (GetCurrentPrestigeRating() >= rank.nextRankAt && !IsAtMaxRank()) {
+				// Like AddBasePrestige, the pause is only added when one is not already pending,
+				// so later steps above the threshold don't stack rank up prompts.
+				if (GetCurrentPrestigeRating() >= rank.nextRankAt && !IsAtMaxRank() && !model.dateAndTimeData.IsAlreadyRankUpForcePause()) {
 					model.dateAndTimeData.AddForcedPausedState(new ForcedPause() { statementCode = "rankUpPrestige", image = "prestige", ignoreColorBlock = true, researchWindow = PointType.Prestige });
 				}
 			}
