@@ -18,6 +18,7 @@ public class ConfirmationDialog : BackgroundImage
     LayoutPanel mainPanelLayout;
 
     private Action enterCallback;
+    private bool dismissed;
 
     public override void CreateUI()
     {
@@ -54,6 +55,10 @@ public class ConfirmationDialog : BackgroundImage
     {
         // Escape and right mouse release cancel without running any callback; Enter runs the
         // callback marked as the enter action.
+        if (dismissed)
+        {
+            return;
+        }
         if (Input.GetKeyDown(KeyCode.Escape))
         {
             Dismiss();
@@ -116,6 +121,7 @@ public class ConfirmationDialog : BackgroundImage
         OpenStyle(StyleSheet.ConfirmationDialogButtons);
         buttonLayout.Add<FlatTextButton>().Text(text).Margin(10).OnClick(() =>
         {
+            if (dismissed) return;
             if (callback != null) callback();
             Dismiss();
         }).Width(buttonWidth).Height(buttonHeight).Anchor(UIAnchor.BottomLeft).Pivot(UIAnchor.BottomLeft).Finish();
@@ -152,6 +158,11 @@ public class ConfirmationDialog : BackgroundImage
     public override void Dismiss()
     {
         // Destroyed after the fade, so a dialog can't be shown again once dismissed.
+        if (dismissed)
+        {
+            return;
+        }
+        dismissed = true;
         UITransitions.FadeOut(gameObject, () => UnityEngine.Object.Destroy(gameObject));
     }
 }
