@@ -19,11 +19,11 @@ public class CoordWalk
 
     public void Next()
     {
-        // A cell is marked walked only when it is left.
+        // A cell is marked walked when it is queued or left.
         this.walked.Add(this.current);
         foreach(Coord adjacent in this.current.NonDiagonalAdjacents())
         {
-            if(this.walked.Contains(adjacent) == false)
+            if(this.walked.Add(adjacent))
             {
                 queue.Enqueue(adjacent);
             }
