@@ -24,6 +24,7 @@ public class EditMod : LayoutPanel
     ObjectPoolContainer jsonBoxPool;
     List<JsonBox> currentJsonBoxes;
     Dictionary<object, JsonBox> boxByObj = new Dictionary<object, JsonBox>();
+    List<Action> vectorWriteBacks = new List<Action>();
     Layout editor;
     ScrollViewWrapperPanel scrollView;
 
@@ -85,6 +86,11 @@ public class EditMod : LayoutPanel
         {
             // Holding left Shift adds 10, so keys 1 to 0 pick levels 1 to 10, or 11 to 20 with
             // Shift; for example Shift+3 shows level 13.
+            GameObject selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
+            TMP_InputField field = selected != null ? selected.GetComponent<TMP_InputField>() : null;
+            if (field != null && field.isFocused)
+                return;
+
             int offset = 0;
             if (Input.GetKey(KeyCode.LeftShift))
                 offset = 10;
@@ -314,7 +320,9 @@ public class EditMod : LayoutPanel
             box.Text(fieldInfoOfParent.Name + " : {", null);
 
             // The x, y and z components are drawn as plain fields of the vector box. SetWriteInfo
-            // then writes to the boxed vector object, not to the field that holds the vector.
+            // then writes to the boxed vector object, which is copied back into the field that
+            // holds the vector when saving.
+            vectorWriteBacks.Add(() => fieldInfoOfParent.SetValue(parent, obj));
             DisplayObj(vector.x, obj, typeof(SerializableVector3).GetField("x"), depth);
             DisplayObj(vector.y, obj, typeof(SerializableVector3).GetField("y"), depth);
             DisplayObj(vector.z, obj, typeof(SerializableVector3).GetField("z"), depth);
@@ -435,6 +443,8 @@ public class EditMod : LayoutPanel
         {
             string path = Backbone.GAME_DATA_PATH + "Data/" + currentFileName;
             Debug.Log("Saving file out to: {0}".Insert(path));
+            foreach (Action writeBack in vectorWriteBacks)
+                writeBack();
             File.WriteAllText(path, JsonConvert.SerializeObject(currentFile, Formatting.Indented, Model.SETTINGS));
 
             LoadFile(currentFileName, forceRefresh);
@@ -455,6 +465,7 @@ public class EditMod : LayoutPanel
 
         currentJsonBoxes.Clear();
         boxByObj.Clear();
+        vectorWriteBacks.Clear();
     }
 
     /// <summary>
@@ -489,6 +500,7 @@ public class EditMod : LayoutPanel
 
         foreach (JsonBox child in currentJsonBoxes)
         {
+            child.Clear();
             jsonBoxPool.ReturnToPool(child);
         }
         currentJsonBoxes.Clear();

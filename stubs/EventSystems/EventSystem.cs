@@ -11,6 +11,8 @@ namespace UnityEngine.EventSystems
 
         public bool alreadySelecting { get; private set; }
 
+        public GameObject currentSelectedGameObject => m_CurrentSelected;
+
         protected override void OnEnable()
         {
             if (current == null)
