@@ -120,9 +120,9 @@ public class GameParameters {
         DifficultyPreset difficultySetting = SandBox.DifficultyById[difficulty];
         m.costData.SetDifficulty(difficultySetting);
         globalDeathChance = GlobalDeathChance[difficultySetting.animalFragility];
-        // Indexed by the costs setting, not animalFragility like the other fragility values, so
-        // the health cutoff follows the cost preset.
-        deathChanceHealthCutoff = DeathChanceHealthCutoff[difficultySetting.costs];
+        // Indexed by animalFragility like the other fragility values, so the health cutoff follows
+        // the fragility preset.
+        deathChanceHealthCutoff = DeathChanceHealthCutoff[difficultySetting.animalFragility];
         eatChance = EatChance[difficultySetting.animalFragility];
         // Every lookup below needs the preset field to be one of -1, 0, 1 or 2, the only keys in
         // the static tables; any other value throws.
