@@ -206,7 +206,7 @@ public class GlobalSave {
         }
         // cloudSave.campaignProgress can be null if the cloud JSON omitted it, because Init is not
         // run on the cloud copy. The same holds for values and levelStats below.
-        foreach(var ccp in cloudSave.campaignProgress) {
+        foreach(var ccp in cloudSave.campaignProgress ?? new AutoPrimitiveDictionary<string, int>()) {
             int localCampaignNumber;
             if(campaignProgress.TryGetValue(ccp.Key, out localCampaignNumber)) {
                 if(ccp.Value > localCampaignNumber) {
@@ -221,7 +221,7 @@ public class GlobalSave {
         if(values == null) {
             values = new AutoPrimitiveDictionary<string, int>();
         }
-        foreach(var csv in cloudSave.values) {
+        foreach(var csv in cloudSave.values ?? new AutoPrimitiveDictionary<string, int>()) {
             int localValue;
             if(values.TryGetValue(csv.Key, out localValue)) {
                 if(csv.Value > localValue) {
@@ -236,7 +236,7 @@ public class GlobalSave {
         if(levelStats == null) {
             levelStats = new Dictionary<string, LevelStats>();
         }
-        foreach(var csv in cloudSave.levelStats) {
+        foreach(var csv in cloudSave.levelStats ?? new Dictionary<string, LevelStats>()) {
             LevelStats localStat;
             // An entry present in both copies is merged through HighestDifficulty. A missing or
             // null local entry is replaced by the cloud entry object itself.
