@@ -338,7 +338,7 @@ namespace InfoBubbleComponents
 			// line is a tool-and-spec pair.
 			return SingletonPrefab<Backbone>.instance.control.currentTool == PlaceTool.instance && PlaceTool.instance.CurrentSpecHasSpec(specName) ||
 			       SingletonPrefab<Backbone>.instance.control.currentTool == CarryTool.instance && CarryTool.instance.CurrentSpecHasSpec(specName) ||
-			       SingletonPrefab<Backbone>.instance.control.currentTool == PipeConnectorTool.instance && PipeConnectorTool.instance.currentObject.HasSpec(specName);
+			       SingletonPrefab<Backbone>.instance.control.currentTool == PipeConnectorTool.instance && PipeConnectorTool.instance.currentObject != null && PipeConnectorTool.instance.currentObject.HasSpec(specName);
 		}
 
 		/// <summary>
