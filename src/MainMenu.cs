@@ -751,8 +751,11 @@ public class MainMenu : UIObject
             // so escape still counts as a tab being open.
             StartCoroutine(Utility.DoWithDelay(0.1f, delegate
             {
-                currentTab.Dismiss();
-                currentTab = null;
+                if (currentTab != null)
+                {
+                    currentTab.Dismiss();
+                    currentTab = null;
+                }
             }));
         });
     }
