@@ -97,6 +97,8 @@ public class ModInfoPanel : ScrollViewWrapperPanel
 		// The text is only set after the thumbnail request finishes, so the texture width can
 		// follow the title's laid-out width.
 		yield return LoadThumb (modInfo.GetThumbName());
+		if (this.modInfo != modInfo)
+			yield break;
 
 		ScrollToTop ();
 
@@ -131,6 +133,8 @@ public class ModInfoPanel : ScrollViewWrapperPanel
 			using (UnityWebRequest webRequest = UnityWebRequestTexture.GetTexture ("file:///" + path.Replace("\\", "/"))) 
 			{
 				yield return webRequest.SendWebRequest ();
+				if (modInfo == null || modInfo.GetThumbName () != path)
+					yield break;
 
 				if (webRequest.isNetworkError) 
 				{
