@@ -194,7 +194,8 @@ public class Model
                         Debug.LogException(new Exception("Error trying to put up the error dialog when a save fails.", e2));
                     }
 
-                    // This return skips resetting tempSavePause to false.
+                    // The pause flag is cleared here, since this return skips the end of the block.
+                    tempSavePause = false;
                     return;
                 }
             }
