@@ -31,16 +31,16 @@ public static class ModelThread {
 		}
 		if (actionsCopy != null)
 			foreach (Action a in actionsCopy)
-				a.Invoke();
+				try { a.Invoke(); } catch (Exception e) { Debug.LogException(e); }
 		if (actionsDictCopy != null)
 			foreach (Action a in actionsDictCopy.Values)
-				a.Invoke();
+				try { a.Invoke(); } catch (Exception e) { Debug.LogException(e); }
 	}
 	
 	
 	private static void DoLateActions() {
 		foreach (Action a in lateActions)
-			a.Invoke();
+			try { a.Invoke(); } catch (Exception e) { Debug.LogException(e); }
 		lateActions.Clear();
 	}
 
