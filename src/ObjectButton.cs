@@ -268,8 +268,8 @@ public class ObjectButton : FlatModelButton
 
         public override int GetHashCode()
         {
-            // Throws if name, id or image is null.
-            return 937 * name.GetHashCode() + 123425 * id.GetHashCode() + (o != null ? 27644437 * o.uid : 3740273) + (spec != null ? 38167924 * spec.id.GetHashCode() : 12937) + 83619 * mood + (showFace ? 122332 : 0) + (desaturate ? 14081 : 0) + 5488 * manualOrder + image.GetHashCode() + (hideText ? 27 : 46) + (int)(alpha * 1470) + (highlight ? 583 : 3561) + imageBlock.GetHashCode();
+            // A null name, id or image adds zero.
+            return 937 * (name != null ? name.GetHashCode() : 0) + 123425 * (id != null ? id.GetHashCode() : 0) + (o != null ? 27644437 * o.uid : 3740273) + (spec != null ? 38167924 * spec.id.GetHashCode() : 12937) + 83619 * mood + (showFace ? 122332 : 0) + (desaturate ? 14081 : 0) + 5488 * manualOrder + (image != null ? image.GetHashCode() : 0) + (hideText ? 27 : 46) + (int)(alpha * 1470) + (highlight ? 583 : 3561) + imageBlock.GetHashCode();
         }
 
         public static bool operator ==(Data x, Data y)
