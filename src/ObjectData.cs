@@ -193,6 +193,7 @@ public class ObjectData
         CheckSpecHasDataAndSetup(this.walkInside, "walkInside");
         CheckSpecHasDataAndSetup(this.partition, "partition");
         CheckSpecHasDataAndSetup(this.paintable, "paintable");
+        CheckSpecHasDataAndSetup(this.paint, "paint");
         CheckSpecHasDataAndSetup(this.platform, "platform");
         CheckSpecHasDataAndSetup(this.sectorMapInfluencer, "sectorMapInfluencer");
         CheckSpecHasDataAndSetup(this.pump, "pump");
