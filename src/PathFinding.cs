@@ -349,16 +349,15 @@ public class PathFinding
                 currentM += stepM;
                 if (stepM > 0)
                 {
-                    // Moving east checks the east-blocked flag on the tile entered, as the checks
-                    // are written.
-                    if (grid.ContainsFlag(currentM, currentN, Grid.MASK_NOTWALKABLE_EAST))
+                    // An edge's flag is stored on its lower cell, here the tile just left.
+                    if (grid.ContainsFlag(currentM - 1, currentN, Grid.MASK_NOTWALKABLE_EAST))
                     {
                         return false;
                     }
                 }
                 else
                 {
-                    if (grid.ContainsFlag(currentM, currentN - 1, Grid.MASK_NOTWALKABLE_EAST))
+                    if (grid.ContainsFlag(currentM, currentN, Grid.MASK_NOTWALKABLE_EAST))
                     {
                         return false;
                     }
@@ -371,14 +370,14 @@ public class PathFinding
 
                 if (stepN > 0)
                 {
-                    if (grid.ContainsFlag(currentM, currentN, Grid.MASK_NOTWALKABLE_NORTH))
+                    if (grid.ContainsFlag(currentM, currentN - 1, Grid.MASK_NOTWALKABLE_NORTH))
                     {
                         return false;
                     }
                 }
                 else
                 {
-                    if (grid.ContainsFlag(currentM, currentN - 1, Grid.MASK_NOTWALKABLE_NORTH))
+                    if (grid.ContainsFlag(currentM, currentN, Grid.MASK_NOTWALKABLE_NORTH))
                     {
                         return false;
                     }
