@@ -149,7 +149,7 @@ public class PrestigeChanceRow : TextWrapper
 
     public void SetData(Data d)
     {
-        if (lastData == d)
+        if (ReferenceEquals(lastData, d))
             return;
 
         lastData = d;
