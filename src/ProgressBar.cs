@@ -64,7 +64,7 @@ public class ProgressBar : UIObject
     public virtual ProgressBar Vertical()
     {
         vertical = true;
-        foreground.Anchor(UIAnchor.LowerCenter).Pivot(UIAnchor.MiddleCenter);
+        foreground.Anchor(UIAnchor.LowerCenter).Pivot(UIAnchor.LowerCenter);
         return this;
     }
 
