@@ -112,6 +112,7 @@ public class Reply : Layout
             // ".reply.1" text.
             reply.Text(SS.Get("youReplied", SS.Get(mData.id + ".reply." + (mData.yourReply - 1), inserts)));
             reply.gameObject.SetActive(true);
+            gameObject.SetActive(true);
         }
 
         rectTransform.SetAsLastSibling();
