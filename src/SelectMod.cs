@@ -139,7 +139,7 @@ public class SelectMod : UIObject
 
 	public void Load ()
 	{
-		StartCoroutine(DisplayMods());
+		StartCoroutine("DisplayMods");
 		SetReloadButtonVisibility(GlobalSave.instance.GetGenericSetting<string>("reloadModsButton", "hiddenUnlessSettingsChange") == "alwaysVisible");
 		SetUploadButtonVisibility(false);
 	}
@@ -166,7 +166,7 @@ public class SelectMod : UIObject
 
 	public override void Dismiss ()
 	{
-		StopCoroutine("LoadAndDisplayMods");
+		StopCoroutine("DisplayMods");
 		foreach (ModItem modItem in currentModItems)
 		{
 			modItemPool.ReturnToPool(modItem);

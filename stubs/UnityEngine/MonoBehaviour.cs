@@ -13,6 +13,8 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) => StartCoroutine(routine, null);
 
+        public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)Messages.Find(GetType(), methodName)?.Invoke(this, null), methodName);
+
         Coroutine StartCoroutine(IEnumerator routine, string methodName)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
