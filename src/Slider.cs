@@ -22,7 +22,7 @@ public class Slider : UIObject, IDragHandler, IPointerDownHandler, IEndDragHandl
   /// <summary>
   /// -1 marks that no drag is in progress.
   /// </summary>
-  float startDragValue;
+  float startDragValue = -1;
   float lastDragValue;
 
   Action<float> OnValueChangedVisualOnly;
