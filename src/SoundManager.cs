@@ -318,9 +318,9 @@ public class SoundManager
                     {
                         Backbone.instance.StartCoroutine(Utility.DoWithDelay(data.delay, () =>
                         {
-                            // The delayed path applies only the clip volume, without the main and
-                            // per-type settings.
-                            audioSource.PlayOneShot(clip, clipData.volume / audioSource.volume);
+                            // The delayed path applies the clip volume with the main and per-type
+                            // settings.
+                            audioSource.PlayOneShot(clip, clipData.volume / audioSource.volume * GlobalSave.instance.GetGenericSetting<float>("mainVolume", 0f) * GlobalSave.instance.GetGenericSetting<float>(data.type, 0f));
                         }));
                     }
                 }
