@@ -174,8 +174,8 @@ public class SpecSearch
 
                 // Placed counts change during play, so count filters are recomputed every time and
                 // are never cached. Size and water quality results depend only on the specs, so
-                // they are kept.
-                if (parts == null || parts.Length < 1 || !cannotCacheTerms.Contains(parts[0]))
+                // they are kept. Empty results are not kept, so their term type is always known.
+                if (foundSpecs.Count > 0 && (parts == null || parts.Length < 1 || !cannotCacheTerms.Contains(parts[0])))
                 {
                     cache[term] = foundSpecs;
                 }
@@ -186,13 +186,14 @@ public class SpecSearch
             if (foundSpecs.Count > 0 || check != null) checks.Add(foundSpecs);
         }
 
+        bool first = true;
         foreach (var hs in checks)
         {
-            // Whenever the running result becomes empty, the next set is unioned in instead of
-            // intersected. An earlier filter that matched nothing can therefore be replaced by a
-            // later term's matches.
-            if (final.Count == 0)
+            // The first set is unioned in and every later set is intersected, so an earlier
+            // filter that matched nothing keeps the result empty.
+            if (first)
             {
+                first = false;
                 final.UnionWith(hs);
             }
             else
