@@ -47,15 +47,17 @@ public class StaffWorldUIManager : UIObject
 
     internal void Unassign(ObjectData o)
     {
-        // The dictionary entry is never removed, so it keeps being updated and returned to the
-        // pool even after release.
-        staffUIByObject[o].Unassign();
+        // The dictionary entry is removed at once, so the panel is no longer updated or toggled
+        // while it fades out before going back to the pool.
+        var staffWorldUI = staffUIByObject[o];
+        staffUIByObject.Remove(o);
+        staffWorldUI.Unassign();
         // just to have a delayed release.
-        Go.to(staffUIByObject[o].canvasGroup, 0.5f, new GoTweenConfig().floatProp("alpha", 0f)
+        Go.to(staffWorldUI.canvasGroup, 0.5f, new GoTweenConfig().floatProp("alpha", 0f)
                                                                        .setEaseType(GoEaseType.QuadInOut)
                                                                        .onComplete(t =>
                                                                        {
-                                                                           pool.ReturnToPool(staffUIByObject[o]);
+                                                                           pool.ReturnToPool(staffWorldUI);
                                                                        }));
     }
 
