@@ -159,7 +159,7 @@ public class SystemPool
 			score += CurveConversion(testPara[i] / bioload, 2) / 4;
 		}
 
-		score = 100 * Mathf.Pow(Mathf.Max((score * 1.130f) - 0.13f, 0f), 0.25f);
+		score = 100 * Mathf.Pow(Mathf.Clamp((score * 1.130f) - 0.13f, 0f, 1f), 0.25f);
 
 		return Mathf.RoundToInt(score);
 	}
