@@ -521,8 +521,8 @@ public class Tasking
         try {
             if (updateTasks) {
                 if (updateTaskCounter < collectionToIterate.Count) {
-                    UpdateTask(collectionToIterate[updateTaskCounter]);
                     this.updateTaskCounter++;
+                    UpdateTask(collectionToIterate[updateTaskCounter - 1]);
                 } else {
                     // A request that arrived mid-pass starts a fresh full pass, so tasks already
                     // visited pick up the change.
