@@ -104,6 +104,10 @@ public partial class ThoughtAnalysis : UIObject
         if (b)
         {
             currentToggle = tag;
+            if (currentUpdate != null && Backbone.instance.gameUI != null)
+            {
+                Backbone.instance.gameUI.StopCoroutine(currentUpdate);
+            }
             currentUpdate = null;
             // Clearing the busy flag lets the newly chosen list be summarised at once instead of
             // waiting for a running rebuild.
