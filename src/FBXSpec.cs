@@ -398,8 +398,11 @@ public class FBXSpec : AbstractObjectSpec
                     }
                 }
 
-                // Each pattern must match at least one controller name, or the modulo by a count
-                // of zero throws.
+                // A pattern that matches no controller name shows nothing.
+                if (allControllerNamesByMeshNumber[i].Count == 0)
+                {
+                    continue;
+                }
                 string chosenMeshName = allControllerNamesByMeshNumber[i][randomNumbers[i] % 
                     allControllerNamesByMeshNumber[i].Count];
 

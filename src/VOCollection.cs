@@ -491,10 +491,12 @@ public class VOCollection : ManualMesh {
                     matches.Add(gg);
                 }
             }
-            // This fails when no geometry name matches the pattern, because matches.Count is then
+            // A pattern that matches no geometry name adds nothing, because matches.Count is then
             // zero.
-            GeometryGroup g = matches[randomNumbers[i] % matches.Count];
-            AddMesh(g, voInfo, true);
+            if(matches.Count > 0){
+                GeometryGroup g = matches[randomNumbers[i] % matches.Count];
+                AddMesh(g, voInfo, true);
+            }
             matches.Clear();
         }
 
