@@ -60,7 +60,7 @@ public class VendingMachineData : ObjectDataChild {
 	}
 
 	private bool IsAttractedByMe (ObjectData viewingObject) {
-		return (o.itemBox.ContainsItem(spec.itemSpec.id) && viewingObject.HasSpec("guest") && GuestWantsItem(viewingObject));
+		return (timer == -1 && o.itemBox.ContainsItem(spec.itemSpec.id) && viewingObject.HasSpec("guest") && GuestWantsItem(viewingObject));
     }	
 
 	private bool GuestWantsItem (ObjectData viewingObject) {
@@ -74,6 +74,10 @@ public class VendingMachineData : ObjectDataChild {
     }
 
 	private void AttractionViewedBy (ObjectData viewingObject) {
+		// A guest who arrives while another is buying is not served.
+		if (timer != -1) {
+			return;
+		}
 		float margin = CalculateMargin();
 		// Margin is price/cost - 1, so a price of 4 times cost or more is refused outright.
 		if (margin >= 3) {
