@@ -422,6 +422,7 @@ public class VisualObject : MonoBehaviour
                         {
                             break;
                         }
+                        duplicateMeshes.Remove(m);
                         DestroyImmediate(m.gameObject);
                         RefreshMeshControllers();
                         break;
@@ -766,8 +767,8 @@ public class VisualObject : MonoBehaviour
         {
             if (satisfies(meshController.name))
             {
-                // The hueShift argument is not passed on here; 0 is always sent.
-                meshController.SetDynamicProperties(0f, mainTexture, patternTexture, false);
+                // The hueShift argument is passed on as in the collection path.
+                meshController.SetDynamicProperties(hueShift, mainTexture, patternTexture, false);
             }
         }
     }
