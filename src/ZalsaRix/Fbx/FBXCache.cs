@@ -83,7 +83,9 @@ namespace ZalsaRix.Fbx {
                                 Debug.Log(id + ".tc3d is old. Need to reprocess " + id + ".fbx");
                                 // Removes "/", the id and ".tc3d" from the end, e.g.
                                 // "Cache/chair.tc3d" becomes "Cache".
-                                overwriteMapping[id] = modelPath.TrimEnd(id.Length + extension.Length + 1);
+                                lock (overwriteMapping) {
+                                    overwriteMapping[id] = modelPath.TrimEnd(id.Length + extension.Length + 1);
+                                }
                                 return new FBXModelLoadData() { result = FBXModelLoadData.Result.tc3dold, modelPath = modelPath };
                             }
                         } catch (Exception e) {
@@ -308,6 +310,9 @@ namespace ZalsaRix.Fbx {
                 throw new Exception("Error: Does not support more than {0} vertices!".Insert(short.MaxValue));
             }
             data.AddShort((short)g.vertices.Length, ref cursor);
+            if (g.triangles.Length / 3 > short.MaxValue) {
+                throw new Exception("Error: Does not support more than {0} triangles!".Insert(short.MaxValue));
+            }
             data.AddShort((short)(g.triangles.Length / 3), ref cursor);
             bool needsNormals = g.GetNeedsNormals();
             bool needsMaterialIndices = g.materialIndex != null;
