@@ -304,7 +304,7 @@ namespace ZalsaRix.Fbx {
             MatchCollection uvMatches = Regex.Matches(objectArrayString, "[^t]UV:.*{[^}]*a:([^}]*)");
             // The material layer part is optional. When it is absent, groups 2 and 3 are empty,
             // ConvertToInts returns null, and the mapping type is the empty string.
-            MatchCollection uvIndexAndMaterialsMatches = Regex.Matches(objectArrayString, "UVIndex:.*{[^}]*a:([^}]*)}\\s*}\\s*Layer(?:ElementMaterial:[\\s\\S]*?MappingInformationType: \"([^\"]*)\"[\\s\\S] *? Materials.*{[^}]* a:([^}]*)})?");
+            MatchCollection uvIndexAndMaterialsMatches = Regex.Matches(objectArrayString, "UVIndex:.*{[^}]*a:([^}]*)}\\s*}\\s*Layer(?:ElementMaterial:[\\s\\S]*?MappingInformationType: \"([^\"]*)\"[\\s\\S]*?Materials.*{[^}]*a:([^}]*)})?");
 
             Log("vertexArrays.Count = " + meshIdMatches.Count);
             if (meshIdMatches.Count == 0) {
