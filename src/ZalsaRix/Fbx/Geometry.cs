@@ -475,9 +475,13 @@ namespace ZalsaRix.Fbx {
 					}
 				}
 				var animationNames = new List<string>(animationLengthsInFrames.Keys);
-				// OrderBy returns a new sequence and its result is not kept here, so the list
-				// stays in dictionary key order.
-				animationNames.OrderBy(s => animOrderByName[s]);
+				// Names are sorted by their order in the file, names without a stack last, and
+				// each is then looked up by its place in vertexAnimations.
+				animationNames = animationNames.OrderBy(s => animOrderByName.TryGetValue(s, out int order) ? order : int.MaxValue).ToList();
+				this.animOrderByName = new Dictionary<string, int>();
+				for (int i = 0; i < animationNames.Count; i++) {
+					this.animOrderByName[animationNames[i]] = i;
+				}
 				vertexAnimations = new List<List<Vector3[]>>();
 				for (int i = 0; i < animationNames.Count; i++) {
 					string animationName = animationNames[i];
