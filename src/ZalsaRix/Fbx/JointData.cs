@@ -76,10 +76,11 @@ namespace ZalsaRix.Fbx {
 			if (animationName == null || !animationCurveNodeByNameThenType.ContainsKey(animationName)) {
 				return maxLength;
 			}
-			// When a translation curve exists, the rotation curve's length is never consulted.
+			// The length is the longest of the translation and rotation curves.
 			if (animationCurveNodeByNameThenType[animationName].ContainsKey(AnimationCurveNode.Type.LocalTranslation)) {
 				maxLength = Mathf.Max(maxLength, animationCurveNodeByNameThenType[animationName][AnimationCurveNode.Type.LocalTranslation].GetMaximumLengthInFrames());
-			} else if (animationCurveNodeByNameThenType[animationName].ContainsKey(AnimationCurveNode.Type.LocalRotation)) {
+			}
+			if (animationCurveNodeByNameThenType[animationName].ContainsKey(AnimationCurveNode.Type.LocalRotation)) {
 				maxLength = Mathf.Max(maxLength, animationCurveNodeByNameThenType[animationName][AnimationCurveNode.Type.LocalRotation].GetMaximumLengthInFrames());
 			}
 			return maxLength;
