@@ -126,6 +126,14 @@ public class BuildTests
         input.text = SS.Get("fish");
         Assert.True(StepUntil(() => w.placeButtonGrid.infoButtons.Any(c => c.id == "fish1")));
         Assert.DoesNotContain(w.placeButtonGrid.infoButtons, c => c.id == "pump1");
+        // A filter that nothing passes empties the result, the second time as the first.
+        for (int i = 0; i < 2; i++)
+        {
+            input.text = SS.Get("searchSize").ToLowerInvariant() + ">999 " + SS.Get("fish");
+            Assert.True(StepUntil(() => w.placeButtonGrid.infoButtons.Count == 0));
+            input.text = SS.Get("fish");
+            Assert.True(StepUntil(() => w.placeButtonGrid.infoButtons.Any(c => c.id == "fish1")));
+        }
     }
 
     [Fact]

@@ -120,6 +120,30 @@ public class FoundationTests
         Assert.Equal(new HashSet<Coord> { new Coord(0, 0), new Coord(1, 0) }, near.ToHashSet());
     }
 
+    /// <summary>
+    /// Walls on the east and north edges of (1,1) in a 4x4 room.
+    /// </summary>
+    [Fact]
+    public void AStraightWalkIsStoppedByAWallEitherWayAndOnlyByIt()
+    {
+        PathFinding pathfinding = new PathFinding(Model.New(), -20, 20);
+        foreach (Coord c in Coord.Between(new Coord(0, 0), new Coord(3, 3)))
+        {
+            pathfinding.SetWalkwable(c, true);
+        }
+        pathfinding.SetEdgeWalkwable(new CoordAngle(new Coord(1, 1), 90), false, false);
+        pathfinding.SetEdgeWalkwable(new CoordAngle(new Coord(1, 1), 0), false, false);
+
+        Assert.False(pathfinding.IsWalkableBetweenCoords(new Coord(1, 1), new Coord(2, 1)));
+        Assert.False(pathfinding.IsWalkableBetweenCoords(new Coord(2, 1), new Coord(1, 1)));
+        Assert.False(pathfinding.IsWalkableBetweenCoords(new Coord(1, 1), new Coord(1, 2)));
+        Assert.False(pathfinding.IsWalkableBetweenCoords(new Coord(1, 2), new Coord(1, 1)));
+        Assert.True(pathfinding.IsWalkableBetweenCoords(new Coord(0, 1), new Coord(1, 1)));
+        Assert.True(pathfinding.IsWalkableBetweenCoords(new Coord(3, 1), new Coord(2, 1)));
+        Assert.True(pathfinding.IsWalkableBetweenCoords(new Coord(1, 0), new Coord(1, 1)));
+        Assert.True(pathfinding.IsWalkableBetweenCoords(new Coord(1, 3), new Coord(1, 2)));
+    }
+
     [Fact]
     public void InsertFormatsItsArguments()
     {
@@ -169,6 +193,21 @@ public class FoundationTests
     }
 
     /// <summary>
+    /// plant1 (a decoration) and clownfish (an animal) each give prestige 1 in data.
+    /// </summary>
+    [Fact]
+    public void APrestigeGivenInDataIsTheSpecsPrestige()
+    {
+        Backbone backbone = Harness.StartToMainMenu();
+        foreach (string id in new[] { "plant1", "clownfish" })
+        {
+            ObjectSpec spec = backbone.store.allObjectSpecs[id];
+            var stickers = spec.Get<AnimalStats>(EventsSpec.GetAnimalStats).GetStickers(null, spec);
+            Assert.Equal("1", Assert.Single(stickers, s => s.image == "prestige").label);
+        }
+    }
+
+    /// <summary>
     /// Ecology counts the points held; prestige the rating, which bubbles leave alone and hiring
     /// staff (base prestige) raises.
     /// </summary>
@@ -211,6 +250,15 @@ public class FoundationTests
     }
 
     // Issue 6: the UI kit's widgets on a canvas.
+
+    /// <summary>
+    /// Filters far beyond the bioload give the best water, not more.
+    /// </summary>
+    [Fact]
+    public void WaterQualityIsAtMostAHundred()
+    {
+        Assert.Equal(100, SystemPool.CalculateWQFour(1, 100, 100, 100, 100));
+    }
 
     [Fact]
     public void AFlatTextButtonCallsItsActionWhenClicked()

@@ -143,6 +143,11 @@ public class OptionsTests
         ExecuteEvents.Execute(music.gameObject, drag, ExecuteEvents.pointerDownHandler);
         ExecuteEvents.Execute(music.gameObject, drag, ExecuteEvents.endDragHandler);
         Assert.Equal(0.3f * 0.2f, backbone.worldCamera.musicSource.volume, 3);
+        // A right-button release away from any drag moves no slider.
+        float main = GlobalSave.instance.GetGenericSetting("mainVolume", 0f);
+        Harness.Press(KeyCode.Mouse1);
+        Assert.True(main > 0);
+        Assert.Equal(main, GlobalSave.instance.GetGenericSetting("mainVolume", 0f));
 
         backbone = Restart();
         Assert.Equal(0.2f, GlobalSave.instance.musicVolume);

@@ -54,6 +54,7 @@ public class SaveLoadTests
         Harness.Click(Shown(Tab(backbone).gameObject, SS.Get("saveGame")));
         Assert.True(Harness.StepUntil(() => backbone.gameUI.dialog != null && backbone.gameUI.dialog.gameObject.activeInHierarchy));
         Harness.Click(Shown(backbone.gameUI.dialog.gameObject, SS.Get("ok")));
+        Assert.False(played.GetTempSavePause());
 
         Harness.Click(Shown(menu, SS.Get("backToMainMenu")));
         Harness.Step(60);
