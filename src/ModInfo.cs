@@ -655,7 +655,7 @@ public class ModInfo {
 
     public void CreateItemOnWorkshop() {
         Debug.Log("[" + folderName + "|" + workshopId + "] Create item for first time.");
-        SteamAPICall_t handle = SteamUGC.CreateItem(IxnoRio.AppIdObject, EWorkshopFileType.k_EWorkshopFileTypeFirst);
+        SteamAPICall_t handle = SteamUGC.CreateItem(SteamStorefront.AppIdObject, EWorkshopFileType.k_EWorkshopFileTypeFirst);
         createItemCallback.Set(handle);
     }
 
@@ -670,7 +670,7 @@ public class ModInfo {
 
         //wrap in a coroutine and start the update after a short delay
         SingletonPrefab<Backbone>.instance.StartCoroutine(Utility.DoWithDelay(0.3f, () => {
-            updateHandle = SteamUGC.StartItemUpdate(IxnoRio.AppIdObject, new PublishedFileId_t(workshopId));
+            updateHandle = SteamUGC.StartItemUpdate(SteamStorefront.AppIdObject, new PublishedFileId_t(workshopId));
             SteamUGC.SetItemTitle(updateHandle, folderName);
             if (desc != null && desc != string.Empty) SteamUGC.SetItemDescription(updateHandle, desc);
             if (tags != null && tags.Length > 0) SteamUGC.SetItemTags(updateHandle, tags);

@@ -24,7 +24,7 @@ public class StorefrontManager
 
     public StorefrontManager()
 	{
-        currentStorefront = new IxnoRio();
+        currentStorefront = new SteamStorefront();
 
         // Dropping the storefront on failed initialisation makes every later call a no-op instead
         // of calling into an uninitialised Steam API.

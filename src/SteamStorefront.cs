@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
-public class IxnoRio : Storefront
+public class SteamStorefront : Storefront
 {
     /// <summary>
     /// Both Portuguese variants map to "pt", so the reverse lookup from code to name is not unique.
@@ -28,7 +28,7 @@ public class IxnoRio : Storefront
     private CSteamID userId;
     private string username;
 
-    public IxnoRio()
+    public SteamStorefront()
     {
         // The manager component must exist before Initialized is checked, because it performs the
         // Steam initialisation.
