@@ -18,7 +18,7 @@ public class FoundationTests
     /// <summary>
     /// Runs the action on the model thread, where the game changes its model, and steps until done.
     /// </summary>
-    // Issue 2: the CyneNex pathfinder over the game's sectors.
+    // The CyneNex pathfinder over the game's sectors.
 
     static Sector Rect(int left, int top, int right, int bottom)
     {
@@ -53,7 +53,7 @@ public class FoundationTests
         Assert.Equal(new[] { s, t, d }, finder.FindPath(s, d, PathFinding.Parameters.AvoidStaffAreas));
     }
 
-    // Issue 3: a behaviour on the tween stand-in.
+    // A behaviour on the tween stand-in.
 
     [Fact]
     public void FadeOutHidesTheObjectAndCallsBackAfterItsDuration()
@@ -72,7 +72,7 @@ public class FoundationTests
         Assert.Equal(1f, go.GetComponent<CanvasGroup>().alpha);
     }
 
-    // Issue 4: Coord, the string and coroutine helpers.
+    // Coord, the string and coroutine helpers.
 
     [Fact]
     public void CoordsAreEqualByCellAndCoordAnglesAlsoByAngle()
@@ -162,7 +162,7 @@ public class FoundationTests
         Assert.True(done);
     }
 
-    // Issue 5: specs from a data file, conditions, point sets.
+    // Specs from a data file, conditions, point sets.
 
     [Fact]
     public void SpecsReadByTheStoreCreateObjectsWithTheirComponents()
@@ -249,7 +249,7 @@ public class FoundationTests
         Assert.Equal(-2f, penalty[PointType.Science]);
     }
 
-    // Issue 6: the UI kit's widgets on a canvas.
+    // The UI kit's widgets on a canvas.
 
     /// <summary>
     /// Filters far beyond the bioload give the best water, not more.
