@@ -38,28 +38,28 @@ public class AnimationToPNG : MonoBehaviour
     this.realFolder = this.folder;
     // Picks the first folder that does not exist yet: "PNG_Animations", then "PNG_Animations1",
     // "PNG_Animations2", and so on.
-    int num = 1;
+    int suffix = 1;
     while (Directory.Exists(this.realFolder))
     {
-      this.realFolder = this.folder + (object) num;
-      ++num;
+      this.realFolder = this.folder + suffix;
+      ++suffix;
     }
     Directory.CreateDirectory(this.realFolder);
     this.originaltimescaleTime = Time.timeScale;
     this.cameraSize = (float) Screen.width / ((float) Screen.width / (float) Screen.height * 2f * this.pixelsToWorldUnit);
-    GameObject gameObject1 = new GameObject("Black Camera");
-    gameObject1.transform.position = Backbone.instance.worldCamera.cameraInstance.transform.position;
-    gameObject1.transform.eulerAngles = Backbone.instance.worldCamera.cameraInstance.transform.eulerAngles;
-    this.blackCam = gameObject1.AddComponent<Camera>();
+    GameObject blackCamObject = new GameObject("Black Camera");
+    blackCamObject.transform.position = Backbone.instance.worldCamera.cameraInstance.transform.position;
+    blackCamObject.transform.eulerAngles = Backbone.instance.worldCamera.cameraInstance.transform.eulerAngles;
+    this.blackCam = blackCamObject.AddComponent<Camera>();
     this.blackCam.backgroundColor = Color.black;
     this.blackCam.orthographic = true;
     this.blackCam.orthographicSize = this.cameraSize;
     this.blackCam.orthographicSize = Backbone.instance.worldCamera.cameraInstance.orthographicSize;
     this.blackCam.tag = "MainCamera";
-    GameObject gameObject2 = new GameObject("White Camera");
-    gameObject2.transform.position = Backbone.instance.worldCamera.cameraInstance.transform.position;
-    gameObject2.transform.eulerAngles = Backbone.instance.worldCamera.cameraInstance.transform.eulerAngles;
-    this.whiteCam = gameObject2.AddComponent<Camera>();
+    GameObject whiteCamObject = new GameObject("White Camera");
+    whiteCamObject.transform.position = Backbone.instance.worldCamera.cameraInstance.transform.position;
+    whiteCamObject.transform.eulerAngles = Backbone.instance.worldCamera.cameraInstance.transform.eulerAngles;
+    this.whiteCam = whiteCamObject.AddComponent<Camera>();
     this.whiteCam.backgroundColor = Color.white;
     this.whiteCam.orthographic = true;
     this.whiteCam.orthographicSize = Backbone.instance.worldCamera.cameraInstance.orthographicSize;
@@ -87,30 +87,30 @@ public class AnimationToPNG : MonoBehaviour
     // cleanup does not repeat.
     if (!this.done)
       return;
-    UnityEngine.Object.DestroyImmediate((UnityEngine.Object) this.texb);
-    UnityEngine.Object.DestroyImmediate((UnityEngine.Object) this.texw);
-    UnityEngine.Object.DestroyImmediate((UnityEngine.Object) this.outputtex);
+    UnityEngine.Object.DestroyImmediate(this.texb);
+    UnityEngine.Object.DestroyImmediate(this.texw);
+    UnityEngine.Object.DestroyImmediate(this.outputtex);
     if (this.useRenderTexture)
     {
       // The target and active texture are detached before the render texture is destroyed, so
       // neither still points at it.
-      this.whiteCam.targetTexture = (RenderTexture) null;
-      RenderTexture.active = (RenderTexture) null;
-      UnityEngine.Object.DestroyImmediate((UnityEngine.Object) this.whiteCamRenderTexture);
-      UnityEngine.Object.Destroy((UnityEngine.Object) this.whiteCam.gameObject);
-      this.blackCam.targetTexture = (RenderTexture) null;
-      RenderTexture.active = (RenderTexture) null;
-      UnityEngine.Object.DestroyImmediate((UnityEngine.Object) this.blackCamRenderTexture);
-      UnityEngine.Object.Destroy((UnityEngine.Object) this.blackCam.gameObject);
+      this.whiteCam.targetTexture = null;
+      RenderTexture.active = null;
+      UnityEngine.Object.DestroyImmediate(this.whiteCamRenderTexture);
+      UnityEngine.Object.Destroy(this.whiteCam.gameObject);
+      this.blackCam.targetTexture = null;
+      RenderTexture.active = null;
+      UnityEngine.Object.DestroyImmediate(this.blackCamRenderTexture);
+      UnityEngine.Object.Destroy(this.blackCam.gameObject);
     }
     else
     {
-      UnityEngine.Object.Destroy((UnityEngine.Object) this.whiteCam.gameObject);
-      UnityEngine.Object.Destroy((UnityEngine.Object) this.blackCam.gameObject);
+      UnityEngine.Object.Destroy(this.whiteCam.gameObject);
+      UnityEngine.Object.Destroy(this.blackCam.gameObject);
     }
     Time.captureFramerate = 0;
     this.done = false;
-    UnityEngine.Object.Destroy((UnityEngine.Object) this);
+    UnityEngine.Object.Destroy(this);
   }
 
   private IEnumerator Capture()
@@ -124,20 +124,20 @@ public class AnimationToPNG : MonoBehaviour
       // the file is written.
       Time.timeScale = 0.0f;
       // The read must wait until the frame has finished rendering.
-      yield return (object) new WaitForEndOfFrame();
+      yield return new WaitForEndOfFrame();
       if (this.texb != null)
-        UnityEngine.Object.Destroy((UnityEngine.Object) this.texb);
+        UnityEngine.Object.Destroy(this.texb);
       if (this.texw != null)
-        UnityEngine.Object.Destroy((UnityEngine.Object) this.texw);
+        UnityEngine.Object.Destroy(this.texw);
       if (this.outputtex != null)
-        UnityEngine.Object.Destroy((UnityEngine.Object) this.outputtex);
+        UnityEngine.Object.Destroy(this.outputtex);
       if (this.useRenderTexture)
       {
-        RenderTexture.active = (RenderTexture) null;
+        RenderTexture.active = null;
         if (this.blackCamRenderTexture != null)
-          UnityEngine.Object.DestroyImmediate((UnityEngine.Object) this.blackCamRenderTexture);
+          UnityEngine.Object.DestroyImmediate(this.blackCamRenderTexture);
         if (this.whiteCamRenderTexture != null)
-          UnityEngine.Object.DestroyImmediate((UnityEngine.Object) this.whiteCamRenderTexture);
+          UnityEngine.Object.DestroyImmediate(this.whiteCamRenderTexture);
         this.blackCamRenderTexture = new RenderTexture(Screen.width, Screen.height, 24, RenderTextureFormat.ARGB32);
         this.whiteCamRenderTexture = new RenderTexture(Screen.width, Screen.height, 24, RenderTextureFormat.ARGB32);
         this.blackCam.targetTexture = this.blackCamRenderTexture;
@@ -156,7 +156,7 @@ public class AnimationToPNG : MonoBehaviour
         this.texb = this.GetTex2D(true);
         this.texw = this.GetTex2D(false);
       }
-      if ((bool) (UnityEngine.Object) this.texw && (bool) (UnityEngine.Object) this.texb)
+      if (this.texw && this.texb)
       {
         int width = Screen.width;
         int height = Screen.height;
@@ -167,23 +167,23 @@ public class AnimationToPNG : MonoBehaviour
         {
           for (int x = 0; x < this.outputtex.width; ++x)
           {
-            float num1;
+            float whiteMinusBlack;
             if (this.useRenderTexture)
             {
               // alpha = 1 - (white - black) on the red channel. For example, white 0.7 and black
               // 0.2 give alpha 0.5. Opaque pixels give the same value on both, so alpha is 1.
-              num1 = this.texw.GetPixel(x, y).r - this.texb.GetPixel(x, y).r;
+              whiteMinusBlack = this.texw.GetPixel(x, y).r - this.texb.GetPixel(x, y).r;
             }
             else
             {
               // The white half starts half a screen to the right.
-              num1 = this.texb.GetPixel(x + width, y).r - this.texb.GetPixel(x, y).r;
+              whiteMinusBlack = this.texb.GetPixel(x + width, y).r - this.texb.GetPixel(x, y).r;
             }
-            float num2 = 1f - num1;
+            float alpha = 1f - whiteMinusBlack;
             // Over black the pixel stores color × alpha, so dividing by alpha recovers the color.
             // For example, 0.2 / 0.5 = 0.4. Alpha 0 gives clear, which avoids dividing by zero.
-            Color color = (double) num2 == 0.0 ? Color.clear : this.texb.GetPixel(x, y) / num2;
-            color.a = num2;
+            Color color = alpha == 0f ? Color.clear : this.texb.GetPixel(x, y) / alpha;
+            color.a = alpha;
             this.outputtex.SetPixel(x, y, color);
           }
         }
@@ -196,7 +196,7 @@ public class AnimationToPNG : MonoBehaviour
     }
     else
     {
-      Debug.Log((object) ("Complete! " + (object) this.videoframe + " videoframes rendered (0 indexed)"));
+      Debug.Log("Complete! " + this.videoframe + " videoframes rendered (0 indexed)");
       this.done = true;
     }
   }
@@ -212,7 +212,7 @@ public class AnimationToPNG : MonoBehaviour
     if (!renderAll)
       width /= 2;
     Texture2D tex2D = new Texture2D(width, height, TextureFormat.ARGB32, false);
-    tex2D.ReadPixels(new Rect(0.0f, 0.0f, (float) width, (float) height), 0, 0);
+    tex2D.ReadPixels(new Rect(0.0f, 0.0f, width, height), 0, 0);
     tex2D.Apply();
     return tex2D;
   }
