@@ -21,7 +21,7 @@ public class GameScene : BaseGameObject
     {
       // Created on first access as a component on this object. Unity's null check also catches a
       // destroyed component.
-      if ((UnityEngine.Object) this._fadeManager == (UnityEngine.Object) null)
+      if (this._fadeManager == null)
         this._fadeManager = this.gameObject.AddComponent<FadeManager>();
       return this._fadeManager;
     }
@@ -31,7 +31,7 @@ public class GameScene : BaseGameObject
   {
     get
     {
-      if ((UnityEngine.Object) this._transformationManager == (UnityEngine.Object) null)
+      if (this._transformationManager == null)
         this._transformationManager = this.gameObject.AddComponent<TransformationManager>();
       return this._transformationManager;
     }
@@ -97,9 +97,9 @@ public class GameScene : BaseGameObject
 
   public void RecycleMono(VisualObject vo)
   {
-    if ((UnityEngine.Object) vo == (UnityEngine.Object) null)
+    if (vo == null)
     {
-      Debug.LogError((object) "Error: vo should not be null.");
+      Debug.LogError("Error: vo should not be null.");
     }
     else
     {
@@ -127,7 +127,7 @@ public class GameScene : BaseGameObject
     this.visualDebugger.ResetHighlights();
     this.monoPools.Clear();
     foreach (Transform child in this.transform)
-      UnityEngine.Object.Destroy((UnityEngine.Object) child.gameObject);
+      UnityEngine.Object.Destroy(child.gameObject);
     this.fadeManager.Clear();
     this.transformationManager.Clear();
     BaseGameObject.backbone.soundManager.ClearAtmosphereSources();
@@ -175,27 +175,27 @@ public class GameScene : BaseGameObject
       addRemoveWalls.Add(instance);
       VOsToFadeIn.Add(instance);
     }
-    this.fadeManager.FadeIn((ICollection<VisualObject>) VOsToFadeIn, 0.4f, (Action) (() =>
+    this.fadeManager.FadeIn(VOsToFadeIn, 0.4f, () =>
     {
       // Copied so that AddRange does not grow the caller's removeWallsVOs.
-      List<VisualObject> VOsToShrink = new List<VisualObject>((IEnumerable<VisualObject>) removeWallsVOs);
-      VOsToShrink.AddRange((IEnumerable<VisualObject>) addRemoveWalls);
-      this.transformationManager.ShrinkOut(VOsToShrink, 1f, (Action) (() =>
+      List<VisualObject> VOsToShrink = new List<VisualObject>(removeWallsVOs);
+      VOsToShrink.AddRange(addRemoveWalls);
+      this.transformationManager.ShrinkOut(VOsToShrink, 1f, () =>
       {
         foreach (VisualObject visualObject in addRemoveWalls)
           visualObject.Recycle();
         // Removed walls are only deactivated here, not recycled.
         foreach (VisualObject visualObject in removeWallsVOs)
           visualObject.gameObject.SetActive(false);
-        ModelThread.Do((Action) (() =>
+        ModelThread.Do(() =>
         {
           ModelThread.model.CreateNewTilesAndWallsAssignVisuals(newTiles, newWalls, removeWalls, newTilesVO, newWallsVO);
           // The tool finishes back on the render thread, only after the model has assigned the
           // visuals.
-          RenderThread.Do((Action) (() => CarveTool.instance.FinishedPlace()));
-        }));
-      }));
-    }));
+          RenderThread.Do(() => CarveTool.instance.FinishedPlace());
+        });
+      });
+    });
   }
 
   internal void UpdateValues() => Shader.SetGlobalFloat(this._GameTimeID, RenderThread.renderTime);
@@ -226,17 +226,17 @@ public class GameScene : BaseGameObject
       VOsToAnimate.Add(instance);
       vosToAnimateAway.Add(instance);
     }
-    this.transformationManager.StretchIn(VOsToAnimate, 1f, (Action) (() =>
+    this.transformationManager.StretchIn(VOsToAnimate, 1f, () =>
     {
-      this.fadeManager.FadeOut((ICollection<VisualObject>) vosToAnimateAway, 0.4f, (Action) (() =>
+      this.fadeManager.FadeOut(vosToAnimateAway, 0.4f, () =>
       {
         foreach (VisualObject visualObject in vosToAnimateAway)
           visualObject.Recycle();
         WallTool.instance.FinishedPlace();
-      }));
+      });
       // Queued as soon as the fade starts, without waiting for it to end.
-      ModelThread.Do((Action) (() => ModelThread.model.AssignVisualObjectsToWalls(addWalls)));
-    }));
+      ModelThread.Do(() => ModelThread.model.AssignVisualObjectsToWalls(addWalls));
+    });
   }
 
   internal void AnimateInPlaceable(
@@ -249,16 +249,16 @@ public class GameScene : BaseGameObject
     o.Do<VisualObject>(Events.EditVisualObject, vo);
     if (o.sound != null)
       o.sound.PlayPlaceSound(vo);
-    Vector3 vector3 = new Vector3();
+    Vector3 offset = new Vector3();
     // Objects that cannot be hosted on the floor are shifted by HalfOffset.
     if (!o.GetSpec().hosting.CanBeHostedOnFloor())
-      vector3 = ImmobileData.HalfOffset;
-    vo.transform.position = coord.ToVector() + new Vector3(0.0f, placeInfo.floorHeight, 0.0f) + vector3;
-    vo.transform.localEulerAngles = new Vector3(0.0f, (float) angle, 0.0f);
+      offset = ImmobileData.HalfOffset;
+    vo.transform.position = coord.ToVector() + new Vector3(0.0f, placeInfo.floorHeight, 0.0f) + offset;
+    vo.transform.localEulerAngles = new Vector3(0.0f, angle, 0.0f);
     this.transformationManager.StretchIn(new List<VisualObject>()
     {
       vo
-    }, 0.76f, (Action) (() => ModelThread.Do((Action) (() =>
+    }, 0.76f, () => ModelThread.Do(() =>
     {
       // The object may have died during the 0.76 s stretch. In that case its visual is recycled
       // back on the render thread instead of being assigned.
@@ -269,8 +269,8 @@ public class GameScene : BaseGameObject
         o.PostAssignToGameScene2();
       }
       else
-        RenderThread.Do((Action) (() => vo.Recycle()));
-    }))));
+        RenderThread.Do(() => vo.Recycle());
+    }));
   }
 
   /// <summary>
@@ -280,7 +280,7 @@ public class GameScene : BaseGameObject
   {
     T obj = UnityEngine.Object.Instantiate<T>(prefab);
     obj.gameObject.transform.SetParent(this.visualDebugger.parent.transform);
-    this.visualDebugger.toDestroy.Add((MonoBehaviour) obj);
+    this.visualDebugger.toDestroy.Add(obj);
     return obj;
   }
 }
