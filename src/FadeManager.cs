@@ -63,12 +63,12 @@ public class FadeManager : MonoBehaviour
   /// <summary>
   /// The single object is wrapped in a set so that Update can remove it if it gets deactivated.
   /// </summary>
-  public void FadeOut(VisualObject toFade, float duration, Action callback = null) => this.fadeSets.Add(new FadeManager.FadeSet(this, (ICollection<VisualObject>) new HashSet<VisualObject>()
+  public void FadeOut(VisualObject toFade, float duration, Action callback = null) => this.fadeSets.Add(new FadeManager.FadeSet(this, new HashSet<VisualObject>()
   {
     toFade
   }, 1f, 0.0f, duration, callback, false));
 
-  public void FadeIn(VisualObject toFade, float duration, Action callback = null) => this.fadeSets.Add(new FadeManager.FadeSet(this, (ICollection<VisualObject>) new HashSet<VisualObject>()
+  public void FadeIn(VisualObject toFade, float duration, Action callback = null) => this.fadeSets.Add(new FadeManager.FadeSet(this, new HashSet<VisualObject>()
   {
     toFade
   }, 0.0f, 1f, duration, callback, false));
@@ -97,7 +97,7 @@ public class FadeManager : MonoBehaviour
       this.manager = manager;
       this.set = set;
       this.fadeMats = new HashSet<FadeManager.MaterialValue>();
-      foreach (VisualObject visualObject in (IEnumerable<VisualObject>) set)
+      foreach (VisualObject visualObject in set)
         visualObject.SwitchToFadeMaterials(this.fadeMats);
       this.startAlpha = startAlpha;
       this.targetAlpha = targetAlpha;
@@ -122,8 +122,8 @@ public class FadeManager : MonoBehaviour
         fadeMat.m.color = fadeMat.m.color.SetAlpha(alpha * fadeMat.value);
       // Objects deactivated during the fade get their default materials back and leave the set.
       // They are collected first because changing a collection inside its foreach throws.
-      HashSet<VisualObject> visualObjectSet = (HashSet<VisualObject>) null;
-      foreach (VisualObject visualObject in (IEnumerable<VisualObject>) this.set)
+      HashSet<VisualObject> visualObjectSet = null;
+      foreach (VisualObject visualObject in this.set)
       {
         if (!visualObject.gameObject.activeSelf)
         {
@@ -140,11 +140,11 @@ public class FadeManager : MonoBehaviour
           visualObject.SwitchToDefaultMaterials();
         }
       }
-      if ((double) this.timer >= (double) this.duration)
+      if (this.timer >= this.duration)
       {
         if (!this.stay)
         {
-          foreach (VisualObject visualObject in (IEnumerable<VisualObject>) this.set)
+          foreach (VisualObject visualObject in this.set)
             visualObject.SwitchToDefaultMaterials();
         }
         // The callback runs after default materials are restored but before the fade copies are
@@ -154,10 +154,10 @@ public class FadeManager : MonoBehaviour
         if (!this.stay)
         {
           foreach (FadeManager.MaterialValue fadeMat in this.fadeMats)
-            UnityEngine.Object.Destroy((UnityEngine.Object) fadeMat.m);
+            UnityEngine.Object.Destroy(fadeMat.m);
           // After this Update must not run again, because fadeMats is null; returning true gets
           // the set removed.
-          this.fadeMats = (HashSet<FadeManager.MaterialValue>) null;
+          this.fadeMats = null;
         }
         return true;
       }
@@ -170,11 +170,11 @@ public class FadeManager : MonoBehaviour
     /// </summary>
     public ICollection<VisualObject> ManualFinish()
     {
-      foreach (VisualObject visualObject in (IEnumerable<VisualObject>) this.set)
+      foreach (VisualObject visualObject in this.set)
         visualObject.SwitchToDefaultMaterials();
       foreach (FadeManager.MaterialValue fadeMat in this.fadeMats)
-        UnityEngine.Object.Destroy((UnityEngine.Object) fadeMat.m);
-      this.fadeMats = (HashSet<FadeManager.MaterialValue>) null;
+        UnityEngine.Object.Destroy(fadeMat.m);
+      this.fadeMats = null;
       this.manager.fadeSets.Remove(this);
       return this.set;
     }

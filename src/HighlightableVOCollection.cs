@@ -39,7 +39,7 @@ public class HighlightableVOCollection : VOCollection
 
   private void RemoveFromHighlightCollection(int n, VisualObject vo)
   {
-    if (!((Object) this.highlightCollections[n] != (Object) null))
+    if (this.highlightCollections[n] == null)
       return;
     this.highlightCollections[n].RemoveVO(vo);
     this.highlightCollections[n].RemoveInfoForVO(vo);
@@ -49,14 +49,14 @@ public class HighlightableVOCollection : VOCollection
   {
     // Created lazily and copies the current shadow setting, so late collections match the earlier
     // ones.
-    if ((Object) this.highlightCollections[n] == (Object) null)
+    if (this.highlightCollections[n] == null)
     {
       GameObject gameObject = new GameObject();
-      gameObject.name = "highlight_" + (object) n + "_" + this.name;
+      gameObject.name = "highlight_" + n + "_" + this.name;
       this.highlightCollections[n] = gameObject.AddComponent<VOCollection>();
       this.highlightCollections[n].SetRendererCastShadows(this.currentlyCastingShadows);
       gameObject.transform.SetParent(this.transform);
-      gameObject.SetLayerRecursively(LayerMask.NameToLayer("Outline" + (object) n));
+      gameObject.SetLayerRecursively(LayerMask.NameToLayer("Outline" + n));
     }
     return this.highlightCollections[n];
   }
@@ -82,7 +82,7 @@ public class HighlightableVOCollection : VOCollection
     for (int n = 0; n < 2; ++n)
     {
       // An object held by a highlight collection is updated only there, not in the base.
-      if ((Object) this.highlightCollections[n] != (Object) null && this.highlightCollections[n].ContainsVisualObject(vo))
+      if (this.highlightCollections[n] != null && this.highlightCollections[n].ContainsVisualObject(vo))
       {
         this.highlightCollections[n].UpdateVO(vo, forceDraw);
         return;
@@ -102,7 +102,7 @@ public class HighlightableVOCollection : VOCollection
   {
     for (int n = 0; n < 2; ++n)
     {
-      if ((Object) this.highlightCollections[n] != (Object) null && this.highlightCollections[n].ContainsVisualObject(vo))
+      if (this.highlightCollections[n] != null && this.highlightCollections[n].ContainsVisualObject(vo))
         this.highlightCollections[n].SwitchToDefaultMaterials(vo);
     }
     base.SwitchToDefaultMaterials(vo);
@@ -120,7 +120,7 @@ public class HighlightableVOCollection : VOCollection
     base.SetDynamicPropertiesIfGeometryNameSatisfies(vo, satisfies, hueShift, mainTexture, patternTexture, desaturated);
     for (int n = 0; n < 2; ++n)
     {
-      if ((Object) this.highlightCollections[n] != (Object) null && this.highlightCollections[n].ContainsVisualObject(vo))
+      if (this.highlightCollections[n] != null && this.highlightCollections[n].ContainsVisualObject(vo))
         this.highlightCollections[n].SetDynamicPropertiesIfGeometryNameSatisfies(vo, satisfies, hueShift, mainTexture, patternTexture, desaturated);
     }
   }
@@ -130,7 +130,7 @@ public class HighlightableVOCollection : VOCollection
     this.SetRendererCastShadows(value);
     for (int index = 0; index < 2; ++index)
     {
-      if ((Object) this.highlightCollections[index] != (Object) null)
+      if (this.highlightCollections[index] != null)
         this.highlightCollections[index].SetRendererCastShadows(value);
     }
     // Kept so that highlight collections created later start with this value.
@@ -143,7 +143,7 @@ public class HighlightableVOCollection : VOCollection
     base.ClearEverything();
     for (int n = 0; n < 2; ++n)
     {
-      if ((Object) this.highlightCollections[n] != (Object) null)
+      if (this.highlightCollections[n] != null)
         this.highlightCollections[n].ClearEverything();
     }
   }

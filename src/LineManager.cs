@@ -13,9 +13,9 @@ public class LineManager : BaseGameObject
   {
     if (this.lines.Count == 0)
       return;
-    if (!(bool) (Object) this.mat)
+    if (!this.mat)
     {
-      Debug.LogError((object) "Please Assign a material on the inspector");
+      Debug.LogError("Please Assign a material on the inspector");
     }
     else
     {

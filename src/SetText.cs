@@ -20,13 +20,13 @@ public class SetText
 
   public SetText Add(TextWrapper textWrapper, string text)
   {
-    this.pairs.Add(new SetText.Data(textWrapper, text, new bool?()));
+    this.pairs.Add(new SetText.Data(textWrapper, text, null));
     return this;
   }
 
   public SetText Add(TextWrapper textWrapper, string text, bool setActiveState)
   {
-    this.pairs.Add(new SetText.Data(textWrapper, text, new bool?(setActiveState)));
+    this.pairs.Add(new SetText.Data(textWrapper, text, setActiveState));
     return this;
   }
 
@@ -39,24 +39,22 @@ public class SetText
     // The first shown entry appears at once, with no fade. With delayAdd 0.2 the shown entries
     // fade in at 0, 0.2, 0.4 s, and so on.
     float delay = 0.0f;
-    RenderThread.Do((Action) (() =>
+    RenderThread.Do(() =>
     {
       foreach (SetText.Data pair in this.pairs)
       {
-        bool? setActiveState = pair.setActiveState;
-        if (!setActiveState.HasValue || pair.setActiveState.Value)
+        if (!pair.setActiveState.HasValue || pair.setActiveState.Value)
         {
           pair.textWrapper.Text(pair.text);
-          if ((double) delay > 0.0)
+          if (delay > 0.0f)
             UITransitions.FadeIn(pair.textWrapper.gameObject, 0.1f, delay: delay);
           delay += delayAdd;
         }
         // A null state leaves the object's active flag as it is.
-        bool? nullable = pair.setActiveState;
-        if (nullable.HasValue)
+        if (pair.setActiveState.HasValue)
           pair.textWrapper.gameObject.SetActive(pair.setActiveState.Value);
       }
-    }));
+    });
   }
 
   public class Data
