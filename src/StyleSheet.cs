@@ -19,52 +19,52 @@ public static class StyleSheet
 		// font and material, colour blocks, size, max size, border, colour, sound, spacing and
 		// wrap. Every later style sets only the few properties it changes. A property added to the
 		// other styles should usually get a default here too.
-		UIKit.AddStyle(StyleSheet.Global, Style.New().SetFontBold(false).SetFontSmallCaps(false).SetFontAllCaps(false).SetFont("_normal").SetFontMaterial("_Standard").SetButtonColorBlock(new uint?(85665106U), new uint?(4289593599U), new uint?(4289593599U)).SetFontColorBlock(new uint?(1707147263U), new uint?(70732287U), new uint?(70732287U)).SetIconColorBlock(new uint?(uint.MaxValue), new uint?(70732287U), new uint?(70732287U)).SetFontSize(16f).SetMaxFontSize(100).SetButtonBorder(0).SetFontColor(Color.white).SetSoundId("default").SetCharSpacing(0f).SetWordSpacing(0f).SetFontWrap(true));
+		UIKit.AddStyle(StyleSheet.Global, Style.New().SetFontBold(false).SetFontSmallCaps(false).SetFontAllCaps(false).SetFont("_normal").SetFontMaterial("_Standard").SetButtonColorBlock(85665106U, 4289593599U, 4289593599U).SetFontColorBlock(1707147263U, 70732287U, 70732287U).SetIconColorBlock(uint.MaxValue, 70732287U, 70732287U).SetFontSize(16f).SetMaxFontSize(100).SetButtonBorder(0).SetFontColor(Color.white).SetSoundId("default").SetCharSpacing(0f).SetWordSpacing(0f).SetFontWrap(true));
 		// Small one-property styles such as Bold, NoBackground and AllCaps set a single flag and
 		// nothing else. Any other property then comes from wherever UIKit resolves it.
 		UIKit.AddStyle(StyleSheet.Bold, Style.New().SetFontBold(true));
 		UIKit.AddStyle(StyleSheet.NoBackground, Style.New().SetBackgroundColor(0U));
 		UIKit.AddStyle(StyleSheet.AllCaps, Style.New().SetFontAllCaps(true));
-		UIKit.AddStyle(StyleSheet.WhiteIcon, Style.New().SetIconColorBlock(new uint?(uint.MaxValue), new uint?(uint.MaxValue), new uint?(uint.MaxValue)));
+		UIKit.AddStyle(StyleSheet.WhiteIcon, Style.New().SetIconColorBlock(uint.MaxValue, uint.MaxValue, uint.MaxValue));
 		// MainMenu repeats Global's button, font and icon colour blocks exactly, then adds toggle
 		// colours and its own sound id. Changing Global's blocks does not change MainMenu's
 		// copies.
-		UIKit.AddStyle(StyleSheet.MainMenu, Style.New().SetBackgroundColor(82U).SetFontMaterial("_Bold").SetFontSize(16f).SetMaxFontSize(16).SetFontColor(1707147263U).SetButtonColorBlock(new uint?(85665106U), new uint?(4289593599U), new uint?(4289593599U)).SetFontColorBlock(new uint?(1707147263U), new uint?(70732287U), new uint?(70732287U)).SetIconColorBlock(new uint?(uint.MaxValue), new uint?(70732287U), new uint?(70732287U)).SetToggleOnColor(new uint?(4289593599U)).SetCounterToggleOnColor(new uint?(70732287U)).SetSoundId("main_menu"));
+		UIKit.AddStyle(StyleSheet.MainMenu, Style.New().SetBackgroundColor(82U).SetFontMaterial("_Bold").SetFontSize(16f).SetMaxFontSize(16).SetFontColor(1707147263U).SetButtonColorBlock(85665106U, 4289593599U, 4289593599U).SetFontColorBlock(1707147263U, 70732287U, 70732287U).SetIconColorBlock(uint.MaxValue, 70732287U, 70732287U).SetToggleOnColor(4289593599U).SetCounterToggleOnColor(70732287U).SetSoundId("main_menu"));
 		UIKit.AddStyle(StyleSheet.MainMenuButtons, Style.New().SetFontAllCaps(true));
 		UIKit.AddStyle(StyleSheet.BackgroundBarTop, Style.New().SetBackgroundColor(82U));
-		UIKit.AddStyle(StyleSheet.BackgroundBarBottom, Style.New().SetBackgroundColor(82U).SetButtonColorBlock(new uint?(0U), new uint?(0U), new uint?(0U)).SetFontColorBlock(new uint?(1707147263U), new uint?(1707147263U), new uint?(1707147263U)).SetIconColorBlock(new uint?(uint.MaxValue), new uint?(4289593599U), new uint?(4289593599U)));
+		UIKit.AddStyle(StyleSheet.BackgroundBarBottom, Style.New().SetBackgroundColor(82U).SetButtonColorBlock(0U, 0U, 0U).SetFontColorBlock(1707147263U, 1707147263U, 1707147263U).SetIconColorBlock(uint.MaxValue, 4289593599U, 4289593599U));
 		// MainMenuTabs sets a foreground colour as well as a background. Few styles set
 		// SetForegroundColor, and most of them use the same constant.
-		UIKit.AddStyle(StyleSheet.MainMenuTabs, Style.New().SetBackgroundColor(69U).SetForegroundColor(4294967053U).SetButtonColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)));
+		UIKit.AddStyle(StyleSheet.MainMenuTabs, Style.New().SetBackgroundColor(69U).SetForegroundColor(4294967053U).SetButtonColorBlock(1707147263U, 4289593599U, 4289593599U));
 		UIKit.AddStyle(StyleSheet.OptionsMenuLabels, Style.New().SetFontColor(Color.white));
 		// OptionsDropdown and WindowDropdown share all font, icon, toggle and counter colours,
 		// all-caps, the -1 size and the max size of 50. They differ only in the first button
 		// colour, and WindowDropdown also sets a foreground. Keep them in step when restyling
 		// dropdowns.
-		UIKit.AddStyle(StyleSheet.OptionsDropdown, Style.New().SetFontColor(1707147263U).SetButtonColorBlock(new uint?(135865072U), new uint?(255U), new uint?(4289593599U)).SetIconColorBlock(new uint?(1707147263U), new uint?(4289921279U), new uint?(4289921279U)).SetFontColorBlock(new uint?(1707147263U), new uint?(4289921279U), new uint?(119879167U)).SetBackgroundColor(42U).SetToggleOnColor(new uint?(4289593599U)).SetCounterToggleOnColor(new uint?(119879167U)).SetFontAllCaps(true).SetFontSize(-1f).SetMaxFontSize(50));
+		UIKit.AddStyle(StyleSheet.OptionsDropdown, Style.New().SetFontColor(1707147263U).SetButtonColorBlock(135865072U, 255U, 4289593599U).SetIconColorBlock(1707147263U, 4289921279U, 4289921279U).SetFontColorBlock(1707147263U, 4289921279U, 119879167U).SetBackgroundColor(42U).SetToggleOnColor(4289593599U).SetCounterToggleOnColor(119879167U).SetFontAllCaps(true).SetFontSize(-1f).SetMaxFontSize(50));
 		// OptionsSlider and WindowSlider match in caps, size 13, foreground and the all-white icon
 		// block, and differ in background and toggle-on colour.
-		UIKit.AddStyle(StyleSheet.OptionsSlider, Style.New().SetFontAllCaps(true).SetFontSize(13f).SetBackgroundColor(4294967117U).SetForegroundColor(221136127U).SetToggleOnColor(new uint?(uint.MaxValue)).SetIconColorBlock(new uint?(uint.MaxValue), new uint?(uint.MaxValue), new uint?(uint.MaxValue)));
-		UIKit.AddStyle(StyleSheet.SaveItem, Style.New().SetBackgroundColor(4294967044U).SetButtonColorBlock(new uint?(4294967044U), new uint?(109U), new uint?(4289593599U)).SetFontColorBlock(new uint?(4294967193U), new uint?(70732287U), new uint?(70732287U)));
+		UIKit.AddStyle(StyleSheet.OptionsSlider, Style.New().SetFontAllCaps(true).SetFontSize(13f).SetBackgroundColor(4294967117U).SetForegroundColor(221136127U).SetToggleOnColor(uint.MaxValue).SetIconColorBlock(uint.MaxValue, uint.MaxValue, uint.MaxValue));
+		UIKit.AddStyle(StyleSheet.SaveItem, Style.New().SetBackgroundColor(4294967044U).SetButtonColorBlock(4294967044U, 109U, 4289593599U).SetFontColorBlock(4294967193U, 70732287U, 70732287U));
 		UIKit.AddStyle(StyleSheet.SaveTitleText, Style.New().SetFontAllCaps(true).SetFontSize(22f));
 		// ModItem's font colour block uses uint.MaxValue for all three states, so the text colour
 		// does not change between them.
-		UIKit.AddStyle(StyleSheet.ModItem, Style.New().SetBackgroundColor(4294967044U).SetButtonColorBlock(new uint?(4294967044U), new uint?(1707147025U), new uint?(1707147042U)).SetToggleOnColor(new uint?(1707147042U)).SetCounterToggleOnColor(new uint?(uint.MaxValue)).SetFontColorBlock(new uint?(uint.MaxValue), new uint?(uint.MaxValue), new uint?(uint.MaxValue)));
+		UIKit.AddStyle(StyleSheet.ModItem, Style.New().SetBackgroundColor(4294967044U).SetButtonColorBlock(4294967044U, 1707147025U, 1707147042U).SetToggleOnColor(1707147042U).SetCounterToggleOnColor(uint.MaxValue).SetFontColorBlock(uint.MaxValue, uint.MaxValue, uint.MaxValue));
 		UIKit.AddStyle(StyleSheet.ModTitleText, Style.New().SetFontAllCaps(true).SetFontSize(16f));
-		UIKit.AddStyle(StyleSheet.OpenInWorkshop, Style.New().SetFontAllCaps(true).SetFontSize(14f).SetButtonColorBlock(new uint?(0U), new uint?(0U), new uint?(0U)).SetFontColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetIconColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetFontColor(1707147263U));
+		UIKit.AddStyle(StyleSheet.OpenInWorkshop, Style.New().SetFontAllCaps(true).SetFontSize(14f).SetButtonColorBlock(0U, 0U, 0U).SetFontColorBlock(1707147263U, 4289593599U, 4289593599U).SetIconColorBlock(1707147263U, 4289593599U, 4289593599U).SetFontColor(1707147263U));
 		UIKit.AddStyle(StyleSheet.OpenWorkshop, Style.New().SetFontSize(18f));
 		// ModCheckbox passes the same value for all three icon colours, so the icon does not
 		// change colour between button states.
-		UIKit.AddStyle(StyleSheet.ModCheckbox, Style.New().SetButtonColorBlock(new uint?(4294967044U), new uint?(4294967054U), new uint?(4294967065U)).SetIconColorBlock(new uint?(16777215U), new uint?(16777215U), new uint?(16777215U)));
+		UIKit.AddStyle(StyleSheet.ModCheckbox, Style.New().SetButtonColorBlock(4294967044U, 4294967054U, 4294967065U).SetIconColorBlock(16777215U, 16777215U, 16777215U));
 		UIKit.AddStyle(StyleSheet.ModInfoMainText, Style.New().SetFontColor(uint.MaxValue));
 		UIKit.AddStyle(StyleSheet.DragLine, Style.New().SetBackgroundColor(1707147263U));
 		UIKit.AddStyle(StyleSheet.SaveDetailsText, Style.New().SetFontSize(17f).SetFontColor(4294967193U));
 		// SaveLoadTitle and RatingSummaryTitle use the same char spacing of 33 and word spacing of
 		// 12. Only their font sizes differ: 30 here, and 26 with a matching max size there.
 		UIKit.AddStyle(StyleSheet.SaveLoadTitle, Style.New().SetFontSize(30f).SetCharSpacing(33f).SetWordSpacing(12f));
-		UIKit.AddStyle(StyleSheet.DeleteSaveButton, Style.New().SetButtonColorBlock(new uint?(0U), new uint?(4289593599U), new uint?(4289593599U)).SetIconColorBlock(new uint?(6668543U), new uint?(uint.MaxValue), new uint?(uint.MaxValue)));
+		UIKit.AddStyle(StyleSheet.DeleteSaveButton, Style.New().SetButtonColorBlock(0U, 4289593599U, 4289593599U).SetIconColorBlock(6668543U, uint.MaxValue, uint.MaxValue));
 		UIKit.AddStyle(StyleSheet.JsonBox, Style.New().SetBackgroundColor(34U));
-		UIKit.AddStyle(StyleSheet.ReverseButton, Style.New().SetFontSize(23f).SetFontColorBlock(new uint?(4289593599U), new uint?(70732287U), new uint?(70732287U)).SetFontColor(4289593599U));
+		UIKit.AddStyle(StyleSheet.ReverseButton, Style.New().SetFontSize(23f).SetFontColorBlock(4289593599U, 70732287U, 70732287U).SetFontColor(4289593599U));
 		UIKit.AddStyle(StyleSheet.AddFieldButton, Style.New().SetFontSize(15f));
 		UIKit.AddStyle(StyleSheet.DarkerBackground, Style.New().SetBackgroundColor(128U));
 		// LevelItemText sets font size -1 with a max of 23 and the "_Outline" material, and
@@ -76,15 +76,15 @@ public static class StyleSheet
 		// DifficultyTitle's char spacing is fractional (14.4). Spacing values are floats
 		// throughout, and Global resets both spacings to 0.
 		UIKit.AddStyle(StyleSheet.DifficultyTitle, Style.New().SetFontSize(-1f).SetBackgroundColor(76U).SetFontColor(4004131327U).SetCharSpacing(14.4f));
-		UIKit.AddStyle(StyleSheet.DifficultyButtons, Style.New().SetFontSize(-1f).SetFontAllCaps(true).SetButtonColorBlock(new uint?(989807U), new uint?(4289593599U), new uint?(4289593599U)));
-		UIKit.AddStyle(StyleSheet.SandboxButton, Style.New().SetFontAllCaps(true).SetButtonColorBlock(new uint?(989807U), new uint?(4289593599U), new uint?(4289593599U)).SetFontSize(16f));
+		UIKit.AddStyle(StyleSheet.DifficultyButtons, Style.New().SetFontSize(-1f).SetFontAllCaps(true).SetButtonColorBlock(989807U, 4289593599U, 4289593599U));
+		UIKit.AddStyle(StyleSheet.SandboxButton, Style.New().SetFontAllCaps(true).SetButtonColorBlock(989807U, 4289593599U, 4289593599U).SetFontSize(16f));
 		// UploadToWorkshop and UploadProgress both use size 24 with the "_Light" material. Only
 		// the upload button adds caps and a button colour block.
-		UIKit.AddStyle(StyleSheet.UploadToWorkshop, Style.New().SetFontAllCaps(true).SetButtonColorBlock(new uint?(128U), new uint?(4289593599U), new uint?(4289593599U)).SetFontSize(24f).SetFontMaterial("_Light"));
+		UIKit.AddStyle(StyleSheet.UploadToWorkshop, Style.New().SetFontAllCaps(true).SetButtonColorBlock(128U, 4289593599U, 4289593599U).SetFontSize(24f).SetFontMaterial("_Light"));
 		UIKit.AddStyle(StyleSheet.UploadProgress, Style.New().SetFontSize(24f).SetFontMaterial("_Light"));
 		// GameUI fixes size and max size at 24 and switches the material to "_Bold". Its button
 		// block's second and third entries are reused later by SkillBar.
-		UIKit.AddStyle(StyleSheet.GameUI, Style.New().SetFontMaterial("_Bold").SetFontSize(24f).SetMaxFontSize(24).SetButtonColorBlock(new uint?(218959257U), new uint?(4287693038U), new uint?(4289742830U)).SetFontColorBlock(new uint?(1707147263U), new uint?(70732287U), new uint?(70732287U)).SetToggleOnColor(new uint?(4287693055U)).SetBackgroundColor(218959274U).SetCounterToggleOnColor(new uint?(119879167U)).SetForegroundColor(153630267U));
+		UIKit.AddStyle(StyleSheet.GameUI, Style.New().SetFontMaterial("_Bold").SetFontSize(24f).SetMaxFontSize(24).SetButtonColorBlock(218959257U, 4287693038U, 4289742830U).SetFontColorBlock(1707147263U, 70732287U, 70732287U).SetToggleOnColor(4287693055U).SetBackgroundColor(218959274U).SetCounterToggleOnColor(119879167U).SetForegroundColor(153630267U));
 		UIKit.AddStyle(StyleSheet.MiniTitle, Style.New().SetFontSize(12f).SetMaxFontSize(12).SetFontColor(4294967177U).SetBackgroundColor(4294967089U));
 		UIKit.AddStyle(StyleSheet.MiniMiniTitle, Style.New().SetFontSize(13f).SetMaxFontSize(13).SetFontColor(2730018815U));
 		UIKit.AddStyle(StyleSheet.StatColumns, Style.New().SetFontColor(uint.MaxValue).SetBackgroundColor(4294967177U));
@@ -92,7 +92,7 @@ public static class StyleSheet
 		// ConfirmationDialogButtons all set SetButtonBorder(2) with the same button and font
 		// colour blocks. Global sets the border to 0, so the value 2 has to be given again in each
 		// style that wants it.
-		UIKit.AddStyle(StyleSheet.OutlineButton, Style.New().SetFontColor(1707147263U).SetButtonColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetFontColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetButtonBorder(2));
+		UIKit.AddStyle(StyleSheet.OutlineButton, Style.New().SetFontColor(1707147263U).SetButtonColorBlock(1707147263U, 4289593599U, 4289593599U).SetFontColorBlock(1707147263U, 4289593599U, 4289593599U).SetButtonBorder(2));
 		UIKit.AddStyle(StyleSheet.GameBar, Style.New().SetFontSize(22f).SetMaxFontSize(22));
 		UIKit.AddStyle(StyleSheet.ResourcesBackground, Style.New().SetBackgroundColor(212U));
 		UIKit.AddStyle(StyleSheet.ResourceDivider, Style.New().SetBackgroundColor(373644543U));
@@ -100,31 +100,31 @@ public static class StyleSheet
 		// DateAndTimeControls, GameBarButtons and InGameMenu share the background 127 and the
 		// button block 127/178/178, and all three use the same icon block. Only the size, the
 		// sound id and the first font block entry differ.
-		UIKit.AddStyle(StyleSheet.DateAndTimeControls, Style.New().SetFontSize(-1f).SetMaxFontSize(20).SetBackgroundColor(127U).SetButtonColorBlock(new uint?(127U), new uint?(178U), new uint?(178U)).SetIconColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetFontColorBlock(new uint?(uint.MaxValue), new uint?(4289593599U), new uint?(4289593599U)));
+		UIKit.AddStyle(StyleSheet.DateAndTimeControls, Style.New().SetFontSize(-1f).SetMaxFontSize(20).SetBackgroundColor(127U).SetButtonColorBlock(127U, 178U, 178U).SetIconColorBlock(1707147263U, 4289593599U, 4289593599U).SetFontColorBlock(uint.MaxValue, 4289593599U, 4289593599U));
 		// The sound id names a click sound by string. GameBarButtons uses "bottom_bar_buttons",
 		// and each sound-bearing style below uses its own id. Renaming an id here has to match
 		// whatever resolves these ids.
-		UIKit.AddStyle(StyleSheet.GameBarButtons, Style.New().SetFontSize(14f).SetMaxFontSize(14).SetFontColor(1707147263U).SetBackgroundColor(127U).SetButtonColorBlock(new uint?(127U), new uint?(178U), new uint?(178U)).SetIconColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetFontColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetToggleOnColor(new uint?(178U)).SetCounterToggleOnColor(new uint?(4289593599U)).SetSoundId("bottom_bar_buttons"));
-		UIKit.AddStyle(StyleSheet.MessageButton, Style.New().SetButtonColorBlock(new uint?(212U), new uint?(212U), new uint?(212U)).SetIconColorBlock(new uint?(uint.MaxValue), new uint?(4288217343U), new uint?(4288217343U)).SetFontColor(4289593599U).SetFontSize(-1f).SetFontBold(true));
-		UIKit.AddStyle(StyleSheet.InGameMenu, Style.New().SetFontSize(17f).SetMaxFontSize(17).SetFontColor(1707147263U).SetBackgroundColor(127U).SetButtonColorBlock(new uint?(127U), new uint?(178U), new uint?(178U)).SetIconColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetFontColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetToggleOnColor(new uint?(178U)).SetCounterToggleOnColor(new uint?(4289593599U)).SetSoundId("in_game_menu"));
+		UIKit.AddStyle(StyleSheet.GameBarButtons, Style.New().SetFontSize(14f).SetMaxFontSize(14).SetFontColor(1707147263U).SetBackgroundColor(127U).SetButtonColorBlock(127U, 178U, 178U).SetIconColorBlock(1707147263U, 4289593599U, 4289593599U).SetFontColorBlock(1707147263U, 4289593599U, 4289593599U).SetToggleOnColor(178U).SetCounterToggleOnColor(4289593599U).SetSoundId("bottom_bar_buttons"));
+		UIKit.AddStyle(StyleSheet.MessageButton, Style.New().SetButtonColorBlock(212U, 212U, 212U).SetIconColorBlock(uint.MaxValue, 4288217343U, 4288217343U).SetFontColor(4289593599U).SetFontSize(-1f).SetFontBold(true));
+		UIKit.AddStyle(StyleSheet.InGameMenu, Style.New().SetFontSize(17f).SetMaxFontSize(17).SetFontColor(1707147263U).SetBackgroundColor(127U).SetButtonColorBlock(127U, 178U, 178U).SetIconColorBlock(1707147263U, 4289593599U, 4289593599U).SetFontColorBlock(1707147263U, 4289593599U, 4289593599U).SetToggleOnColor(178U).SetCounterToggleOnColor(4289593599U).SetSoundId("in_game_menu"));
 		// ResearchBar and MoneyButton share the button block 4294967040/43/46. MoneyButton adds
 		// bold and its own font colours.
-		UIKit.AddStyle(StyleSheet.ResearchBar, Style.New().SetFontSize(-1f).SetMaxFontSize(17).SetButtonColorBlock(new uint?(4294967040U), new uint?(4294967043U), new uint?(4294967046U)));
-		UIKit.AddStyle(StyleSheet.MoneyButton, Style.New().SetFontBold(true).SetButtonColorBlock(new uint?(4294967040U), new uint?(4294967043U), new uint?(4294967046U)).SetFontColorBlock(new uint?(uint.MaxValue), new uint?(4287693055U), new uint?(4287693055U)));
+		UIKit.AddStyle(StyleSheet.ResearchBar, Style.New().SetFontSize(-1f).SetMaxFontSize(17).SetButtonColorBlock(4294967040U, 4294967043U, 4294967046U));
+		UIKit.AddStyle(StyleSheet.MoneyButton, Style.New().SetFontBold(true).SetButtonColorBlock(4294967040U, 4294967043U, 4294967046U).SetFontColorBlock(uint.MaxValue, 4287693055U, 4287693055U));
 		// TopRightButtons and BuildWindow share the button block 68888190/207/207 but have
 		// different sound ids.
-		UIKit.AddStyle(StyleSheet.TopRightButtons, Style.New().SetButtonColorBlock(new uint?(68888190U), new uint?(207U), new uint?(207U)).SetSoundId("top_right_buttons"));
+		UIKit.AddStyle(StyleSheet.TopRightButtons, Style.New().SetButtonColorBlock(68888190U, 207U, 207U).SetSoundId("top_right_buttons"));
 		// The toggle-on value (178) in BuildWindow also appears as the second and third button
 		// colour of GameBarButtons and InGameMenu.
-		UIKit.AddStyle(StyleSheet.BuildWindow, Style.New().SetFontSize(18f).SetMaxFontSize(18).SetToggleOnColor(new uint?(178U)).SetButtonColorBlock(new uint?(68888190U), new uint?(207U), new uint?(207U)).SetIconColorBlock(new uint?(1707147263U), new uint?(4289921279U), new uint?(4289921279U)).SetFontColorBlock(new uint?(1707147263U), new uint?(4289921279U), new uint?(4289921279U)).SetCounterToggleOnColor(new uint?(4289921279U)).SetSoundId("build_menu_buttons"));
+		UIKit.AddStyle(StyleSheet.BuildWindow, Style.New().SetFontSize(18f).SetMaxFontSize(18).SetToggleOnColor(178U).SetButtonColorBlock(68888190U, 207U, 207U).SetIconColorBlock(1707147263U, 4289921279U, 4289921279U).SetFontColorBlock(1707147263U, 4289921279U, 4289921279U).SetCounterToggleOnColor(4289921279U).SetSoundId("build_menu_buttons"));
 		UIKit.AddStyle(StyleSheet.PlaceButtonGridBackground, Style.New().SetBackgroundColor(210U));
 		// PlaceButtonGridScrollView and RankUpScrollBar use the same button block, and the scroll
 		// view also sets the shared foreground constant 153630267.
-		UIKit.AddStyle(StyleSheet.PlaceButtonGridScrollView, Style.New().SetButtonColorBlock(new uint?(4294967074U), new uint?(1707147243U), new uint?(1707147243U)).SetForegroundColor(153630267U));
+		UIKit.AddStyle(StyleSheet.PlaceButtonGridScrollView, Style.New().SetButtonColorBlock(4294967074U, 1707147243U, 1707147243U).SetForegroundColor(153630267U));
 		// BuildGridButtons and NewlyAvailableItems share the button block
 		// 4294967053/4289921279/4289921279.
-		UIKit.AddStyle(StyleSheet.BuildGridButtons, Style.New().SetFontSize(-1f).SetMaxFontSize(15).SetFontAllCaps(true).SetFontColor(uint.MaxValue).SetButtonColorBlock(new uint?(4294967053U), new uint?(4289921279U), new uint?(4289921279U)).SetSoundId("build_object_buttons"));
-		UIKit.AddStyle(StyleSheet.InfoButton, Style.New().SetButtonColorBlock(new uint?(0U), new uint?(0U), new uint?(0U)).SetIconColorBlock(new uint?(1707147263U), new uint?(4289921279U), new uint?(4289921279U)));
+		UIKit.AddStyle(StyleSheet.BuildGridButtons, Style.New().SetFontSize(-1f).SetMaxFontSize(15).SetFontAllCaps(true).SetFontColor(uint.MaxValue).SetButtonColorBlock(4294967053U, 4289921279U, 4289921279U).SetSoundId("build_object_buttons"));
+		UIKit.AddStyle(StyleSheet.InfoButton, Style.New().SetButtonColorBlock(0U, 0U, 0U).SetIconColorBlock(1707147263U, 4289921279U, 4289921279U));
 		UIKit.AddStyle(StyleSheet.CategoryButtons, Style.New().SetFontSize(12f).SetMaxFontSize(12).SetSoundId("build_category_buttons"));
 		UIKit.AddStyle(StyleSheet.BuildWindowInfoPanel, Style.New().SetBackgroundColor(255U).SetFontSize(18f).SetMaxFontSize(18).SetFontColor(uint.MaxValue));
 		UIKit.AddStyle(StyleSheet.BuildWindowInfoPanelTitle, Style.New().SetFontAllCaps(true).SetFontSize(22f).SetMaxFontSize(22));
@@ -134,13 +134,13 @@ public static class StyleSheet
 		UIKit.AddStyle(StyleSheet.ItemCountButton, Style.New().SetFontSize(-1f).SetMaxFontSize(30).SetBackgroundColor(1707147053U));
 		UIKit.AddStyle(StyleSheet.ItemOrder, Style.New().SetBackgroundColor(4289921279U).SetFontColor(204425215U));
 		UIKit.AddStyle(StyleSheet.AnimalCount, Style.New().SetFontColor(3902144767U).SetFontSize(-1f));
-		UIKit.AddStyle(StyleSheet.Search, Style.New().SetFontColor(3902144750U).SetCounterToggleOnColor(new uint?(3902144648U)).SetFontAllCaps(true).SetBackgroundColor(3902144523U).SetFontSize(14f));
+		UIKit.AddStyle(StyleSheet.Search, Style.New().SetFontColor(3902144750U).SetCounterToggleOnColor(3902144648U).SetFontAllCaps(true).SetBackgroundColor(3902144523U).SetFontSize(14f));
 		UIKit.AddStyle(StyleSheet.ResearchWindowBackground, Style.New().SetBackgroundColor(34674936U));
 		// ResearchObjectButton and ResearchRankTab share the button block
 		// 1134880786/4289921279/4289921279. The rank tab fixes its font colour block to all-white.
-		UIKit.AddStyle(StyleSheet.ResearchObjectButton, Style.New().SetFontSize(-1f).SetMaxFontSize(15).SetFontAllCaps(true).SetFontColor(uint.MaxValue).SetButtonColorBlock(new uint?(1134880786U), new uint?(4289921279U), new uint?(4289921279U)));
-		UIKit.AddStyle(StyleSheet.ResearchNextButton, Style.New().SetFontColor(1707147263U).SetFontSize(16f).SetMaxFontSize(16).SetButtonColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetFontColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetButtonBorder(2).SetFontAllCaps(true));
-		UIKit.AddStyle(StyleSheet.ResearchRankTab, Style.New().SetFontSize(14f).SetMaxFontSize(14).SetFontAllCaps(true).SetFontColor(uint.MaxValue).SetButtonColorBlock(new uint?(1134880786U), new uint?(4289921279U), new uint?(4289921279U)).SetFontColorBlock(new uint?(uint.MaxValue), new uint?(uint.MaxValue), new uint?(uint.MaxValue)).SetCounterToggleOnColor(new uint?(uint.MaxValue)));
+		UIKit.AddStyle(StyleSheet.ResearchObjectButton, Style.New().SetFontSize(-1f).SetMaxFontSize(15).SetFontAllCaps(true).SetFontColor(uint.MaxValue).SetButtonColorBlock(1134880786U, 4289921279U, 4289921279U));
+		UIKit.AddStyle(StyleSheet.ResearchNextButton, Style.New().SetFontColor(1707147263U).SetFontSize(16f).SetMaxFontSize(16).SetButtonColorBlock(1707147263U, 4289593599U, 4289593599U).SetFontColorBlock(1707147263U, 4289593599U, 4289593599U).SetButtonBorder(2).SetFontAllCaps(true));
+		UIKit.AddStyle(StyleSheet.ResearchRankTab, Style.New().SetFontSize(14f).SetMaxFontSize(14).SetFontAllCaps(true).SetFontColor(uint.MaxValue).SetButtonColorBlock(1134880786U, 4289921279U, 4289921279U).SetFontColorBlock(uint.MaxValue, uint.MaxValue, uint.MaxValue).SetCounterToggleOnColor(uint.MaxValue));
 		UIKit.AddStyle(StyleSheet.AlreadyUnlockedSpacer, Style.New().SetFontSize(15f).SetMaxFontSize(15).SetFontAllCaps(true).SetFontColor(4294967121U).SetBackgroundColor(1451195U));
 		// RecentThoughts and AvailableAtNextRank are identical apart from the background colour:
 		// same font colour, size 22/22, spacing 20.6, caps and "_Light".
@@ -154,11 +154,11 @@ public static class StyleSheet
 		UIKit.AddStyle(StyleSheet.RatingTextRankUp, Style.New().SetFontSize(35f).SetMaxFontSize(35).SetCharSpacing(2f));
 		UIKit.AddStyle(StyleSheet.AvailableAtNextRank, Style.New().SetBackgroundColor(4294967044U).SetFontColor(1707147171U).SetFontSize(22f).SetMaxFontSize(22).SetCharSpacing(20.6f).SetFontAllCaps(true).SetFontMaterial("_Light"));
 		UIKit.AddStyle(StyleSheet.RankUpButton, Style.New().SetFontSize(18f).SetMaxFontSize(18).SetSoundId("rank_up").SetFontMaterial("_Standard"));
-		UIKit.AddStyle(StyleSheet.NewlyAvailableItems, Style.New().SetFontSize(14f).SetMaxFontSize(14).SetFontAllCaps(true).SetFontColor(2732975103U).SetButtonColorBlock(new uint?(4294967053U), new uint?(4289921279U), new uint?(4289921279U)).SetSoundId("newly_available_items"));
-		UIKit.AddStyle(StyleSheet.RankUpScrollBar, Style.New().SetButtonColorBlock(new uint?(4294967074U), new uint?(1707147243U), new uint?(1707147243U)));
+		UIKit.AddStyle(StyleSheet.NewlyAvailableItems, Style.New().SetFontSize(14f).SetMaxFontSize(14).SetFontAllCaps(true).SetFontColor(2732975103U).SetButtonColorBlock(4294967053U, 4289921279U, 4289921279U).SetSoundId("newly_available_items"));
+		UIKit.AddStyle(StyleSheet.RankUpScrollBar, Style.New().SetButtonColorBlock(4294967074U, 1707147243U, 1707147243U));
 		// ThoughtAnalysisToggles uses 11927329 both as the first button colour and as its
 		// background.
-		UIKit.AddStyle(StyleSheet.ThoughtAnalysisToggles, Style.New().SetFontSize(14f).SetMaxFontSize(14).SetFontColor(2732975103U).SetCounterToggleOnColor(new uint?(3882942719U)).SetToggleOnColor(new uint?(3612279039U)).SetFontColorBlock(new uint?(uint.MaxValue), new uint?(uint.MaxValue), new uint?(uint.MaxValue)).SetButtonColorBlock(new uint?(11927329U), new uint?(3612278835U), new uint?(3612278869U)).SetBackgroundColor(11927329U));
+		UIKit.AddStyle(StyleSheet.ThoughtAnalysisToggles, Style.New().SetFontSize(14f).SetMaxFontSize(14).SetFontColor(2732975103U).SetCounterToggleOnColor(3882942719U).SetToggleOnColor(3612279039U).SetFontColorBlock(uint.MaxValue, uint.MaxValue, uint.MaxValue).SetButtonColorBlock(11927329U, 3612278835U, 3612278869U).SetBackgroundColor(11927329U));
 		UIKit.AddStyle(StyleSheet.CashflowText, Style.New().SetFontSize(15f).SetMaxFontSize(15));
 		UIKit.AddStyle(StyleSheet.StickerItem, Style.New().SetFontSize(-1f).SetMaxFontSize(16).SetFontMaterial("_Outline"));
 		UIKit.AddStyle(StyleSheet.CostBuildInfo, Style.New().SetFontBold(true).SetFontSize(22f).SetMaxFontSize(22).SetBackgroundColor(4294967089U));
@@ -168,41 +168,41 @@ public static class StyleSheet
 		// MessageAreaBackground, MessageListBackground and DaySummaryTableBackground share the
 		// button block 1707147243/4289593579/4289593579 and the foreground 153630267. Only the
 		// background differs.
-		UIKit.AddStyle(StyleSheet.MessageAreaBackground, Style.New().SetBackgroundColor(153630443U).SetButtonColorBlock(new uint?(1707147243U), new uint?(4289593579U), new uint?(4289593579U)).SetForegroundColor(153630267U));
+		UIKit.AddStyle(StyleSheet.MessageAreaBackground, Style.New().SetBackgroundColor(153630443U).SetButtonColorBlock(1707147243U, 4289593579U, 4289593579U).SetForegroundColor(153630267U));
 		UIKit.AddStyle(StyleSheet.MessageText, Style.New().SetFontMaterial("_Standard").SetFontSize(19f).SetMaxFontSize(19));
 		// MessageCloseButton's size 13.5 is a float, but SetMaxFontSize takes an int, so the max
 		// is given as 14.
 		UIKit.AddStyle(StyleSheet.MessageCloseButton, Style.New().SetFontSize(13.5f).SetMaxFontSize(14));
-		UIKit.AddStyle(StyleSheet.MessageReply, Style.New().SetFontSize(19f).SetMaxFontSize(19).SetButtonColorBlock(new uint?(0U), new uint?(0U), new uint?(0U)).SetFontColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetFontColor(1707147263U));
+		UIKit.AddStyle(StyleSheet.MessageReply, Style.New().SetFontSize(19f).SetMaxFontSize(19).SetButtonColorBlock(0U, 0U, 0U).SetFontColorBlock(1707147263U, 4289593599U, 4289593599U).SetFontColor(1707147263U));
 		UIKit.AddStyle(StyleSheet.MessageChosenReply, Style.New().SetFontColor(2276577023U));
-		UIKit.AddStyle(StyleSheet.MessageListBackground, Style.New().SetBackgroundColor(102244603U).SetButtonColorBlock(new uint?(1707147243U), new uint?(4289593579U), new uint?(4289593579U)).SetForegroundColor(153630267U));
+		UIKit.AddStyle(StyleSheet.MessageListBackground, Style.New().SetBackgroundColor(102244603U).SetButtonColorBlock(1707147243U, 4289593579U, 4289593579U).SetForegroundColor(153630267U));
 		UIKit.AddStyle(StyleSheet.MessageListToggleButtonsBackground, Style.New().SetBackgroundColor(85665266U));
 		// MessageListToggleButtons sets the background, all three button colours and the toggle-on
 		// colour to 0. Only the icon block and the counter toggle colour change between states.
-		UIKit.AddStyle(StyleSheet.MessageListToggleButtons, Style.New().SetBackgroundColor(0U).SetButtonColorBlock(new uint?(0U), new uint?(0U), new uint?(0U)).SetIconColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetToggleOnColor(new uint?(0U)).SetCounterToggleOnColor(new uint?(4289593599U)));
+		UIKit.AddStyle(StyleSheet.MessageListToggleButtons, Style.New().SetBackgroundColor(0U).SetButtonColorBlock(0U, 0U, 0U).SetIconColorBlock(1707147263U, 4289593599U, 4289593599U).SetToggleOnColor(0U).SetCounterToggleOnColor(4289593599U));
 		// MessageListRow's three button colours differ only in their lowest bits.
-		UIKit.AddStyle(StyleSheet.MessageListRow, Style.New().SetButtonColorBlock(new uint?(11927365U), new uint?(11927399U), new uint?(11927423U)));
-		UIKit.AddStyle(StyleSheet.MessageDeleteButton, Style.New().SetButtonColorBlock(new uint?(0U), new uint?(0U), new uint?(0U)).SetIconColorBlock(new uint?(uint.MaxValue), new uint?(4289593599U), new uint?(4289593599U)));
+		UIKit.AddStyle(StyleSheet.MessageListRow, Style.New().SetButtonColorBlock(11927365U, 11927399U, 11927423U));
+		UIKit.AddStyle(StyleSheet.MessageDeleteButton, Style.New().SetButtonColorBlock(0U, 0U, 0U).SetIconColorBlock(uint.MaxValue, 4289593599U, 4289593599U));
 		UIKit.AddStyle(StyleSheet.Window, Style.New().SetFontSize(16f).SetMaxFontSize(16).SetBackgroundColor(153630437U).SetFontColor(uint.MaxValue));
-		UIKit.AddStyle(StyleSheet.TitleBar, Style.New().SetButtonColorBlock(new uint?(85665266U), new uint?(85665266U), new uint?(85665266U)).SetBackgroundColor(85665266U).SetFontSize(18f).SetMaxFontSize(18).SetFontAllCaps(true).SetFontColor(Color.white));
-		UIKit.AddStyle(StyleSheet.DismissButton, Style.New().SetButtonColorBlock(new uint?(0U), new uint?(0U), new uint?(0U)).SetIconColorBlock(new uint?(2847591679U), new uint?(1603652863U), new uint?(1603652863U)).SetSoundId("dismiss_button"));
+		UIKit.AddStyle(StyleSheet.TitleBar, Style.New().SetButtonColorBlock(85665266U, 85665266U, 85665266U).SetBackgroundColor(85665266U).SetFontSize(18f).SetMaxFontSize(18).SetFontAllCaps(true).SetFontColor(Color.white));
+		UIKit.AddStyle(StyleSheet.DismissButton, Style.New().SetButtonColorBlock(0U, 0U, 0U).SetIconColorBlock(2847591679U, 1603652863U, 1603652863U).SetSoundId("dismiss_button"));
 		// WindowTopLine is the only style that converts with Style.ColorFromHex and passes a long.
 		// Every other colour here is passed straight as a uint or a Color.
 		UIKit.AddStyle(StyleSheet.WindowTopLine, Style.New().SetBackgroundColor(Style.ColorFromHex(1707147171L)));
 		// WindowTabs passes uint.MaxValue for the second and third button colours, and the font
 		// block swaps that into the first entry, so the text and the button fill change places
 		// between states.
-		UIKit.AddStyle(StyleSheet.WindowTabs, Style.New().SetFontSize(-1f).SetMaxFontSize(16).SetButtonColorBlock(new uint?(155014655U), new uint?(uint.MaxValue), new uint?(uint.MaxValue)).SetFontColorBlock(new uint?(uint.MaxValue), new uint?(102574591U), new uint?(102574591U)).SetSoundId("window_tab"));
-		UIKit.AddStyle(StyleSheet.WindowDropdown, Style.New().SetFontColor(1707147263U).SetForegroundColor(153630267U).SetButtonColorBlock(new uint?(85665264U), new uint?(255U), new uint?(4289593599U)).SetIconColorBlock(new uint?(1707147263U), new uint?(4289921279U), new uint?(4289921279U)).SetFontColorBlock(new uint?(1707147263U), new uint?(4289921279U), new uint?(119879167U)).SetBackgroundColor(42U).SetToggleOnColor(new uint?(4289593599U)).SetCounterToggleOnColor(new uint?(119879167U)).SetFontAllCaps(true).SetFontSize(-1f).SetMaxFontSize(50));
-		UIKit.AddStyle(StyleSheet.WindowDropdownScrollbar, Style.New().SetForegroundColor(153630267U).SetButtonColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)));
+		UIKit.AddStyle(StyleSheet.WindowTabs, Style.New().SetFontSize(-1f).SetMaxFontSize(16).SetButtonColorBlock(155014655U, uint.MaxValue, uint.MaxValue).SetFontColorBlock(uint.MaxValue, 102574591U, 102574591U).SetSoundId("window_tab"));
+		UIKit.AddStyle(StyleSheet.WindowDropdown, Style.New().SetFontColor(1707147263U).SetForegroundColor(153630267U).SetButtonColorBlock(85665264U, 255U, 4289593599U).SetIconColorBlock(1707147263U, 4289921279U, 4289921279U).SetFontColorBlock(1707147263U, 4289921279U, 119879167U).SetBackgroundColor(42U).SetToggleOnColor(4289593599U).SetCounterToggleOnColor(119879167U).SetFontAllCaps(true).SetFontSize(-1f).SetMaxFontSize(50));
+		UIKit.AddStyle(StyleSheet.WindowDropdownScrollbar, Style.New().SetForegroundColor(153630267U).SetButtonColorBlock(1707147263U, 4289593599U, 4289593599U));
 		// WindowDropdownButtonBackground uses 85665235 both for the background and as the first
 		// button colour.
-		UIKit.AddStyle(StyleSheet.WindowDropdownButtonBackground, Style.New().SetBackgroundColor(85665235U).SetButtonColorBlock(new uint?(85665235U), new uint?(51056595U), new uint?(4289593599U)).SetIconColorBlock(new uint?(1707147263U), new uint?(4289921279U), new uint?(4289921279U)));
+		UIKit.AddStyle(StyleSheet.WindowDropdownButtonBackground, Style.New().SetBackgroundColor(85665235U).SetButtonColorBlock(85665235U, 51056595U, 4289593599U).SetIconColorBlock(1707147263U, 4289921279U, 4289921279U));
 		UIKit.AddStyle(StyleSheet.WindowSliderTitle, Style.New().SetFontAllCaps(true).SetFontSize(16f));
-		UIKit.AddStyle(StyleSheet.WindowSlider, Style.New().SetFontAllCaps(true).SetFontSize(13f).SetBackgroundColor(1466594303U).SetForegroundColor(221136127U).SetToggleOnColor(new uint?(1707147263U)).SetIconColorBlock(new uint?(uint.MaxValue), new uint?(uint.MaxValue), new uint?(uint.MaxValue)));
+		UIKit.AddStyle(StyleSheet.WindowSlider, Style.New().SetFontAllCaps(true).SetFontSize(13f).SetBackgroundColor(1466594303U).SetForegroundColor(221136127U).SetToggleOnColor(1707147263U).SetIconColorBlock(uint.MaxValue, uint.MaxValue, uint.MaxValue));
 		// TitleBarCheckBox sets size 14 without a max size, unlike most fixed-size styles in this
 		// file.
-		UIKit.AddStyle(StyleSheet.TitleBarCheckBox, Style.New().SetFontSize(14f).SetFontColor(2665217919U).SetButtonColorBlock(new uint?(107U), new uint?(4294967210U), new uint?(4294967210U)));
+		UIKit.AddStyle(StyleSheet.TitleBarCheckBox, Style.New().SetFontSize(14f).SetFontColor(2665217919U).SetButtonColorBlock(107U, 4294967210U, 4294967210U));
 		UIKit.AddStyle(StyleSheet.StaffTitle, Style.New().SetFontSize(22f).SetMaxFontSize(22).SetFontColor(1707147263U));
 		UIKit.AddStyle(StyleSheet.StaffSubTitle, Style.New().SetFontSize(17f).SetMaxFontSize(17));
 		UIKit.AddStyle(StyleSheet.StaffSalary, Style.New().SetFontSize(17f).SetMaxFontSize(17).SetFontColor(2409407231U));
@@ -211,35 +211,35 @@ public static class StyleSheet
 		UIKit.AddStyle(StyleSheet.StaffContentBackground, Style.New().SetBackgroundColor(153630443U));
 		UIKit.AddStyle(StyleSheet.StaffRowBackground, Style.New().SetBackgroundColor(84U));
 		UIKit.AddStyle(StyleSheet.CurrentTaskText, Style.New().SetFontSize(-1f).SetMaxFontSize(15));
-		UIKit.AddStyle(StyleSheet.HireTabBottomBar, Style.New().SetBackgroundColor(85665266U).SetButtonColorBlock(new uint?(0U), new uint?(0U), new uint?(0U)).SetIconColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)));
-		UIKit.AddStyle(StyleSheet.HireButton, Style.New().SetFontColor(1707147263U).SetFontSize(16f).SetMaxFontSize(16).SetButtonColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetFontColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetButtonBorder(2).SetSoundId("hire_button"));
-		UIKit.AddStyle(StyleSheet.FireButton, Style.New().SetFontColor(uint.MaxValue).SetFontSize(14f).SetMaxFontSize(14).SetButtonColorBlock(new uint?(3460564223U), new uint?(4289593599U), new uint?(4289593599U)).SetFontColorBlock(new uint?(uint.MaxValue), new uint?(uint.MaxValue), new uint?(uint.MaxValue)).SetSoundId("fire_button"));
-		UIKit.AddStyle(StyleSheet.CancelButton, Style.New().SetButtonColorBlock(new uint?(2172748108U), new uint?(4289593599U), new uint?(4289593599U)).SetSoundId("dropdown_item"));
+		UIKit.AddStyle(StyleSheet.HireTabBottomBar, Style.New().SetBackgroundColor(85665266U).SetButtonColorBlock(0U, 0U, 0U).SetIconColorBlock(1707147263U, 4289593599U, 4289593599U));
+		UIKit.AddStyle(StyleSheet.HireButton, Style.New().SetFontColor(1707147263U).SetFontSize(16f).SetMaxFontSize(16).SetButtonColorBlock(1707147263U, 4289593599U, 4289593599U).SetFontColorBlock(1707147263U, 4289593599U, 4289593599U).SetButtonBorder(2).SetSoundId("hire_button"));
+		UIKit.AddStyle(StyleSheet.FireButton, Style.New().SetFontColor(uint.MaxValue).SetFontSize(14f).SetMaxFontSize(14).SetButtonColorBlock(3460564223U, 4289593599U, 4289593599U).SetFontColorBlock(uint.MaxValue, uint.MaxValue, uint.MaxValue).SetSoundId("fire_button"));
+		UIKit.AddStyle(StyleSheet.CancelButton, Style.New().SetButtonColorBlock(2172748108U, 4289593599U, 4289593599U).SetSoundId("dropdown_item"));
 		UIKit.AddStyle(StyleSheet.LevelUpText, Style.New().SetFontSize(30f).SetFontMaterial("_Light").SetFontColor(4294745343U));
 		// ZoneButton passes Color values to SetFontColorBlock while most styles pass uint? values.
 		// Both overloads are used in this file. ZoneButton also uses 119 both as the first button
 		// colour and as its background.
-		UIKit.AddStyle(StyleSheet.ZoneButton, Style.New().SetFontAllCaps(true).SetFontColor(1707147263U).SetCounterToggleOnColor(new uint?(4289593599U)).SetFontColorBlock(Color.white, Color.white, Color.white).SetButtonColorBlock(new uint?(119U), new uint?(178U), new uint?(178U)).SetBackgroundColor(119U).SetFontSize(-1f));
+		UIKit.AddStyle(StyleSheet.ZoneButton, Style.New().SetFontAllCaps(true).SetFontColor(1707147263U).SetCounterToggleOnColor(4289593599U).SetFontColorBlock(Color.white, Color.white, Color.white).SetButtonColorBlock(119U, 178U, 178U).SetBackgroundColor(119U).SetFontSize(-1f));
 		// ExitFromZoneTool matches ZoneButton's pattern of background equal to the first button
 		// colour, using 51 in both places.
-		UIKit.AddStyle(StyleSheet.ExitFromZoneTool, Style.New().SetFontAllCaps(true).SetFontColor(1707147263U).SetFontColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetIconColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetButtonColorBlock(new uint?(51U), new uint?(178U), new uint?(178U)).SetBackgroundColor(51U).SetFontSize(16f));
+		UIKit.AddStyle(StyleSheet.ExitFromZoneTool, Style.New().SetFontAllCaps(true).SetFontColor(1707147263U).SetFontColorBlock(1707147263U, 4289593599U, 4289593599U).SetIconColorBlock(1707147263U, 4289593599U, 4289593599U).SetButtonColorBlock(51U, 178U, 178U).SetBackgroundColor(51U).SetFontSize(16f));
 		UIKit.AddStyle(StyleSheet.StaffTooltip, Style.New().SetFontSize(-1f).SetMaxFontSize(17).SetFontAllCaps(true));
 		UIKit.AddStyle(StyleSheet.StaffTooltipUnderText, Style.New().SetFontColor(4294967218U));
 		// TaskFilterToggle uses 51 as its first button colour and background, like
 		// ExitFromZoneTool.
-		UIKit.AddStyle(StyleSheet.TaskFilterToggle, Style.New().SetButtonColorBlock(new uint?(51U), new uint?(1747986022U), new uint?(1747986056U)).SetBackgroundColor(51U).SetToggleOnColor(new uint?(1747986107U)));
+		UIKit.AddStyle(StyleSheet.TaskFilterToggle, Style.New().SetButtonColorBlock(51U, 1747986022U, 1747986056U).SetBackgroundColor(51U).SetToggleOnColor(1747986107U));
 		UIKit.AddStyle(StyleSheet.AnimalRow, Style.New().SetFontSize(-1f).SetMaxFontSize(15).SetFontAllCaps(true));
 		UIKit.AddStyle(StyleSheet.AnimalRowBackground, Style.New().SetBackgroundColor(4294967049U));
-		UIKit.AddStyle(StyleSheet.DaySummaryTableBackground, Style.New().SetBackgroundColor(153630443U).SetButtonColorBlock(new uint?(1707147243U), new uint?(4289593579U), new uint?(4289593579U)).SetForegroundColor(153630267U));
+		UIKit.AddStyle(StyleSheet.DaySummaryTableBackground, Style.New().SetBackgroundColor(153630443U).SetButtonColorBlock(1707147243U, 4289593579U, 4289593579U).SetForegroundColor(153630267U));
 		// DaySummaryTableHighlight uses the same value for the first button colour and the
 		// background.
-		UIKit.AddStyle(StyleSheet.DaySummaryTableHighlight, Style.New().SetButtonColorBlock(new uint?(4294967065U), new uint?(2615672661U), new uint?(2615672661U)).SetBackgroundColor(4294967065U));
-		UIKit.AddStyle(StyleSheet.DaySummaryBottomBar, Style.New().SetBackgroundColor(85665266U).SetFontColor(1707147263U).SetFontSize(16f).SetMaxFontSize(16).SetButtonColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetFontColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetButtonBorder(2));
+		UIKit.AddStyle(StyleSheet.DaySummaryTableHighlight, Style.New().SetButtonColorBlock(4294967065U, 2615672661U, 2615672661U).SetBackgroundColor(4294967065U));
+		UIKit.AddStyle(StyleSheet.DaySummaryBottomBar, Style.New().SetBackgroundColor(85665266U).SetFontColor(1707147263U).SetFontSize(16f).SetMaxFontSize(16).SetButtonColorBlock(1707147263U, 4289593599U, 4289593599U).SetFontColorBlock(1707147263U, 4289593599U, 4289593599U).SetButtonBorder(2));
 		UIKit.AddStyle(StyleSheet.MoneySummaryPage, Style.New().SetFontSize(22f).SetMaxFontSize(22));
 		UIKit.AddStyle(StyleSheet.MoneySummaryCosts, Style.New().SetFontColor(4279966719U));
 		UIKit.AddStyle(StyleSheet.MoneySummaryTitle, Style.New().SetFontSize(26f).SetMaxFontSize(26));
 		UIKit.AddStyle(StyleSheet.RatingSummaryPage, Style.New().SetFontSize(20f).SetMaxFontSize(20));
-		UIKit.AddStyle(StyleSheet.RatingSummaryOnBar, Style.New().SetFontSize(17f).SetMaxFontSize(17).SetToggleOnColor(new uint?(1707147263U)));
+		UIKit.AddStyle(StyleSheet.RatingSummaryOnBar, Style.New().SetFontSize(17f).SetMaxFontSize(17).SetToggleOnColor(1707147263U));
 		UIKit.AddStyle(StyleSheet.RatingSummaryNextLevelCircle, Style.New().SetFontSize(18f).SetMaxFontSize(18).SetFontColor(1707147263U).SetBackgroundColor(186328063U));
 		UIKit.AddStyle(StyleSheet.RatingSummaryTitle, Style.New().SetFontSize(26f).SetMaxFontSize(26).SetCharSpacing(33f).SetWordSpacing(12f));
 		UIKit.AddStyle(StyleSheet.RatingBox, Style.New().SetBackgroundColor(4294967061U));
@@ -251,7 +251,7 @@ public static class StyleSheet
 		UIKit.AddStyle(StyleSheet.RatingTotalLabel, Style.New().SetFontSize(16f).SetMaxFontSize(16).SetFontColor(1707147263U));
 		UIKit.AddStyle(StyleSheet.RatingUnlockedAt, Style.New().SetFontSize(17f).SetMaxFontSize(17).SetBackgroundColor(71U).SetFontColor(4042173439U));
 		// Portrait and ContentsGridButtons share the button block 255/125/90.
-		UIKit.AddStyle(StyleSheet.Portrait, Style.New().SetBackgroundColor(255U).SetButtonColorBlock(new uint?(255U), new uint?(125U), new uint?(90U)));
+		UIKit.AddStyle(StyleSheet.Portrait, Style.New().SetBackgroundColor(255U).SetButtonColorBlock(255U, 125U, 90U));
 		// PortraitBar is registered with an empty Style.New(), so the name resolves but the style
 		// sets no property of its own.
 		UIKit.AddStyle(StyleSheet.PortraitBar, Style.New());
@@ -264,10 +264,10 @@ public static class StyleSheet
 		UIKit.AddStyle(StyleSheet.TalentBar, Style.New().SetToggleOnColor(16758271U));
 		// SkillBar's first button colour is 0. Its other two entries and its toggle-on colour
 		// repeat values used in GameUI.
-		UIKit.AddStyle(StyleSheet.SkillBar, Style.New().SetToggleOnColor(4287693055U).SetButtonColorBlock(new uint?(0U), new uint?(4287693038U), new uint?(4289742830U)));
+		UIKit.AddStyle(StyleSheet.SkillBar, Style.New().SetToggleOnColor(4287693055U).SetButtonColorBlock(0U, 4287693038U, 4289742830U));
 		// ContentsGridButtons sets size 10 with a max of 14, one of the few places where size and
 		// max differ.
-		UIKit.AddStyle(StyleSheet.ContentsGridButtons, Style.New().SetFontSize(10f).SetMaxFontSize(14).SetFontColor(1653448959U).SetFontAllCaps(true).SetButtonColorBlock(new uint?(255U), new uint?(125U), new uint?(90U)));
+		UIKit.AddStyle(StyleSheet.ContentsGridButtons, Style.New().SetFontSize(10f).SetMaxFontSize(14).SetFontColor(1653448959U).SetFontAllCaps(true).SetButtonColorBlock(255U, 125U, 90U));
 		UIKit.AddStyle(StyleSheet.ObjectGridBackground, Style.New().SetBackgroundColor(79U));
 		// MoodBar and GrowthBar pass toggle-on colours as a plain uint rather than a uint?.
 		// GrowthBar also uses its toggle-on value as its font colour.
@@ -278,18 +278,18 @@ public static class StyleSheet
 		UIKit.AddStyle(StyleSheet.NextTalk, Style.New().SetFontSize(17f).SetMaxFontSize(17).SetFontColor(2498206719U));
 		UIKit.AddStyle(StyleSheet.FoodChart, Style.New().SetFontColor(uint.MaxValue).SetFontSize(16f).SetMaxFontSize(16));
 		UIKit.AddStyle(StyleSheet.FoodChartBox, Style.New().SetBackgroundColor(uint.MaxValue).SetFontColor(3204382975U).SetFontSize(13f).SetMaxFontSize(13));
-		UIKit.AddStyle(StyleSheet.CheckBox, Style.New().SetButtonColorBlock(new uint?(85665131U), new uint?(85665194U), new uint?(85665194U)));
+		UIKit.AddStyle(StyleSheet.CheckBox, Style.New().SetButtonColorBlock(85665131U, 85665194U, 85665194U));
 		// ObjectiveRow calls SetMaxFontSize before SetFontSize(-1). Calls elsewhere use the
 		// opposite order, and the chain still sets both.
 		UIKit.AddStyle(StyleSheet.ObjectiveRow, Style.New().SetBackgroundColor(4294967065U).SetToggleOnColor(1707147263U).SetMaxFontSize(16).SetFontSize(-1f));
 		// ObjectiveRowInfoButton and SkipButton share a button block and font colour and differ
 		// only in size, 18 and 12.
-		UIKit.AddStyle(StyleSheet.ObjectiveRowInfoButton, Style.New().SetFontSize(18f).SetFontColor(1707147263U).SetButtonColorBlock(new uint?(85665024U), new uint?(4289593599U), new uint?(4289593599U)));
-		UIKit.AddStyle(StyleSheet.SkipButton, Style.New().SetFontSize(12f).SetFontColor(1707147263U).SetButtonColorBlock(new uint?(85665024U), new uint?(4289593599U), new uint?(4289593599U)));
+		UIKit.AddStyle(StyleSheet.ObjectiveRowInfoButton, Style.New().SetFontSize(18f).SetFontColor(1707147263U).SetButtonColorBlock(85665024U, 4289593599U, 4289593599U));
+		UIKit.AddStyle(StyleSheet.SkipButton, Style.New().SetFontSize(12f).SetFontColor(1707147263U).SetButtonColorBlock(85665024U, 4289593599U, 4289593599U));
 		// ObjectiveToggle's all-white icon block keeps the icon colour the same in every button
 		// state.
-		UIKit.AddStyle(StyleSheet.ObjectiveToggle, Style.New().SetButtonColorBlock(new uint?(16974948U), new uint?(36058866U), new uint?(170605298U)).SetIconColorBlock(new uint?(uint.MaxValue), new uint?(uint.MaxValue), new uint?(uint.MaxValue)).SetToggleOnColor(new uint?(34279853U)).SetBackgroundColor(16974997U));
-		UIKit.AddStyle(StyleSheet.ObjectivesTitleBar, Style.New().SetButtonColorBlock(new uint?(153630437U), new uint?(153630437U), new uint?(153630437U)));
+		UIKit.AddStyle(StyleSheet.ObjectiveToggle, Style.New().SetButtonColorBlock(16974948U, 36058866U, 170605298U).SetIconColorBlock(uint.MaxValue, uint.MaxValue, uint.MaxValue).SetToggleOnColor(34279853U).SetBackgroundColor(16974997U));
+		UIKit.AddStyle(StyleSheet.ObjectivesTitleBar, Style.New().SetButtonColorBlock(153630437U, 153630437U, 153630437U));
 		UIKit.AddStyle(StyleSheet.TooltipStyle, Style.New().SetBackgroundColor(85731071U).SetFontSize(16f).SetFontMaterial("_Bold"));
 		UIKit.AddStyle(StyleSheet.TankWorldUI, Style.New().SetBackgroundColor(3031789U).SetFontSize(18f).SetMaxFontSize(18));
 		UIKit.AddStyle(StyleSheet.StaffWorldUI, Style.New().SetBackgroundColor(9490162U));
@@ -299,14 +299,14 @@ public static class StyleSheet
 		UIKit.AddStyle(StyleSheet.InfoBubble, Style.New().SetBackgroundColor(uint.MaxValue).SetFontSize(30f).SetMaxFontSize(30).SetFontMaterial("_Outline"));
 		// NotificationStyle reuses the first button colour 85665024 from ObjectiveRowInfoButton
 		// and SkipButton.
-		UIKit.AddStyle(StyleSheet.NotificationStyle, Style.New().SetBackgroundColor(85731056U).SetButtonColorBlock(new uint?(85665024U), new uint?(4289593599U), new uint?(4289593599U)).SetFontSize(18f));
-		UIKit.AddStyle(StyleSheet.ContextMenu, Style.New().SetButtonColorBlock(new uint?(153U), new uint?(204U), new uint?(178U)).SetIconColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetFontColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetFontColor(1707147263U).SetFontSize(18f));
+		UIKit.AddStyle(StyleSheet.NotificationStyle, Style.New().SetBackgroundColor(85731056U).SetButtonColorBlock(85665024U, 4289593599U, 4289593599U).SetFontSize(18f));
+		UIKit.AddStyle(StyleSheet.ContextMenu, Style.New().SetButtonColorBlock(153U, 204U, 178U).SetIconColorBlock(1707147263U, 4289593599U, 4289593599U).SetFontColorBlock(1707147263U, 4289593599U, 4289593599U).SetFontColor(1707147263U).SetFontSize(18f));
 		UIKit.AddStyle(StyleSheet.ConfirmationDialog, Style.New().SetBackgroundColor(68U).SetFontColor(uint.MaxValue).SetFontSize(18f).SetMaxFontSize(18));
-		UIKit.AddStyle(StyleSheet.ConfirmationDialogButtons, Style.New().SetFontColor(1707147263U).SetFontSize(-1f).SetMaxFontSize(16).SetButtonColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetFontColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)).SetButtonBorder(2));
+		UIKit.AddStyle(StyleSheet.ConfirmationDialogButtons, Style.New().SetFontColor(1707147263U).SetFontSize(-1f).SetMaxFontSize(16).SetButtonColorBlock(1707147263U, 4289593599U, 4289593599U).SetFontColorBlock(1707147263U, 4289593599U, 4289593599U).SetButtonBorder(2));
 		UIKit.AddStyle(StyleSheet.ConfirmationDialogMainBackground, Style.New().SetBackgroundColor(153630452U));
 		UIKit.AddStyle(StyleSheet.ChangeHoverStatColumns, Style.New().SetFontSize(18f).SetMaxFontSize(18));
 		UIKit.AddStyle(StyleSheet.VendingMachinePriceText, Style.New().SetFontSize(15f).SetMaxFontSize(15));
-		UIKit.AddStyle(StyleSheet.VendingMachinePriceToggle, Style.New().SetFontSize(-1f).SetMaxFontSize(18).SetButtonColorBlock(new uint?(0U), new uint?(0U), new uint?(0U)).SetIconColorBlock(new uint?(1707147263U), new uint?(4289593599U), new uint?(4289593599U)));
+		UIKit.AddStyle(StyleSheet.VendingMachinePriceToggle, Style.New().SetFontSize(-1f).SetMaxFontSize(18).SetButtonColorBlock(0U, 0U, 0U).SetIconColorBlock(1707147263U, 4289593599U, 4289593599U));
 		UIKit.AddStyle(StyleSheet.LikesDislikes, Style.New().SetFontSize(15f).SetMaxFontSize(15));
 		UIKit.AddStyle(StyleSheet.Likes, Style.New().SetFontColor(3117971454U));
 		UIKit.AddStyle(StyleSheet.Dislikes, Style.New().SetFontColor(3932184830U));
@@ -327,7 +327,7 @@ public static class StyleSheet
 		UIKit.AddStyle(StyleSheet.DiagnosticUI, Style.New().SetFontSize(19f).SetMaxFontSize(19));
 		UIKit.AddStyle(StyleSheet.ThoughtBubble, Style.New().SetFontSize(-1f).SetFontColor(218959359U));
 		UIKit.AddStyle(StyleSheet.TopWindowBar, Style.New().SetBackgroundColor(437918438U));
-		UIKit.AddStyle(StyleSheet.EmergencyWarningButton, Style.New().SetButtonColorBlock(new uint?(4008636142U), new uint?(uint.MaxValue), new uint?(uint.MaxValue)));
+		UIKit.AddStyle(StyleSheet.EmergencyWarningButton, Style.New().SetButtonColorBlock(4008636142U, uint.MaxValue, uint.MaxValue));
 		// Credits is the last registration. Its matching name field also comes last among the
 		// fields below.
 		UIKit.AddStyle(StyleSheet.Credits, Style.New().SetFontSize(60f).SetMaxFontSize(60).SetCharSpacing(9.96f).SetFontMaterial("_Credits").SetBackgroundColor(uint.MaxValue));
