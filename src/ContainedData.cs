@@ -52,8 +52,7 @@ public class ContainedData : ObjectDataChild
 		{
 			o.RegisterGet(this, Events.GetPosition, GetPosition);
 		}
-		ObjectDataChild[] array = new ObjectDataChild[3] { held, advancedSpotMovement, eelMovement };
-		foreach (ObjectDataChild objectDataChild in array)
+		foreach (ObjectDataChild objectDataChild in new ObjectDataChild[] { held, advancedSpotMovement, eelMovement })
 		{
 			if (objectDataChild != null)
 			{
@@ -167,10 +166,10 @@ public class ContainedData : ObjectDataChild
 
 	internal float GetHeightOfSand(Vector3 offset)
 	{
-		Vector3 vector = offset + o.hosting.hostObject.Get<Vector3>(Events.GetPosition);
-		Vector3 vector2 = vector * scale;
+		Vector3 worldPosition = offset + o.hosting.hostObject.Get<Vector3>(Events.GetPosition);
+		Vector3 scaled = worldPosition * scale;
 		// The sand height is the floor plus a wave between 0 and mag, from the sine of x and z in
 		// world space, so the same spot always gets the same height.
-		return (Mathf.Sin(vector2.x) + Mathf.Sin(vector2.z) + 2f) / 4f * mag + 0.1f + GetBounds().min.y - 0.3f + 0.203f;
+		return (Mathf.Sin(scaled.x) + Mathf.Sin(scaled.z) + 2f) / 4f * mag + 0.1f + GetBounds().min.y - 0.3f + 0.203f;
 	}
 }

@@ -22,8 +22,7 @@ public class ContainedSpec : AbstractObjectSpec
 		{
 			alwaysUpdatePosition = true;
 		}
-		AbstractObjectSpec[] array = new AbstractObjectSpec[3] { held, advancedSpotMovement, eelMovement };
-		foreach (AbstractObjectSpec abstractObjectSpec in array)
+		foreach (AbstractObjectSpec abstractObjectSpec in new AbstractObjectSpec[] { held, advancedSpotMovement, eelMovement })
 		{
 			if (abstractObjectSpec != null)
 			{
@@ -38,8 +37,7 @@ public class ContainedSpec : AbstractObjectSpec
 		{
 			o.contained = new ContainedData();
 		}
-		AbstractObjectSpec[] array = new AbstractObjectSpec[3] { held, advancedSpotMovement, eelMovement };
-		foreach (AbstractObjectSpec abstractObjectSpec in array)
+		foreach (AbstractObjectSpec abstractObjectSpec in new AbstractObjectSpec[] { held, advancedSpotMovement, eelMovement })
 		{
 			if (abstractObjectSpec != null)
 			{

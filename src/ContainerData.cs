@@ -46,11 +46,10 @@ public class ContainerData : ObjectDataChild
 			// Rotating can swap corners, so the per-axis min and max are taken again to keep the
 			// box valid.
 			Quaternion quaternion = Quaternion.Euler(0f, o.Get<int>(Events.GetAngle), 0f);
-			bounds = default(Bounds);
-			Vector3 vector = quaternion * (Vector3)spec.min;
-			Vector3 vector2 = quaternion * (Vector3)spec.max;
-			bounds.min = Utility.MinVector3(vector, vector2);
-			bounds.max = Utility.MaxVector3(vector, vector2);
+			Vector3 rotatedMin = quaternion * (Vector3)spec.min;
+			Vector3 rotatedMax = quaternion * (Vector3)spec.max;
+			bounds.min = Utility.MinVector3(rotatedMin, rotatedMax);
+			bounds.max = Utility.MaxVector3(rotatedMin, rotatedMax);
 			if (spec.extra != null)
 			{
 				extra = new List<ContainerSpec.ExtraContainer>();
@@ -79,10 +78,10 @@ public class ContainerData : ObjectDataChild
 		{
 			// Picks the main bounds or one of the extra areas with equal odds: Count + 1 choices,
 			// where the last index means the main bounds.
-			int num = o.model.RandomRange(0, extra.Count + 1);
-			if (num < extra.Count)
+			int index = o.model.RandomRange(0, extra.Count + 1);
+			if (index < extra.Count)
 			{
-				return extra[num].bounds;
+				return extra[index].bounds;
 			}
 		}
 		return bounds;

@@ -60,12 +60,11 @@ public class ContainerSpec : AbstractObjectSpec
 	/// </summary>
 	internal void SetMax(int changeX, int changeZ)
 	{
-		max = new Vector3(dontScaleX ? ((float)max.x) : ((float)(max.x - changeX)), max.y, dontScaleZ ? ((float)max.z) : ((float)(max.z - changeZ)));
-		min = new Vector3(moveOriginX ? ((float)(min.x - changeX)) : ((float)min.x), min.y, moveOriginZ ? ((float)(min.z - changeZ)) : ((float)min.z));
+		max = new Vector3(dontScaleX ? max.x : max.x - changeX, max.y, dontScaleZ ? max.z : max.z - changeZ);
+		min = new Vector3(moveOriginX ? min.x - changeX : min.x, min.y, moveOriginZ ? min.z - changeZ : min.z);
 		if (extra != null)
 		{
-			ExtraContainer[] array = extra;
-			foreach (ExtraContainer extraContainer in array)
+			foreach (ExtraContainer extraContainer in extra)
 			{
 				extraContainer.SetMax(changeX, changeZ);
 			}
@@ -80,10 +79,9 @@ public class ContainerSpec : AbstractObjectSpec
 		yield return bounds;
 		if (extra != null)
 		{
-			ExtraContainer[] array = extra;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < extra.Length; i++)
 			{
-				yield return array[i].bounds;
+				yield return extra[i].bounds;
 			}
 		}
 	}
@@ -115,16 +113,16 @@ public class ContainerSpec : AbstractObjectSpec
 		public ExtraContainer(ExtraContainer e, Quaternion q)
 		{
 			bounds = default(Bounds);
-			Vector3 vector = q * (Vector3)e.min;
-			Vector3 vector2 = q * (Vector3)e.max;
-			bounds.min = Utility.MinVector3(vector, vector2);
-			bounds.max = Utility.MaxVector3(vector, vector2);
+			Vector3 rotatedMin = q * (Vector3)e.min;
+			Vector3 rotatedMax = q * (Vector3)e.max;
+			bounds.min = Utility.MinVector3(rotatedMin, rotatedMax);
+			bounds.max = Utility.MaxVector3(rotatedMin, rotatedMax);
 		}
 
 		internal void SetMax(int changeX, int changeZ)
 		{
-			max = new Vector3(dontScaleX ? ((float)max.x) : ((float)(max.x - changeX)), max.y, dontScaleZ ? ((float)max.z) : ((float)(max.z - changeZ)));
-			min = new Vector3(moveOriginX ? ((float)(min.x - changeX)) : ((float)min.x), min.y, moveOriginZ ? ((float)(min.z - changeZ)) : ((float)min.z));
+			max = new Vector3(dontScaleX ? max.x : max.x - changeX, max.y, dontScaleZ ? max.z : max.z - changeZ);
+			min = new Vector3(moveOriginX ? min.x - changeX : min.x, min.y, moveOriginZ ? min.z - changeZ : min.z);
 		}
 
 		public void ProcessSpec()
