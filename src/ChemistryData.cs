@@ -157,10 +157,10 @@ public class ChemistryData : ObjectDataChild
 	{
 		if (reliability.IsBetween(0, 100))
 		{
-			float num = GetReliabilityFactor(reliability);
+			float reliabilityFactor = GetReliabilityFactor(reliability);
 			// Example: reliability 80 gives factor 10/20 = 0.5; with max break ticks 1000 and a
 			// random 0.5..1, the item breaks 250 to 500 ticks from now.
-			return model.tickNumber + Mathf.RoundToInt((float)model.gameParameters.GetMaxBreakTicks() * num * model.RandomRange(0.5f, 1f));
+			return model.tickNumber + Mathf.RoundToInt(model.gameParameters.GetMaxBreakTicks() * reliabilityFactor * model.RandomRange(0.5f, 1f));
 		}
 		return 0;
 	}
@@ -183,7 +183,7 @@ public class ChemistryData : ObjectDataChild
 	{
 		// Clamp takes (value, min, max) here with the max modifier as the lower end, so the broken
 		// modifier is expected to be negative.
-		return 1f + (BrokenDown() ? Mathf.Clamp((float)(o.model.gameParameters.GetBrokenModifier() * Mathf.Max(0, -ticksToBreakdownCalculated - o.model.gameParameters.GetTicksBeforeBreakAffects())) / (float)o.model.gameParameters.GetTicksToFullBreak(), o.model.gameParameters.GetMaxBreakModifier(), 0f) : 0f);
+		return 1f + (BrokenDown() ? Mathf.Clamp(o.model.gameParameters.GetBrokenModifier() * Mathf.Max(0, -ticksToBreakdownCalculated - o.model.gameParameters.GetTicksBeforeBreakAffects()) / o.model.gameParameters.GetTicksToFullBreak(), o.model.gameParameters.GetMaxBreakModifier(), 0f) : 0f);
 	}
 
 	public string GetState()

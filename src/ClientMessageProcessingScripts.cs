@@ -854,12 +854,12 @@ public class ResourceData {
 		public PointType GetHighestPointType() {
 			// Defaults to Ecology when pointSums has no keys.
 			var highest = PointType.Ecology;
-			var num = -1;
+			var highestCount = -1;
 			foreach (var k in pointSums.Keys) {
 				var i = (int)pointSums[k];
-				if(num == -1 || i > num) {
+				if(highestCount == -1 || i > highestCount) {
 					highest = k;
-					num = i;
+					highestCount = i;
 				}
 			}
 			// Spends one unit from the chosen type so bubbles spread across types in proportion,

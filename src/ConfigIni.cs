@@ -9,10 +9,8 @@ public class ConfigIni
 
     public static T GetGenericSetting<T>(string id)
     {
-        T result;
         // Only public static fields match, and a missing id makes GetField return null, so
         // GetValue throws.
-        result = (T)((object)typeof(ConfigIni).GetField(id, BindingFlags.Static | BindingFlags.Public).GetValue(null));
-        return result;
+        return (T)typeof(ConfigIni).GetField(id, BindingFlags.Static | BindingFlags.Public).GetValue(null);
     }
 }

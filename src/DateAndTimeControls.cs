@@ -76,9 +76,8 @@ public class DateAndTimeControls : FlatImageTextButton {
     
     public static string GetTime(int timeTickNumber) {
         // Ticks are divided down to whole clock increments and back to minutes, so the clock steps
-        // rather than showing every minute. The division is integer division, so the float cast
-        // and floor do not change it.
-        int extraMinutes = Mathf.FloorToInt ((float) (timeTickNumber / DateAndTimeData.TicksInGameMinute / DateAndTimeData.MinutesInClockIncrement)) * DateAndTimeData.MinutesInClockIncrement;
+        // rather than showing every minute. The integer division rounds down.
+        int extraMinutes = timeTickNumber / DateAndTimeData.TicksInGameMinute / DateAndTimeData.MinutesInClockIncrement * DateAndTimeData.MinutesInClockIncrement;
         // Minutes past the day start may exceed 59; TimeSpan carries them into hours. Hours past
         // 24 wrap, since only Hours and Minutes are printed.
         TimeSpan t = new TimeSpan (0, DateAndTimeData.DayStartTimeInMinutes + extraMinutes, 0);

@@ -103,9 +103,9 @@ public class DropawayData : ObjectDataChild
     }
     void UpdateFloorCheck(Coord check)
     {
-        bool flag;
+        bool calculated;
         // A cached true result skips the check; a missing entry or false forces a recompute.
-        if (hasCalculated.TryGetValue(check, out flag) && flag)
+        if (hasCalculated.TryGetValue(check, out calculated) && calculated)
         {
             return;
         }
@@ -165,8 +165,8 @@ public class DropawayData : ObjectDataChild
     }
     bool GetIsFloor(Coord check)
     {
-        bool flag;
-        if (!(hasCalculated.TryGetValue(check, out flag) && flag))
+        bool calculated;
+        if (!(hasCalculated.TryGetValue(check, out calculated) && calculated))
         {
             UpdateFloorCheck(check);
         }

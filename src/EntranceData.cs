@@ -58,7 +58,7 @@ public class EntranceData : ObjectDataChild
                 ObjectData objectData = objectsTryingToEnter.Dequeue();
                 o.model.PlaceObjectAtCoordWithAngle(objectData, randomEntranceCoord, o.Get<int>(Events.GetAngle));
                 // Keeps the UID queue in step with the object queue.
-                int num = this.objectUIDsTryingToEnter.Dequeue();
+                this.objectUIDsTryingToEnter.Dequeue();
             }
             queueCounter = 60;
         }
