@@ -506,7 +506,7 @@ public class CarryTool : MouseTool {
         // The ghost is rebuilt only when none exists or the carried spec uses a different VO id.
         if (ghost == null || ghost.voId != o.GetSpec().Get<string>(EventsSpec.GetVOID)) {
             ResetGhost();
-            ghost = (VisualObject) MouseTool.CreateVOAt(o.GetSpec(), new Coord(0, 0));
+            ghost = MouseTool.CreateVOAt(o.GetSpec(), new Coord(0, 0));
             ghost.SetIsGhost();
             ghost.boxCollider.enabled = false;
             currentObject.Do<VisualObject>(Events.EditVisualObject, ghost);

@@ -207,9 +207,9 @@ public class CarveTool : MouseTool {
         int cost = 0;
         ObjectSpec wToDeleteHighlightSpec = SingletonPrefab<Backbone>.instance.store.allObjectSpecs["wallToDeleteHighlight"];
         foreach (Coord wallCoord in wallCoords) {
-            VisualObject CO = (VisualObject)MouseTool.CreateVOAt(wToDeleteHighlightSpec, wallCoord);
-            CO.transform.position = wallCoord.ToVector();
-            tileHighlights.Add(CO);
+            VisualObject highlight = MouseTool.CreateVOAt(wToDeleteHighlightSpec, wallCoord);
+            highlight.transform.position = wallCoord.ToVector();
+            tileHighlights.Add(highlight);
             cost++;
         }
 
@@ -217,24 +217,24 @@ public class CarveTool : MouseTool {
 
         ObjectSpec nTileHighlightSpec = SingletonPrefab<Backbone>.instance.store.allObjectSpecs["newTileHighlight"];
         foreach (Coord emptyCoord in emptyCoords) {
-            VisualObject CO = (VisualObject) MouseTool.CreateVOAt(nTileHighlightSpec, emptyCoord);
-            CO.transform.position = emptyCoord.ToVector();
-            tileHighlights.Add(CO);
+            VisualObject highlight = MouseTool.CreateVOAt(nTileHighlightSpec, emptyCoord);
+            highlight.transform.position = emptyCoord.ToVector();
+            tileHighlights.Add(highlight);
             cost++;
         }
 
         foreach (Coord hollowTile in tileCoords) {
-            VisualObject CO = (VisualObject)MouseTool.CreateVOAt(nTileHighlightSpec, hollowTile);
-            CO.transform.position = hollowTile.ToVector();
-            tileHighlights.Add(CO);
+            VisualObject highlight = MouseTool.CreateVOAt(nTileHighlightSpec, hollowTile);
+            highlight.transform.position = hollowTile.ToVector();
+            tileHighlights.Add(highlight);
         }
 
         ObjectSpec nWallHighlightSpec = SingletonPrefab<Backbone>.instance.store.allObjectSpecs["newWallHighlight"];
         foreach (Coord wallCoord in newWallsList)
         {
-            VisualObject CO = (VisualObject)MouseTool.CreateVOAt(nWallHighlightSpec, wallCoord);
-            CO.transform.position = wallCoord.ToVector();
-            tileHighlights.Add(CO);
+            VisualObject highlight = MouseTool.CreateVOAt(nWallHighlightSpec, wallCoord);
+            highlight.transform.position = wallCoord.ToVector();
+            tileHighlights.Add(highlight);
         }
 
         if (cost > 0) {

@@ -58,7 +58,8 @@ public class HandData
 
     private void OnHomeTime()
     {
-        // Hacky, but fix for #941
+        // At home time, when the top of the hand is a tank or an animal, the whole hand is put
+        // back and the carry tool deselected.
         if (this.hand.Count > 0)
         {
             ObjectData first = this.model.GetObjectByUID(this.hand.Peek().uid);
@@ -255,9 +256,7 @@ public class HandData
             return null;
         }
 
-        ObjectData ho = model.GetObjectByUID(hand.Peek().uid);
-
-        return ho;
+        return model.GetObjectByUID(hand.Peek().uid);
     }
 
     /// <summary>

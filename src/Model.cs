@@ -243,8 +243,7 @@ public class Model
 
     public static Model New()
     {
-        Model model = new Model();
-        return model;
+        return new Model();
     }
 
     /// <summary>
