@@ -53,10 +53,10 @@ public class EntranceData : ObjectDataChild
         // Queued entries are tried at most once every 60 updates.
         queueCounter -= 1;
         if (queueCounter <= 0 && objectsTryingToEnter.Count > 0){
-            Coord randomEntranceCoord = GetRandomFreeEntranceCoord();
-            if (randomEntranceCoord != null){
+            Coord enterCoord = GetFirstEnterZoneCoord();
+            if (enterCoord != null){
                 ObjectData objectData = objectsTryingToEnter.Dequeue();
-                o.model.PlaceObjectAtCoordWithAngle(objectData, randomEntranceCoord, o.Get<int>(Events.GetAngle));
+                o.model.PlaceObjectAtCoordWithAngle(objectData, enterCoord, o.Get<int>(Events.GetAngle));
                 // Keeps the UID queue in step with the object queue.
                 this.objectUIDsTryingToEnter.Dequeue();
             }
@@ -71,7 +71,6 @@ public class EntranceData : ObjectDataChild
     float GetEntranceRate(){
         return o.model.gameParameters.GetEntranceRate(o.model.playerData.resources.GetFractionalRankNumber());
     }
-    static Action zz;
     internal void SetOpen(){
         open = true;
     }
@@ -79,11 +78,11 @@ public class EntranceData : ObjectDataChild
         return o.model.playerData.resources.GetEntrancePrice();
     }
     bool CreateObject(){
-        Coord randomFreeEntranceCoord = GetRandomFreeEntranceCoord();
-        if (randomFreeEntranceCoord != null){
-            o.model.CreateFree(spec.creates, randomFreeEntranceCoord, o.Get<int>(Events.GetAngle));
+        Coord enterCoord = GetFirstEnterZoneCoord();
+        if (enterCoord != null){
+            o.model.CreateFree(spec.creates, enterCoord, o.Get<int>(Events.GetAngle));
             o.Do<string>(Events.PlaySound, "create");
-            o.model.playerData.resources.ChangeMoneyAt(GetEntrancePrice(), randomFreeEntranceCoord.ToVector() + new Vector3(0f, 2f, 0f), ResourceData.MoneyType.EntranceTickets);
+            o.model.playerData.resources.ChangeMoneyAt(GetEntrancePrice(), enterCoord.ToVector() + new Vector3(0f, 2f, 0f), ResourceData.MoneyType.EntranceTickets);
             RenderThread.Do(() =>
             {
                 GlobalSave.instance.AddValue("guests");
@@ -92,14 +91,13 @@ public class EntranceData : ObjectDataChild
         }
         return false;
     }
-    public Coord GetRandomFreeEntranceCoord(){
+    public Coord GetFirstEnterZoneCoord(){
         Coord myCoord = o.Get<Coord>(Events.GetPositionCoord);
         // Returns the first enter-zone tile; no occupancy test is made here, and null only when
         // the zone is empty.
-        foreach (Coord ztemp1 in o.map.GetCoords(spec.enterZone))
+        foreach (Coord zoneCoord in o.map.GetCoords(spec.enterZone))
         {
-            Coord ztemp2 = ztemp1 + myCoord;
-            return ztemp2;
+            return zoneCoord + myCoord;
         }
         return null;
     }
@@ -113,11 +111,11 @@ public class EntranceData : ObjectDataChild
         HashSet<CoordAngle> worldCoordsWithAngle = o.map.GetWorldCoordsWithAngle(spec.leaveZone);
         // Picks a uniform index, then walks the set to it, since a HashSet has no indexing.
         int randomRange = o.model.RandomRange(0, worldCoordsWithAngle.Count);
-        foreach (CoordAngle ztemp1 in worldCoordsWithAngle)
+        foreach (CoordAngle leaveCoordAngle in worldCoordsWithAngle)
         {
             if (randomRange <= 0)
             {
-                return ztemp1;
+                return leaveCoordAngle;
             }
             --randomRange;
         }
@@ -128,21 +126,21 @@ public class EntranceData : ObjectDataChild
     {
         List<Coord> retVal = new List<Coord>();
         Coord myCoord = o.Get<Coord>(Events.GetPositionCoord);
-        foreach (Coord ztemp1 in o.map.GetCoords(spec.enterZone))
+        foreach (Coord enterCoord in o.map.GetCoords(spec.enterZone))
         {
-            retVal.Add(ztemp1 + myCoord);
+            retVal.Add(enterCoord + myCoord);
         }
-        foreach (Coord ztemp2 in o.map.GetCoords(spec.leaveZone))
+        foreach (Coord leaveCoord in o.map.GetCoords(spec.leaveZone))
         {
-            retVal.Add(ztemp2 + myCoord);
+            retVal.Add(leaveCoord + myCoord);
         }
         return retVal;
     }
     internal void AddToEnterQueue(ObjectData enteringObject){
-        Coord randomFreeEntranceCoord = GetRandomFreeEntranceCoord();
-        if (randomFreeEntranceCoord != null)
+        Coord enterCoord = GetFirstEnterZoneCoord();
+        if (enterCoord != null)
         {
-            o.model.PlaceObjectAtCoordWithAngle(enteringObject, randomFreeEntranceCoord, o.Get<int>(Events.GetAngle));
+            o.model.PlaceObjectAtCoordWithAngle(enteringObject, enterCoord, o.Get<int>(Events.GetAngle));
         }
         else
         {
