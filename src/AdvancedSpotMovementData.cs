@@ -144,7 +144,7 @@ public class AdvancedSpotMovementData : ObjectDataChild
 			}
 			ModelThread.Do(() =>
 			{
-				Bounds theB = o.contained.GetBounds();
+				Bounds swimBounds = o.contained.GetBounds();
 				// Dividing the XZ diagonal by 1.1 leaves margin for the body sweeping sideways
 				// while turning. Example: a 0.4 by 0.3 stick-out gives a diagonal of 0.5 and a cut
 				// of about 0.45 from each horizontal size.
@@ -154,29 +154,29 @@ public class AdvancedSpotMovementData : ObjectDataChild
 				{
 					// Every axis is floored at 0.1 so a small tank or a large fish never yields an
 					// empty or inverted box.
-					theB.size = new Vector3(Mathf.Max(0.1f, theB.size.x - xzScaledForClippingAmount),
-						theB.size.y + 1.0f,
-						Mathf.Max(0.1f, theB.size.z - xzScaledForClippingAmount));
-					theB.center = theB.center - new Vector3(0, 0.5f, 0);
+					swimBounds.size = new Vector3(Mathf.Max(0.1f, swimBounds.size.x - xzScaledForClippingAmount),
+						swimBounds.size.y + 1.0f,
+						Mathf.Max(0.1f, swimBounds.size.z - xzScaledForClippingAmount));
+					swimBounds.center = swimBounds.center - new Vector3(0, 0.5f, 0);
 				} else if (spec.bottomDweller != null)
 				{
 
 
 					// Bottom dwellers lose half their height plus their scaled floor distance; the
 					// centre shift below moves the box up by about half of what was removed.
-					theB.size = new Vector3(Mathf.Max(0.1f, theB.size.x - xzScaledForClippingAmount),
-						Mathf.Max(0.1f, theB.size.y - yAdjustedForFishHeight / 2.0f - ScaleForSize(spec.bottomDweller.distanceFromFloor) + 0.05f),
-						Mathf.Max(0.1f, theB.size.z - xzScaledForClippingAmount));
-					theB.center = theB.center + new Vector3(0, ScaleForSize(spec.bottomDweller.distanceFromFloor) / 2.0f - yAdjustedForFishHeight/4.0f - 0.025f, 0);
+					swimBounds.size = new Vector3(Mathf.Max(0.1f, swimBounds.size.x - xzScaledForClippingAmount),
+						Mathf.Max(0.1f, swimBounds.size.y - yAdjustedForFishHeight / 2.0f - ScaleForSize(spec.bottomDweller.distanceFromFloor) + 0.05f),
+						Mathf.Max(0.1f, swimBounds.size.z - xzScaledForClippingAmount));
+					swimBounds.center = swimBounds.center + new Vector3(0, ScaleForSize(spec.bottomDweller.distanceFromFloor) / 2.0f - yAdjustedForFishHeight/4.0f - 0.025f, 0);
 
 				}
 				else
 				{
-					theB.size = new Vector3(Mathf.Max(0.1f, theB.size.x - xzScaledForClippingAmount),
-						Mathf.Max(0.1f, theB.size.y - yAdjustedForFishHeight - SandHeight), Mathf.Max(0.1f, theB.size.z - xzScaledForClippingAmount));
-					theB.center = theB.center + new Vector3(0, 0.09f, 0);
+					swimBounds.size = new Vector3(Mathf.Max(0.1f, swimBounds.size.x - xzScaledForClippingAmount),
+						Mathf.Max(0.1f, swimBounds.size.y - yAdjustedForFishHeight - SandHeight), Mathf.Max(0.1f, swimBounds.size.z - xzScaledForClippingAmount));
+					swimBounds.center = swimBounds.center + new Vector3(0, 0.09f, 0);
 				}
-				adjustedBounds = theB;
+				adjustedBounds = swimBounds;
 			});
 		});
 	}

@@ -81,9 +81,9 @@ public class DateAndTimeData {
 			}
 
 			// Calculate bill 2 
-			foreach (var emp in new HashSet<ObjectData>(model.objects)) {
+			foreach (var o in new HashSet<ObjectData>(model.objects)) {
 				try {
-					emp.Do(Events.PreDaySummary2);
+					o.Do(Events.PreDaySummary2);
 				}
 				catch (Exception e) {
 					Debug.LogException (new Exception("Error during PreDaySummary2", e));

@@ -332,10 +332,10 @@ public class GuestData : ObjectDataChild
 			// and the guest always remembers its own litter.
 			if(!binned && placed.item.IsDroppedOnFloor() && DoTheyDrop() && o.inGameWorld) {
 				Vector3 position = o.Get<Vector3>(Events.GetPosition);
-				var baloon = o.model.CreateFree(placed.item.GetRubbishSpec().id, new Coord(position), 0);
-				baloon.free.SetPosition(position + new Vector3(o.model.RandomRange(-0.5f, 0.5f), 0, o.model.RandomRange(-0.5f, 0.5f)));
-				baloon.Do<Quaternion>(Events.ViewRotationUpdated, Quaternion.Euler(0, o.model.RandomRange(0, 360), 0));
-				litterEncountered.Add(baloon.uid);
+				var litter = o.model.CreateFree(placed.item.GetRubbishSpec().id, new Coord(position), 0);
+				litter.free.SetPosition(position + new Vector3(o.model.RandomRange(-0.5f, 0.5f), 0, o.model.RandomRange(-0.5f, 0.5f)));
+				litter.Do<Quaternion>(Events.ViewRotationUpdated, Quaternion.Euler(0, o.model.RandomRange(0, 360), 0));
+				litterEncountered.Add(litter.uid);
 				if(o.model.RandomRange(0, 1.0f) < o.model.gameParameters.GetGuestLitterThoughtChance())
 					AddThought(-1, SS.Get("cantFindBin"));
 			}

@@ -91,22 +91,22 @@ public class MapData : ObjectDataChild {
     internal void UpdateHeightMap() {
         int angle = o.Get<int>(Events.GetAngle);
         Coord pos = o.Get<Coord>(Events.GetPositionCoord);
-        Coord senC;
+        Coord worldCoord;
         foreach (KeyValuePair<Coord, int> kv in spec.walkHeightMap) {
-            senC = pos + kv.Key.Rotate(angle);
-            o.model.SetHeight(senC, kv.Value);
+            worldCoord = pos + kv.Key.Rotate(angle);
+            o.model.SetHeight(worldCoord, kv.Value);
         }
     }
 
     internal void ResetHeightMap() {
         int angle = o.Get<int>(Events.GetAngle);
         Coord pos = o.Get<Coord>(Events.GetPositionCoord);
-        Coord senC;
+        Coord worldCoord;
         // Only cells that had a non-zero walk height are cleared back to 0; other cells of the
         // model are left untouched.
         foreach (Coord c in spec.walkHeightMap.Keys) {
-            senC = pos + c.Rotate(angle);
-            o.model.SetHeight(senC, 0);
+            worldCoord = pos + c.Rotate(angle);
+            o.model.SetHeight(worldCoord, 0);
         }
     }
 }

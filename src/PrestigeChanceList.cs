@@ -49,12 +49,12 @@ public class PrestigeChanceList : Layout
         return newObject;
     }
 
-    public static void ReturnToPool(PrestigeChanceRow tas)
+    public static void ReturnToPool(PrestigeChanceRow row)
     {
-        objectPool.ReturnToPool(tas);
+        objectPool.ReturnToPool(row);
         // Reparenting moves pooled rows out of the list's layout so they are no longer drawn in
         // it.
-        tas.transform.SetParent(poolParent.rectTransform);
+        row.transform.SetParent(poolParent.rectTransform);
     }
 
     // =========================================================================

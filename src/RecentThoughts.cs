@@ -93,25 +93,25 @@ public class RecentThoughts : UIObject {
     for (int i = 0; i < data.Count || i < currentLogRows.Count; i++) {
       if (i < data.Count) {
         var row = data[i];
-        ThoughtRow list;
+        ThoughtRow thoughtRow;
         if (i < currentLogRows.Count) {
-          list = currentLogRows[i];
-          list.gameObject.SetActive(true);
+          thoughtRow = currentLogRows[i];
+          thoughtRow.gameObject.SetActive(true);
         }
         else {
-          list = logRowPool.GetInstance<ThoughtRow>();
-          currentLogRows.Add(list);
-          list.rectTransform.SetParent(table.rectTransform);
+          thoughtRow = logRowPool.GetInstance<ThoughtRow>();
+          currentLogRows.Add(thoughtRow);
+          thoughtRow.rectTransform.SetParent(table.rectTransform);
         }
         // Stripes are keyed to parity from the end of the list, so the last row always gets the
         // highlighted background whatever the count.
         if ((i % 2 != 0) ^ data.Count % 2 == 0) {
-          list.Color(noBackground.normalColor);
+          thoughtRow.Color(noBackground.normalColor);
         }
         else {
-          list.Color(withBackground.normalColor);
+          thoughtRow.Color(withBackground.normalColor);
         }
-        list.SetData(row);
+        thoughtRow.SetData(row);
 
       }
       else if (i < currentLogRows.Count) {

@@ -139,7 +139,7 @@ public class SystemPool
 	/// </summary>
 	public static int CalculateWQFour(int bioload, int mechanical, int skimming, int nitrateReacting, int uvSterilising)
 	{
-		var testPara = new float[] {mechanical, skimming, nitrateReacting, uvSterilising};
+		var filterPowers = new float[] {mechanical, skimming, nitrateReacting, uvSterilising};
 
 		float score = 0;
 
@@ -154,9 +154,9 @@ public class SystemPool
 			return 0;
 		}
 
-		for (int i = 0; i < testPara.Length; i++)
+		for (int i = 0; i < filterPowers.Length; i++)
 		{
-			score += CurveConversion(testPara[i] / bioload, 2) / 4;
+			score += CurveConversion(filterPowers[i] / bioload, 2) / 4;
 		}
 
 		score = 100 * Mathf.Pow(Mathf.Clamp((score * 1.130f) - 0.13f, 0f, 1f), 0.25f);
@@ -164,10 +164,10 @@ public class SystemPool
 		return Mathf.RoundToInt(score);
 	}
 
-	public static float CalculateFilterPowerTwo(float para1, float para2)
+	public static float CalculateFilterPowerTwo(float filterPowerA, float filterPowerB)
 	{
-		float filterPower = Mathf.Min(para2, para1);
-		float WQPower = CurveConversion(para1 - filterPower, 30) + CurveConversion(para2 - filterPower, 30);
+		float filterPower = Mathf.Min(filterPowerB, filterPowerA);
+		float WQPower = CurveConversion(filterPowerA - filterPower, 30) + CurveConversion(filterPowerB - filterPower, 30);
 		float rawWQ = filterPower + (WQPower / 2);
 
 		return rawWQ;

@@ -66,12 +66,12 @@ namespace ZalsaRix.Fbx {
                     Vector3 originToVertexInOriginSpace = invRotation * originToVertexTranslation;
 
                     Vector3 vertexInJointSpace = jointToJointRotation * originToVertexInOriginSpace;
-                    Vector3 originToVet = vertexInJointSpace - originToVertexInOriginSpace;
-                    Vector3 originRotVet = bindRotation * originToVet;
+                    Vector3 originToVertex = vertexInJointSpace - originToVertexInOriginSpace;
+                    Vector3 rotatedOriginToVertex = bindRotation * originToVertex;
 
                     // Weights add up across joints. A vertex with weight 0.5 on two joints gets
                     // half of each offset, and a vertex with no joint keeps its bind position.
-                    translation[vertexIndex] +=  subDeformer.weightByVertexIndex[vertexIndex] * (originRotVet + jointToJointTranslation);
+                    translation[vertexIndex] +=  subDeformer.weightByVertexIndex[vertexIndex] * (rotatedOriginToVertex + jointToJointTranslation);
                 }
             }
 

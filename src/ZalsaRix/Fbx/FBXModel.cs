@@ -444,13 +444,13 @@ namespace ZalsaRix.Fbx {
         private void ConnectTextureToMaterial(string connectionsString) {
             // An "OO" texture link is taken as a link to a layered texture, and its parent must
             // exist in layeredTextureById.
-            MatchCollection textureToLangueMatches = Regex.Matches(connectionsString, ";Texture::.*\n.*C: \"OO\",(\\d*),(\\d*)");
-            if (textureToLangueMatches.Count == 0) {
+            MatchCollection textureToLayeredTextureMatches = Regex.Matches(connectionsString, ";Texture::.*\n.*C: \"OO\",(\\d*),(\\d*)");
+            if (textureToLayeredTextureMatches.Count == 0) {
                 Log("No texture to layered texture connections in this model.", id);
             }
-            for (int i = 0; i < textureToLangueMatches.Count; i++) {
-                layeredTextureById[long.Parse(textureToLangueMatches[i].Groups[2].Value)].SetTexture
-                    (textureById[long.Parse(textureToLangueMatches[i].Groups[1].Value)]);
+            for (int i = 0; i < textureToLayeredTextureMatches.Count; i++) {
+                layeredTextureById[long.Parse(textureToLayeredTextureMatches[i].Groups[2].Value)].SetTexture
+                    (textureById[long.Parse(textureToLayeredTextureMatches[i].Groups[1].Value)]);
             }
 
             MatchCollection layeredTextureToMaterialMatches = Regex.Matches
