@@ -620,7 +620,7 @@ public class CameraControl : BaseGameObject {
 
 		// Zooming in at the minimum size does not shrink further; it enters first person instead,
 		// but only when that mode is allowed. Zooming out at MaxZoom does nothing.
-		if (zoomDelta > 0 && zoomFactor <= 0.5f) {
+		if (zoomDelta > 0 && zoomFactor <= MinZoom) {
 			if (!mouseLook && Parameters.values.firstPersonMode) {
 				TransitionToMouseLook();
 			}

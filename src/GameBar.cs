@@ -138,8 +138,8 @@ public class GameBar : Layout
 
     public void UpdateMoney(int value)
     {
-        // A value of exactly 1000000 is shown as an infinity sprite instead of a number.
-        if(value == 1000000)
+        // Unlimited money is shown as an infinity sprite instead of a number.
+        if(value == ResourceData.UnlimitedMoney)
         {
             money.Text(SS.Get("money",Utility.TextSprite("infinity", 1)));
         }

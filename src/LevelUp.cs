@@ -235,7 +235,7 @@ public class LevelUp : Layout
 
                             OpenStyle(StyleSheet.SkillBar);
 
-                            skillBarContainer.Add(out ToggleSkillBarButton sb).Max(10).Finish();
+                            skillBarContainer.Add(out ToggleSkillBarButton sb).Max(SkillMax).Finish();
                             // Copy of i. The for-loop variable is shared across iterations, so a
                             // closure over it would see the final count.
                             int j = i;

@@ -244,7 +244,7 @@ public class LevelUpWindow : Layout
 
                             OpenStyle(StyleSheet.SkillBar);
 
-                            skillBarContainer.Add(out ToggleSkillBarButton sb).Max(10).Finish();
+                            skillBarContainer.Add(out ToggleSkillBarButton sb).Max(SkillMax).Finish();
                             // Copy of i, because a closure over the shared loop variable would see
                             // the final count.
                             int j = i;

@@ -480,7 +480,7 @@ public class Model
 
         if (scenarioSetup != null && scenarioSetup.unlimitedMoney == 1)
         {
-            playerData.resources.money = 1000000;
+            playerData.resources.money = ResourceData.UnlimitedMoney;
         }
     }
 
@@ -1967,7 +1967,7 @@ public class Model
         //Money Adjustment
         if (setup.unlimitedMoney == 1)
         {
-            model.playerData.resources.money = 1000000;
+            model.playerData.resources.money = ResourceData.UnlimitedMoney;
         }
         else
         {

@@ -280,7 +280,7 @@ public static class ModelThread {
 			// paused gap keeps the old target, so it does not spike.
 			if (Math.Abs(stopwatch.ElapsedMilliseconds - animationSpeedCalcTimer - UpdatePeriod) < 0.1 * UpdatePeriod) {
 				// normal case
-				targetGameSpeed = gameSpeedAdjustment * ((float) model.tickNumber - animationSpeedCalcTicks) / (UpdatePeriod * 60 / 1000);
+				targetGameSpeed = gameSpeedAdjustment * ((float) model.tickNumber - animationSpeedCalcTicks) / (UpdatePeriod * Model.TicksInSecond / 1000);
 			}
 			if (targetGameSpeed < 0f) {
 				Debug.LogWarning("Game speed negative! tickNumber: " + model.tickNumber + ", actualGameSpeedTicks: " + animationSpeedCalcTicks);

@@ -54,7 +54,7 @@ public class Tooltip : Layout
 
             // Near the top of a 1080-unit reference height, pivot from the top so the tooltip
             // hangs below the cursor.
-            if (rectTransform.anchoredPosition.y > (UIKit.ScaleYDimension(1080)) - rectTransform.rect.size.y)
+            if (rectTransform.anchoredPosition.y > (UIKit.ScaleYDimension(UIKit.NATIVE_SCREEN_HEIGHT)) - rectTransform.rect.size.y)
             {
                 this.Pivot(UIAnchor.UpperLeft);
             }
@@ -68,7 +68,7 @@ public class Tooltip : Layout
         }
         else
         {
-            if (rectTransform.anchoredPosition.y > (UIKit.ScaleYDimension(1080)) - rectTransform.rect.size.y)
+            if (rectTransform.anchoredPosition.y > (UIKit.ScaleYDimension(UIKit.NATIVE_SCREEN_HEIGHT)) - rectTransform.rect.size.y)
             {
                 this.Pivot(UIAnchor.UpperRight);
             }

@@ -385,7 +385,7 @@ namespace ZalsaRix.Fbx {
         /// </summary>
         private int CalculateLength(Geometry g) {
             int length = 0;
-            length += (64 * 2); // name 128
+            length += (StringLength * 2); // name 128
             length += 2; // verticesCount
             length += 2; // trisCount
             length += 1; // needsNormals
@@ -410,7 +410,7 @@ namespace ZalsaRix.Fbx {
             if (g.animOrderByName != null) {
                 var animData = g.GetVertexAnimationsForCache();
                 foreach (var d in animData) {
-                    length += 64 * 2; // name 128
+                    length += StringLength * 2; // name 128
                     // How many vertex animations there are
                     length += 2; // vertexAnimations count
                     length += 3 * 4 * vectorCount * d.Count;
@@ -431,8 +431,8 @@ namespace ZalsaRix.Fbx {
             length += 1; // diffuse has alpha
             length += 2; // textureCount
             int textureCount = m.textureKey.textureByType.Count;
-            length += (64 * 2) * textureCount; // type 128
-            length += (64 * 2) * textureCount; // path 128
+            length += (StringLength * 2) * textureCount; // type 128
+            length += (StringLength * 2) * textureCount; // path 128
             length += 1 * textureCount; // hasAlpha 1
             return length;
         }

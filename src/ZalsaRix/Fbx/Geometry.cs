@@ -112,7 +112,7 @@ namespace ZalsaRix.Fbx {
 			for (int i = 0; i < floatVertices.Length; i++) {
 				// Positions are scaled by 0.01, so 100 file units become 1 Unity unit, and z is
 				// negated when flipZ is set.
-				floatVertices[i] = new Vector3(vertexFloats[i * 3], vertexFloats[i * 3 + 1], vertexFloats[i * 3 + 2] * (flipZ ? -1 : 1)) * 0.01f;
+				floatVertices[i] = new Vector3(vertexFloats[i * 3], vertexFloats[i * 3 + 1], vertexFloats[i * 3 + 2] * (flipZ ? -1 : 1)) * FBXModel.ScaleFactor;
 			}
 
 			// Convert uv array from individual floats to Unity Vec2

@@ -112,7 +112,7 @@ namespace ZalsaRix.Fbx {
 				&& animationCurveNodeByNameThenType.ContainsKey(animationName)
 				&& animationCurveNodeByNameThenType[animationName].ContainsKey(AnimationCurveNode.Type.LocalTranslation)) {
 				// Curve translations use the same 0.01 scale as mesh positions.
-				localPosition = animationCurveNodeByNameThenType[animationName][AnimationCurveNode.Type.LocalTranslation].GetTransformation(frame) * 0.01f;
+				localPosition = animationCurveNodeByNameThenType[animationName][AnimationCurveNode.Type.LocalTranslation].GetTransformation(frame) * FBXModel.ScaleFactor;
 			} else {
 				localPosition = localOffset;
 			}

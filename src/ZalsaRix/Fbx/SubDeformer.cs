@@ -40,7 +40,7 @@ namespace ZalsaRix.Fbx {
         internal void AssignJoint(JointData jointData, bool flipZ) {
             joint = jointData;
             // Elements 12 to 14 hold the translation, scaled by 0.01: 250 becomes 2.5.
-            joint.globalPosition = joint.localOffset = new Vector3(transformLink[12], transformLink[13], transformLink[14] * (flipZ? -1 : 1)) * 0.01f;
+            joint.globalPosition = joint.localOffset = new Vector3(transformLink[12], transformLink[13], transformLink[14] * (flipZ? -1 : 1)) * FBXModel.ScaleFactor;
             Quaternion q = Utility.QuaternionFromMatrix(Utility.CreateRotationMatrix(transformLink));
             // Negating only x and y Euler angles keeps the rotation consistent with the mirrored Z
             // axis.
