@@ -182,12 +182,10 @@ public class AnimalWindow : Layout, IWindow {
             return obj1.specId.CompareTo(obj2.specId);
         });
         int index = 0;
-        HashSet<ObjectData> listed = new HashSet<ObjectData>();
         foreach (ObjectData animal in animals) {
             // Skipped animals take no index, so the striping and order below count only the listed
             // animals.
             if (animal.isFromMessage) continue;
-            listed.Add(animal);
 
             AnimalRow row;
             if (!rowByAnimal.TryGetValue(animal, out row)) {
@@ -209,13 +207,12 @@ public class AnimalWindow : Layout, IWindow {
             index++;
         }
 
-        List<ObjectData> gone = new List<ObjectData>();
-        foreach (KeyValuePair<ObjectData, AnimalRow> pair in rowByAnimal) {
-            if (!listed.Contains(pair.Key)) gone.Add(pair.Key);
-        }
-        foreach (ObjectData animal in gone) {
-            rowPool.ReturnToPool(rowByAnimal[animal]);
-            rowByAnimal.Remove(animal);
+        // Rows of animals no longer listed go back to the pool, as in ManageStaffTab.
+        foreach (ObjectData animal in new List<ObjectData>(rowByAnimal.Keys)) {
+            if (animal.isFromMessage || !animals.Contains(animal)) {
+                rowPool.ReturnToPool(rowByAnimal[animal]);
+                rowByAnimal.Remove(animal);
+            }
         }
 
         // Scroll speed is 3.3% of the larger of the content and viewport heights; a 1000-unit
