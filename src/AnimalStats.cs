@@ -136,13 +136,13 @@ public class AnimalStats {
             var a = field.GetValue(this) as AnimalPoint;
             // Prestige does not take the size formula here, so a prestige value given in data keeps
             // its number and is never overwritten.
-            if (a != null && a.GetPointType() != PointType.Prestige) {
-                // Example: difficulty 6 and size 5 give 6*5/2 = 15; the +0.01 pushes exact .5
-                // results up, so difficulty 3 and size 3 give 4.5 -> 5 rather than Unity's
-                // banker's rounding to 4.
-                a.value = Mathf.RoundToInt(difficulty * size / 2f + 0.01f);
-                points.Add(a);
-            } else if (a != null) {
+            if (a != null) {
+                if (a.GetPointType() != PointType.Prestige) {
+                    // Example: difficulty 6 and size 5 give 6*5/2 = 15; the +0.01 pushes exact .5
+                    // results up, so difficulty 3 and size 3 give 4.5 -> 5 rather than Unity's
+                    // banker's rounding to 4.
+                    a.value = Mathf.RoundToInt(difficulty * size / 2f + 0.01f);
+                }
                 points.Add(a);
             }
         }
