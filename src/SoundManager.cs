@@ -308,19 +308,18 @@ public class SoundManager
                 }
                 else
                 {
+                    // PlayOneShot scales by the source volume, so dividing by it here cancels that
+                    // scaling. A source volume of 0 makes the divisor zero.
+                    float volume = clipData.volume / audioSource.volume * GlobalSave.instance.GetGenericSetting<float>("mainVolume", 0f) * GlobalSave.instance.GetGenericSetting<float>(data.type, 0f);
                     if (data.delay == 0)
                     {
-                        // PlayOneShot scales by the source volume, so dividing by it here cancels
-                        // that scaling. A source volume of 0 makes the divisor zero.
-                        audioSource.PlayOneShot(clip, clipData.volume / audioSource.volume * GlobalSave.instance.GetGenericSetting<float>("mainVolume", 0f) * GlobalSave.instance.GetGenericSetting<float>(data.type, 0f));
+                        audioSource.PlayOneShot(clip, volume);
                     }
                     else
                     {
                         Backbone.instance.StartCoroutine(Utility.DoWithDelay(data.delay, () =>
                         {
-                            // The delayed path applies the clip volume with the main and per-type
-                            // settings.
-                            audioSource.PlayOneShot(clip, clipData.volume / audioSource.volume * GlobalSave.instance.GetGenericSetting<float>("mainVolume", 0f) * GlobalSave.instance.GetGenericSetting<float>(data.type, 0f));
+                            audioSource.PlayOneShot(clip, volume);
                         }));
                     }
                 }
