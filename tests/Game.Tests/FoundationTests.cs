@@ -249,8 +249,6 @@ public class FoundationTests
         Assert.Equal(-2f, penalty[PointType.Science]);
     }
 
-    // The UI kit's widgets on a canvas.
-
     /// <summary>
     /// Filters far beyond the bioload give the best water, not more.
     /// </summary>
@@ -259,6 +257,8 @@ public class FoundationTests
     {
         Assert.Equal(100, SystemPool.CalculateWQFour(1, 100, 100, 100, 100));
     }
+
+    // The UI kit's widgets on a canvas.
 
     [Fact]
     public void AFlatTextButtonCallsItsActionWhenClicked()
