@@ -301,11 +301,11 @@ public class LevelUp : Layout
                 levelUpChosen = true;
                 animating = true;
 
+                // Captured at the click, so the raise and later callbacks use the chosen staff
+                // rather than whatever cachedStaffObject holds by then.
+                ObjectData tempCache = cachedStaffObject;
                 ModelThread.Do(() =>
                 {
-                    // Local capture, so later callbacks use the raised staff rather than whatever
-                    // cachedStaffObject holds by then.
-                    ObjectData tempCache = cachedStaffObject;
                     tempCache.staff.LevelUpSkill(skillName);
                     int newSkillValue = (int)tempCache.staff.skills[skillName];
                     int salary = (int)tempCache.staff.salary;

@@ -29,6 +29,21 @@ public class ManageTests
         return root.GetComponentsInChildren<TMP_Text>().Any(t => t.text.Contains(text));
     }
 
+    /// <summary>
+    /// Waits for a level-up message, opens it from the message log and returns its first skill
+    /// button.
+    /// </summary>
+    static SkillBarButton LevelUpSkillButton(GameUI ui)
+    {
+        Assert.True(Wait(() => M.playerData.logManager.messages.Any(m => m.id == "levelUpStaff")), "no level-up");
+        Harness.Click(BarButton(ui, "messages"));
+        Assert.True(Wait(() => ui.messageWindow.GetComponentInChildren<LogRow>() != null), "the level-up is not listed");
+        Harness.Click(ui.messageWindow.GetComponentInChildren<LogRow>().gameObject);
+        SkillBarButton skill = null;
+        Assert.True(Wait(() => (skill = ui.messageWindow.GetComponentInChildren<SkillBarButton>()) != null), "no skill buttons");
+        return skill;
+    }
+
     static GameObject ResearchCard(ResearchWindow window, string specId)
     {
         return window.GetComponentsInChildren<ObjectInfoButton>().FirstOrDefault(b => b.spec != null && b.spec.id == specId)?.gameObject;
@@ -214,17 +229,41 @@ public class ManageTests
                 M.staffManager.HireStaff(M.staffManager.GetAvailableStaff()[0]);
                 M.playerData.staffManager.staffObjects.First().staff.experience = 1;
             });
-            Assert.True(Wait(() => M.playerData.logManager.messages.Any(m => m.id == "levelUpStaff")), "no level-up");
-            Harness.Click(BarButton(ui, "messages"));
-            Assert.True(Wait(() => ui.messageWindow.GetComponentInChildren<LogRow>() != null), "the level-up is not listed");
-            Harness.Click(ui.messageWindow.GetComponentInChildren<LogRow>().gameObject);
-            SkillBarButton skill = null;
-            Assert.True(Wait(() => (skill = ui.messageWindow.GetComponentInChildren<SkillBarButton>()) != null), "no skill buttons");
-            Harness.Click(skill.gameObject);
+            Harness.Click(LevelUpSkillButton(ui).gameObject);
             Harness.Step(10);
         });
         Assert.DoesNotContain("could not find sound", errors);
         Assert.DoesNotContain("Sprite not in the sprite list", errors);
+    }
+
+    /// <summary>
+    /// The panel is given another staff member after the skill click but before the model thread
+    /// applies it: the raise still goes to the staff member whose message was answered.
+    /// </summary>
+    [Fact]
+    public void ASkillRaiseGoesToTheStaffWhoseLevelUpWasAnswered()
+    {
+        GameUI ui = Harness.StartSandbox().gameUI;
+        Harness.Click(ui.gameBar.dateAndTimeControls.gameObject);
+        ObjectData[] staff = Harness.OnModel(() =>
+        {
+            M.staffManager.GenerateSpecificStaffs(new[] { "staffSim", "staffSim" });
+            M.staffManager.HireStaff(M.staffManager.GetAvailableStaff()[0]);
+            M.staffManager.HireStaff(M.staffManager.GetAvailableStaff()[0]);
+            M.playerData.staffManager.staffObjects.First().staff.experience = 1;
+            return M.playerData.staffManager.staffObjects.ToArray();
+        });
+        int[] skills = Harness.OnModel(() => staff.Select(s => s.staff.skills.Values.Sum()).ToArray());
+        SkillBarButton skill = LevelUpSkillButton(ui);
+
+        var gate = new System.Threading.ManualResetEventSlim();
+        ModelThread.Do(() => gate.Wait());
+        Harness.Click(skill.gameObject);
+        ui.messageWindow.GetComponentInChildren<LevelUp>().SetStaffRenderThread(staff[1], 0, false);
+        gate.Set();
+
+        Assert.True(Wait(() => Harness.OnModel(() => staff.Sum(s => s.staff.skills.Values.Sum())) > skills.Sum()), "no raise");
+        Assert.Equal(new[] { skills[0] + 1, skills[1] }, Harness.OnModel(() => staff.Select(s => s.staff.skills.Values.Sum()).ToArray()));
     }
 
     [Fact]
