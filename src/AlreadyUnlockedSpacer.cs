@@ -25,7 +25,7 @@ public class AlreadyUnlockedSpacer : BackgroundImage
     public AlreadyUnlockedSpacer Spec(ObjectSpec spec, bool unlocked)
     {
         title.Text(SS.Get(spec.GetModifiedId()));
-        state.Text(SS.Get(unlocked ? "alreadyUnlocked" : "itemUnavailable"));
+        state.Text(SS.Get(unlocked ? "alreadyUnlocked" : "researchUnavailable"));
         return this;
     }
 }

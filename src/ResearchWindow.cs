@@ -492,8 +492,8 @@ public class ResearchWindow : Layout {
         }
       }
       if (showUnlockedAndUnavailable) {
-        // Unlocked spacers fill whatever slots the first pass left over, so they always come after
-        // the available buttons.
+        // Unlocked and unavailable spacers fill whatever slots the first pass left over, so they
+        // always come after the available buttons.
         foreach (var spec in l) {
           if (count == researchDisplayCount) {
             break;
@@ -503,9 +503,9 @@ public class ResearchWindow : Layout {
           bool u = ModelThread.model.playerData.unlockableManager.
             IsUnlocked(spec);
 
-          if (u) {
+          if (u || !a) {
             var s = alreadyUnlockedPool.GetInstance<AlreadyUnlockedSpacer>();
-            s.Spec(spec, true);
+            s.Spec(spec, u);
             s.rectTransform.SetParent(grid.transform, false);
             s.rectTransform.SetAsLastSibling();
             count++;

@@ -91,9 +91,16 @@ public class ManageTests
     {
         GameUI ui = Harness.StartSandbox().gameUI;
         ObjectSpec kelp = Backbone.instance.store.allObjectSpecs["kelp"];
-        Harness.OnModel(() => M.playerData.resources.AddPointAt(PointType.Ecology, Vector3.zero, 1));
+        Harness.OnModel(() =>
+        {
+            M.playerData.unlockableManager.excludedSpecs.Add("rock_arch");
+            M.playerData.resources.AddPointAt(PointType.Ecology, Vector3.zero, 1);
+        });
         Assert.True(M.dateAndTimeData.IsForcedPaused());
         Assert.True(Wait(() => ResearchCard(ui.ecologyWindow, "kelp") != null), "no research window");
+        // Ticking "show unlocked and unavailable" also lists the spec this game excludes.
+        Harness.Click(ui.ecologyWindow.GetComponentInChildren<CheckBox>().gameObject);
+        Assert.True(Wait(() => Shows(ui.ecologyWindow.gameObject, SS.Get("researchUnavailable"))), "the unavailable spec is not listed");
 
         Harness.Click(ResearchCard(ui.ecologyWindow, "kelp"));
         Assert.True(Wait(() => !M.dateAndTimeData.IsForcedPaused() && !ui.ecologyWindow.gameObject.activeSelf), "the choice did not end the pause");
