@@ -52,8 +52,9 @@ public class PrestigeList : HashSet<PrestigeData>
 
 	public void AddThought(PrestigeData pd, bool createPointBubble)
 	{
-		Add(pd);
-		Cache(pd);
+		// A thought equal to one already held collapses into it and is not counted again.
+		if (Add(pd))
+			Cache(pd);
 
 		// Zero-value thoughts make no bubble. A negative value goes in as a positive NegPrestige
 		// amount; the last argument grows 20 per point of magnitude.

@@ -230,6 +230,20 @@ public class FoundationTests
     }
 
     /// <summary>
+    /// A thought equal to one held collapses into it, so it counts once and goes with one removal.
+    /// </summary>
+    [Fact]
+    public void ARepeatedThoughtCountsOnceInThePrestigeSum()
+    {
+        var list = new PrestigeList();
+        list.AddThought(new PrestigeData { thought = "messy", value = -1, guestUID = 7 }, false);
+        list.AddThought(new PrestigeData { thought = "messy", value = -1, guestUID = 7 }, false);
+        Assert.Equal(-1, (int)Harness.Call(list, "GetTargetPrestige"));
+        list.RemoveThoughtsAssociatedWithTickBucket(0);
+        Assert.Equal(0, (int)Harness.Call(list, "GetTargetPrestige"));
+    }
+
+    /// <summary>
     /// A stage change is the difference of two sets; a penalty scales a set and floors it.
     /// </summary>
     [Fact]
