@@ -144,11 +144,10 @@ public class Store
 						try
 						{
 							DataFile data = JsonConvert.DeserializeObject<DataFile>(File.ReadAllText(f));
-							dataFiles.Add(data);
-
-							// Set after the Add, so a failure here would still leave the file in
-							// the list.
+							// Set before the Add, so an empty file (null) fails here and is left
+							// out of the list.
 							data.fileName = f.TrimBeforeFinalSlash();
+							dataFiles.Add(data);
 						}
 						catch (Exception ex)
 						{
@@ -218,9 +217,9 @@ public class Store
 							{
 								StringFile sf = JsonConvert.DeserializeObject<StringFile>(File.ReadAllText(s));
 
-								sfs.Add(new StringFileLanguageCode { stringFile = sf, twoLetterCode = twoLetterCode});
-
 								sf.fileName = s.TrimBeforeFinalSlash();
+
+								sfs.Add(new StringFileLanguageCode { stringFile = sf, twoLetterCode = twoLetterCode});
 							}
 							catch (Exception ex)
 							{

@@ -63,6 +63,18 @@ public class ModTests
         Assert.Contains("\"disabled\": true", File.ReadAllText(info));
     }
 
+    /// <summary>
+    /// An empty data file and an empty strings file each fail the mod's load like a broken one.
+    /// </summary>
+    [Fact]
+    public void AModWithAnEmptyFileIsDisabled()
+    {
+        Backbone backbone = Harness.StartToMainMenu(user => File.WriteAllText(Path.Combine(Path.GetDirectoryName(UserMod(user, "userRock", "")), "Strings", "English_en", "empty.json"), ""));
+
+        Assert.DoesNotContain("userRock", backbone.store.allObjectSpecs.Keys);
+        Assert.True(ModInfo.StaticModList.Single(m => m.folderName == "UserReef").disabled);
+    }
+
     [Fact]
     public void EditModWritesAnEditedFieldToTheDataFile()
     {
