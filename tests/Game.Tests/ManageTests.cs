@@ -260,7 +260,8 @@ public class ManageTests
             M.playerData.staffManager.staffObjects.First().staff.experience = 1;
             return M.playerData.staffManager.staffObjects.ToArray();
         });
-        int[] skills = Harness.OnModel(() => staff.Select(s => s.staff.skills.Values.Sum()).ToArray());
+        int[] Skills() => Harness.OnModel(() => staff.Select(s => s.staff.skills.Values.Sum()).ToArray());
+        int[] skills = Skills();
         SkillBarButton skill = LevelUpSkillButton(ui);
 
         var gate = new System.Threading.ManualResetEventSlim();
@@ -269,8 +270,8 @@ public class ManageTests
         ui.messageWindow.GetComponentInChildren<LevelUp>().SetStaffRenderThread(staff[1], 0, false);
         gate.Set();
 
-        Assert.True(Wait(() => Harness.OnModel(() => staff.Sum(s => s.staff.skills.Values.Sum())) > skills.Sum()), "no raise");
-        Assert.Equal(new[] { skills[0] + 1, skills[1] }, Harness.OnModel(() => staff.Select(s => s.staff.skills.Values.Sum()).ToArray()));
+        Assert.True(Wait(() => Skills().Sum() > skills.Sum()), "no raise");
+        Assert.Equal(new[] { skills[0] + 1, skills[1] }, Skills());
     }
 
     [Fact]
